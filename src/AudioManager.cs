@@ -580,7 +580,7 @@ public class AudioManager : MonoBehaviour
 		}
 	}
 
-	public void Play_UI_Sound (int num, float volumescale) {
+	public void Play_UI_Sound (int num, float volumescale = 1f) {
 		UI_Sound.PlayOneShot (sounds [num].clip, volumescale);
 	}
 	public void Play_UI_Sound_Unpaused (int num) {

@@ -145,7 +145,7 @@ public partial class PathAnalizer : MonoBehaviour
 		path_route_complex_helper.gameObject.SetActive(show);
 	}
 
-	public void highlight_path_to_station(int start_point, int start_increment, int breakPoint, Vector3 start_pos, int[] switchesToSet, bool use_station_border)
+	public void highlight_path_to_station(int start_point, int start_increment, int breakPoint, Vector3 start_pos, int[] switchesToSet, bool use_station_border = true)
 	{
 		int cur = start_point;
 		int increment = start_increment;

@@ -441,6 +441,92 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 	private int timerSeconds;
 	private int scoreInt;
 	private int currentSpeed;
+	private int currentSpeedLast = -1;
+	private int scoreIntLast = -1;
+	private int timerMinutesLast = -1;
+	private int timerSecondsLast = -1;
+	private string timerMinutesString = "00";
+	private string timerSecondsString = "00";
+	private int txt_score_length_last;
+	private WaitForSeconds delay = new WaitForSeconds(1f);
+	private WaitForSeconds delay_5sec = new WaitForSeconds(5f);
+	private WaitForSeconds delay_01sec = new WaitForSeconds(0.1f);
+	private WaitForSecondsRealtime delay_1sec_realtime = new WaitForSecondsRealtime(1f);
+	private WaitForSecondsRealtime delay_halfsec_realtime = new WaitForSecondsRealtime(0.5f);
+	private WaitForSeconds time_check_delay = new WaitForSeconds(1f);
+	private WaitForSeconds speed_check_delay = new WaitForSeconds(0.5f);
+	private WaitForSeconds fuel_check_delay = new WaitForSeconds(1f);
+	private WaitForSeconds check_open_door_delay = new WaitForSeconds(3f);
+	private Vector3 touchpoint;
+	private Vector3 touchpoint2;
+	private Vector3 touchpointlast;
+	private Vector3 touchpointlast2;
+	private Vector3 touchpointstart;
+	private Vector3 zoompoint;
+	private int cameranumber = 3;
+	private int camerapointnumber = 3;
+	private Vector3 horn_height = new Vector3(0f, 2f, 0f);
+	private int currentMission;
+	private string Full_level_name;
+	private string targets_text = "";
+	private bool first_play = true;
+	private int freehunt_target_slots_last_index = 3;
+	private int lastActivePassenderTarget = -1;
+	private int currentTargetArray = -1;
+	private int targetNumSave = -1;
+	private float loadedVersion;
+	private int add_wagon_count = 1;
+	private TimeOfDaySettings[] timeOfDaySettingsArray = new TimeOfDaySettings[4];
+	private float dayNightDuration;
+	private float sunriseSunsetDuration;
+	private float TimeOfDayLightnessMultiplier;
+	private float timeMult = 1f;
+	private int score_free_train_transportation = 1000;
+	private int score_free_train_connect = 200;
+	private int score_500 = 500;
+	private int score_crazy_train_stop = 1000;
+	private int score_horn = 100;
+	private int score_open_door_penalty = -100;
+	private int score_repair = 300;
+	private int score_passenger_transportation = 500;
+	private int score_recovery = 300;
+	public int score_positive_shock = 100;
+	public int score_negative_shock = -100;
+	private float difficulty_blocker_prop_easy = 0.3f;
+	private float difficulty_blocker_prop_medium = 0.5f;
+	private float difficulty_blocker_prop_hard = 0.7f;
+	private Color follow_train_status_color = new Color(1f, 1f, 1f, 0f);
+	private Color crane_status_lamp_color = Color.white;
+	private Color messages_status_lamp_color = Color.white;
+	private Color snowplow_status_lamp_color = Color.white;
+	private Color rotation_switch_color = Color.white;
+	private Color sort_type_color = Color.white;
+	private Color fuel_normal_color = Color.white;
+	private Color fuel_warning_color = Color.red;
+	private Color fuel_refuel_color = new Color(0f, 1f, 0f, 1f);
+	private Color positive_shock_color = new Color(0f, 1f, 0f, 1f);
+	private Color negative_shock_color = Color.red;
+	private Color opaque_color = Color.white;
+	private Color transparent_color = new Color(1f, 1f, 1f, 0f);
+	private float lastmessagetime = -100f;
+	private float disconnect_pressed_time = float.MaxValue;
+	private float reversed_last_time = -1f;
+	private bool inverted_index_wagon_need_recalculate = true;
+	private string check_train_name = "";
+	private int last_block_point_to_check = -1;
+	private int last_switch = -1;
+	private int last_switch_state = -1;
+	private int lastpoint3 = -1;
+	private int laststatus = -1;
+	private int laststatus_reserve = -1;
+	private int laststatus_switch_next_path_reserve = -1;
+	private byte electricity_type_last = 255;
+	private float dist_to_show_message_about_last_wagons = 0.5f;
+	public float decouple_speed_limit = 0.5f;
+	public GameObject[] minimapFreetrainDisplayTarget = new GameObject[10];
+	public int soundSecondaryEngineIndex = -1;
+	public bool use_different_wagon_color_multiplier_value;
+	public bool use_postprocess_value;
 
 	private void OnApplicationFocus(bool hasFocus) {
 
@@ -593,5 +679,23 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 			this.loadedVersion = PlayerPrefs.GetFloat("Version") + 0.0005f;
             dialog_window(LocalDictionary.dictionary["mapchanged"], LocalDictionary.dictionary["okay"], "", new UnityEngine.Events.UnityAction(this.close_dialog_window), null, false, true, -1, false);
         }
+	}
+
+	// Nested types of controls: the trains JSON has the shape that FreePlay_Menu reads; the materials whose lightness or emission follows the time of day.
+	[Serializable]
+	public class Trains : FreePlay_Menu.Trains
+	{
+	}
+
+	[Serializable]
+	public class TimeOfDayMaterial
+	{
+		public Material material;
+		public bool usesDepth;
+		public bool needToSwitchOnOff;
+		public int timeCheckType; //0 - station lights time, otherwise station inside lights time
+		public int paramToChangeType; //0 - _Opacity, otherwise _Emission
+		public float Opacity;
+		public Color Emission;
 	}
 }

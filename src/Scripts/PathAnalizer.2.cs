@@ -517,7 +517,7 @@ public partial class PathAnalizer : MonoBehaviour {
         }
     }   
 
-    public float calculate_station_legth(int station, int path)                     //получить длину пути
+    public float calculate_station_legth(int station, int path = 0)                     //получить длину пути
     {
         var i = stations[station][path * 2];
         var j = stations[station][path * 2 + 1];

@@ -187,7 +187,7 @@ public partial class PathAnalizer : MonoBehaviour
 		}
 	}
 
-	public bool check_train_is_on_station(float lengthExceeding) {
+	public bool check_train_is_on_station(float lengthExceeding = -1f) {
 		if (train.station_number_cur == -1 | train.station_path_number_cur == -1) return false;
 		int p_cur = stations[train.station_number_cur - 1][(train.station_path_number_cur - 1) * 2];
 		int p_sec = stations[train.station_number_cur - 1][(train.station_path_number_cur - 1) * 2 + 1];

@@ -473,7 +473,7 @@ public partial class controls : MonoBehaviour, IDataPersistence {
       return true;
    }
 
-   private bool check_all_target_wagons_are_connected(int target_to_check) {
+   private bool check_all_target_wagons_are_connected(int target_to_check = -1) {
       if (target_to_check == -1) {
          target_to_check = currentTarget;
       }

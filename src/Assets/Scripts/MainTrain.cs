@@ -3391,7 +3391,7 @@ public class MainTrain : MonoBehaviour, IDataPersistence {
 			raildirtcleaner.WaterLoadExt(0f);
 		}
 	}
-	public float RailCleanerLoad(float waterIncrement){
+	public float RailCleanerLoad(float waterIncrement = 0f){
 		if (raildirtcleaner.waterLoaded < 1f){
 			return raildirtcleaner.WaterLoadExt(waterIncrement);
 		}

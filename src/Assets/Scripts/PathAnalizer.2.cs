@@ -1,10 +1,4 @@
-using controls;
-using Curve;
-using Logic;
-using Map.Rails;
-using Map.Station;
 using System;
-using System.Data.SqlTypes;
 using UnityEngine;
 
 public partial class PathAnalizer : MonoBehaviour

@@ -346,7 +346,7 @@ public class TrackRoughness : MonoBehaviour, IDataPersistence
         return trackRoughnessPool[objNum].showOnMap;
     }
 
-    public void ShowIcons(int objNum)
+    public void ShowIcons(int objNum = -1)
     {
         for (int i = 0; i < trackRoughnessPool.Length; i++)
         {

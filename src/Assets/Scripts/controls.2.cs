@@ -9,7 +9,7 @@ using TMPro;
 
 public partial class controls : MonoBehaviour, IDataPersistence {
 
-    private void minimap(bool display_freetrain_target, bool force_show)
+    private void minimap(bool display_freetrain_target, bool force_show = false)
     {
         if (messagesPanel.activeSelf)
         {

@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 using UnityEngine.Events;
 public partial class controls : MonoBehaviour, IDataPersistence {
 
-    private bool SetMaterialsByTimeOfDay(float timeOfTheDay, bool once) {
+    private bool SetMaterialsByTimeOfDay(float timeOfTheDay, bool setSkyboxMaterial) {
 
         float t = timeOfTheDay % 1f;
 
@@ -21,7 +21,7 @@ public partial class controls : MonoBehaviour, IDataPersistence {
         TimeOfDayLightnessMultiplier = lightness_multiplier;
 
         float lerp_multiplier;
-        if (once) lerp_multiplier = 1;
+        if (setSkyboxMaterial) lerp_multiplier = 1;
         else lerp_multiplier = Time.deltaTime * 4f;
 
         for (int i = 0; i < MaterialChangedByTimeofDay.Length; i++) {

@@ -273,7 +273,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
     {
         SceneManager.LoadScene("main_menu");
     }
-    public void dialog_window(string text, string button1_text, string button2_text, UnityAction btn1_event, UnityAction btn2_event, bool close_button, bool single_button, int escapeFunctionIndex, bool do_not_close_map)
+    public void dialog_window(string text, string button1_text, string button2_text, UnityAction btn1_event, UnityAction btn2_event, bool close_button = false, bool single_button = false, int escapeFunctionIndex = -1, bool do_not_close_map = false)
     {
         bool escapeFunctionOverride = false;
         if (messagesPanel.activeSelf)

@@ -129,7 +129,7 @@ public class Snowdrifts : MonoBehaviour, IDataPersistence {
     return snowdriftPool[index].IsClear();
   }
 
-  public int GetFirstSnowdriftNotClear(int indexStart, int indexEnd) {
+  public int GetFirstSnowdriftNotClear(int indexStart = -1, int indexEnd = -1) {
     if (indexStart == -1) {
       indexStart = 0;
       indexEnd = snowdriftPool.Length;
@@ -163,7 +163,7 @@ public class Snowdrifts : MonoBehaviour, IDataPersistence {
     }
   }
 
-  public void SetDriftsToSelected(int indexStart, int indexEnd) {
+  public void SetDriftsToSelected(int indexStart = -1, int indexEnd = -1) {
     if (indexStart == -1) {
       indexStart = 0;
       indexEnd = snowdriftPool.Length;
@@ -316,7 +316,7 @@ public class Snowdrifts : MonoBehaviour, IDataPersistence {
     randomSnowdriftsGeneratorState = 3;
   }
 
-  public IEnumerator GenerateSnowdrifts(int startPoint, int increment, float betweenValue, int driftsNumber, float offset) {
+  public IEnumerator GenerateSnowdrifts(int startPoint, int increment, float betweenValue, int driftsNumber, float offset = 0f) {
     generateSnowdrifts_running = true;
 
     int point = startPoint;

@@ -1,11 +1,9 @@
 using UnityEngine;
 using System.Collections;
 using System;
-using braker;
+using static braker;
 using UnityEngine.UI;
 using TMPro;
-using WelriVio.Localization;
-using LitJson;
 using UnityEngine.SceneManagement;
 using UnityEngine.ResourceManagement;
 using UnityEngine.Scripting;
@@ -14,11 +12,9 @@ using UnityEngine.AddressableAssets;
 using UnityEngine.AddressableAssets.ResourceLocators;
 using UnityEngine.ResourceManagement.AsyncOperations;
 using UnityEngine.ResourceManagement.ResourceProviders;
-using Advertisment;
-using AnnulusGames.LucidTools.Audio;
+using static Advertisment;
 using static Menu;
 using static controls;
-using TMPro.Examples;
 using static ScreenMessages;
 
 public partial class controls : MonoBehaviour, IDataPersistence

@@ -1,4 +1,4 @@
-using controls;
+using static controls;
 using UnityEngine;
 
 public class DisableFarObjects : MonoBehaviour

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Utilities;
 using Newtonsoft.Json;
 using UnityEngine.UI;
-using Advertisment;
 
 public class DataPersistenceManager : MonoBehaviour
 {

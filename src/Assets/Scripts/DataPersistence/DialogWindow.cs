@@ -1,4 +1,4 @@
-using Advertisment;
+using static Advertisment;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

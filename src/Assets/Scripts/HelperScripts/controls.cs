@@ -1,4 +1,3 @@
-using Agava.Webview;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;

@@ -391,7 +391,7 @@ public partial class PathAnalizer : MonoBehaviour {
 		}
 	}
 
-	public IEnumerator ShowStopPosition (int point1, int point2, float opacityToSet, Transform set_parent) {
+	public IEnumerator ShowStopPosition (int point1 = 0, int point2 = 0, float opacityToSet = 0f, Transform set_parent = null) {
 		float fade;
 
 		if(opacityToSet > 0.99f){
@@ -431,7 +431,7 @@ public partial class PathAnalizer : MonoBehaviour {
 
 	#region Targets queue функция для создания очередь
 
-	public void displaytarget_by_num_queue(int type, int target_number, float FadeTime) {
+	public void displaytarget_by_num_queue(int type, int target_number = 0, float FadeTime = 1f) {
 		if(target_number_last_added >= targets_queue.Length - 1)
 			return;	
 		target_number_last_added ++;

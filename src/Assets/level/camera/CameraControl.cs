@@ -667,7 +667,7 @@ public class CameraControl : MonoBehaviour, IDataPersistence
         StartCoroutine("SetSmooth");
     }
 
-    public void setcamparams(float angle_value, float height_value, float zoom_value, bool offsetparams, bool reset_to_default_params)
+    public void setcamparams(float angle_value, float height_value, float zoom_value, bool offsetparams, bool reset_to_default_params = false)
     {
         SetCamParams(angle_value, height_value, zoom_value, offsetparams, reset_to_default_params);
     }

@@ -213,7 +213,7 @@ public class FreePlay_Menu : MonoBehaviour
         dialog_panel_single_button.SetActive(false);
     }
 
-    public void dialog_window(string text, string button1_text, string button2_text, UnityEngine.Events.UnityAction btn1_event, UnityEngine.Events.UnityAction btn2_event, bool close_button, int escapeFunctionIndex)
+    public void dialog_window(string text, string button1_text, string button2_text, UnityEngine.Events.UnityAction btn1_event, UnityEngine.Events.UnityAction btn2_event, bool close_button = false, int escapeFunctionIndex = 1)
     {
         bool close_dialog_set = false;
         dialog_panel.SetActive(true);

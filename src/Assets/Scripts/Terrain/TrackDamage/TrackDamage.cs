@@ -276,7 +276,7 @@ public class TrackDamage : MonoBehaviour, IDataPersistence
     /// Управление иконками трек дефектов, показать/спрятать.
     /// </summary>
     /// <param name="objNum">Номер трека</param>
-    public void ShowIcons(int objNum)
+    public void ShowIcons(int objNum = -1)
     {
         for (int i = 0; i < trackDamagePool.Length; i++)
         {

@@ -56,6 +56,14 @@ public class Targets
     {
         this.direction = dir;
     }
+    public Targets(int t, int s, int p, float p_start, float p_end, GameObject g, string tS)
+        : this(t, s, p, p_start, p_end, g, tS, -100f, -100f, -100f, 0f, false)
+    {
+    }
+    public Targets(int t, int s, int p, float p_start, float p_end, GameObject g, string tS, float ct, float tl, float tl2, float tlf)
+        : this(t, s, p, p_start, p_end, g, tS, ct, tl, tl2, tlf, false)
+    {
+    }
     
 
     // Copy-constructor

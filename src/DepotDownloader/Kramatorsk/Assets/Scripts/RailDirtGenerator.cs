@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using controls;
+using static controls;
 using System.IO;
 using System.Text;
 using System.Globalization;

@@ -111,7 +111,7 @@ public class ScreenMessages : MonoBehaviour, IDataPersistence
 	}
 
     // выводит сообщение
-    public void AddScreenMessage(string message, int type, float displaytime, bool add_to_message_history)
+    public void AddScreenMessage(string message, int type = 0, float displaytime = 5f, bool add_to_message_history = true)
 	{
 		if (message == messages[last_added_message].message)
 		{

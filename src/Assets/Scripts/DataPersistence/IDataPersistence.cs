@@ -1,0 +1,6 @@
+public interface IDataPersistence
+{
+    void LoadData(ref GameData data);
+
+    void SaveData(ref GameData data);
+}

@@ -1,0 +1,5 @@
+//values of Targets.path that are not a path number
+public static class Pathes
+{
+    public const int PL = 1000; //the player's train (TargetWagonsIndicator tests path == 1000)
+}

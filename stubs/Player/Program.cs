@@ -1,0 +1,77 @@
+// Stand-in of the Unity player: sets the player's paths, lists the scenes of the build, builds each scene it can stand for
+// (the scene files are not part of the project), runs the frame loop and takes a person's commands from standard input.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+static class Program
+{
+    static int Main(string[] args)
+    {
+        string root = FindProjectRoot();
+        string data = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".trainsim");
+        Host.Configure(data, Path.Combine(root, "src/Assets/Resources"), Path.Combine(root, "src/Assets/StreamingAssets"));
+        Scenes.Register();
+        Console.WriteLine("Player: data in " + Application.persistentDataPath);
+        Host.StartScene(Scenes.Boot);
+        RunFrames(60);
+        string line;
+        while (!Host.QuitRequested && (line = Console.ReadLine()) != null)
+        {
+            if (line.Trim().Length == 0) continue;
+            try { if (!Command(line.Trim())) break; }
+            catch (Exception e) { Console.WriteLine("error: " + e.Message); }
+        }
+        PlayerPrefs.Save();
+        return 0;
+    }
+
+    static void RunFrames(int n)
+    {
+        for (int i = 0; i < n && !Host.QuitRequested; i++)
+        {
+            Debug.unityLogger.logEnabled = true;   // the game switches its log off at start (jobs.md 1b)
+            Host.RunFrame();
+        }
+    }
+
+    static T Active<T>(string name) where T : Component =>
+        UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.name == name) ?? throw new Exception("no active " + typeof(T).Name + " " + name);
+
+    static bool Command(string line)
+    {
+        var parts = line.Split(' ', 3);
+        string name = parts.Length > 1 ? parts[1] : "";
+        string rest = parts.Length > 2 ? parts[2] : "";
+        switch (parts[0])
+        {
+            case "click": Active<Button>(name).onClick.Invoke(); break;
+            case "toggle": var t = Active<Toggle>(name); t.isOn = !t.isOn; break;
+            case "slider": Active<Slider>(name).value = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); break;
+            case "type":
+                var input = UnityEngine.Object.FindObjectsOfType<InputField>().FirstOrDefault(c => c.gameObject.name == name);
+                if (input != null) input.text = rest; else Active<TMPro.TMP_InputField>(name).text = rest;
+                break;
+            case "key": Input.Press(name); break;
+            case "frames": RunFrames(int.Parse(name)); return true;
+            case "show":
+                var g = GameObject.Find(name) ?? throw new Exception("no active object " + name);
+                foreach (var text in g.GetComponentsInChildren<Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
+                foreach (var text in g.GetComponentsInChildren<TMPro.TMP_Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
+                return true;
+            case "quit": return false;
+            default: Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, key NAME, frames N, show NAME, quit"); return true;
+        }
+        RunFrames(5);
+        return true;
+    }
+
+    static string FindProjectRoot()
+    {
+        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+            if (Directory.Exists(Path.Combine(dir.FullName, "src/Assets"))) return dir.FullName;
+        return Directory.GetCurrentDirectory();
+    }
+}

@@ -1,0 +1,71 @@
+// The stand-in's own entry for the host program (stubs/Player) and the tests; not part of Unity's API.
+// It sets the paths of the player, registers the scene builders and runs frames.
+using System;
+using System.IO;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static class Host
+    {
+        /// <summary>Unscaled length of one frame, in seconds.</summary>
+        public static float FrameTime = 0.02f;
+        public static string ResourcesPath { get; private set; }
+        public static bool QuitRequested { get; internal set; }
+
+        public static void Configure(string persistentDataPath, string resourcesPath, string streamingAssetsPath)
+        {
+            Directory.CreateDirectory(persistentDataPath);
+            Application.persistentDataPathOwn = persistentDataPath;
+            Application.streamingAssetsPathOwn = streamingAssetsPath;
+            ResourcesPath = resourcesPath;
+        }
+
+        /// <summary>The scenes of the build, in build order.</summary>
+        public static void SetScenes(params string[] names) { SceneManager.buildScenes.Clear(); SceneManager.buildScenes.AddRange(names); }
+
+        public static void RegisterScene(string name, Action build) => SceneManager.builders[name] = build;
+
+        /// <summary>Loads a scene at once, as the player does with the first scene of the build.</summary>
+        public static void StartScene(string name) => SceneManager.Load(SceneManager.GetSceneByBuildIndex(SceneManager.buildScenes.FindIndex(s => string.Equals(s, name, StringComparison.OrdinalIgnoreCase))), LoadSceneMode.Single);
+
+        /// <summary>Builds objects as one piece: Awake and OnEnable run when all of them exist, as in a scene.</summary>
+        public static void Build(Action build) => Engine.RunDeferred(build);
+
+        public static void RunFrame()
+        {
+            SceneManager.RunPending();
+            Time.Advance(FrameTime);
+            Engine.RunStarts();
+            Time.inFixedStep = true;
+            try
+            {
+                while (Time.NextFixedStep())
+                {
+                    Engine.Broadcast("FixedUpdate");
+                    Engine.RunCoroutines(Engine.Phase.Fixed);
+                }
+            }
+            finally { Time.inFixedStep = false; }
+            Engine.Broadcast("Update");
+            Engine.RunInvokes();
+            Engine.RunCoroutines(Engine.Phase.Update);
+            Engine.Broadcast("LateUpdate");
+            Engine.RunCoroutines(Engine.Phase.EndOfFrame);
+            Engine.RunDestroys(false);
+            Time.frameCount++;
+            Input.EndFrame();
+        }
+
+        public static void RunFrames(int count) { for (int i = 0; i < count; i++) RunFrame(); }
+
+        /// <summary>Destroys every object and sets time and scenes back to the start (between tests).</summary>
+        public static void Reset()
+        {
+            Engine.Reset();
+            SceneManager.Reset();
+            Time.Reset();
+            QuitRequested = false;
+        }
+    }
+}
