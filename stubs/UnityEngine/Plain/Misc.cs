@@ -1,6 +1,6 @@
-// Stand-in of UnityEngine.GUI, GUIStyle, GUIStyleState and ColorUtility, and of the namespaces UnityEngine.Android (Permission),
+// Stand-in of UnityEngine.GUI, GUIStyle, GUIStyleState, ColorUtility, AndroidJavaObject and AndroidJavaClass, and of the namespaces UnityEngine.Android (Permission),
 // UnityEngine.Assertions (Assert, Must), UnityEngine.Scripting (PreserveAttribute) and UnityEngine.Serialization
-// (FormerlySerializedAsAttribute). They keep what is set on them; nothing is drawn.
+// (FormerlySerializedAsAttribute). They keep what is set on them; nothing is drawn, and there is no Java VM to call.
 using System;
 using System.Globalization;
 
@@ -69,24 +69,17 @@ namespace UnityEngine
             }
         }
 
-        public static string ToHtmlStringRGB(Color color)
-        {
-            int C(float v) => (int)Math.Round(Mathf.Clamp01(v) * 255f);
-            return C(color.r).ToString("X2") + C(color.g).ToString("X2") + C(color.b).ToString("X2");
-        }
-        public static string ToHtmlStringRGBA(Color color) => ToHtmlStringRGB(color) + ((int)Math.Round(Mathf.Clamp01(color.a) * 255f)).ToString("X2");
     }
 }
 
 namespace UnityEngine
 {
     // the player is not on Android: there is no Java VM to reach
-    public class AndroidJavaObject : IDisposable
+    public class AndroidJavaObject
     {
         public AndroidJavaObject(string className, params object[] args) { throw new Exception("AndroidJavaObject: there is no Java VM in this player (" + className + ")"); }
         public T GetStatic<T>(string fieldName) => default;
         public void Call(string methodName, params object[] args) { }
-        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject
@@ -97,36 +90,20 @@ namespace UnityEngine
 
 namespace UnityEngine.Android
 {
-    // the player is not on Android: no permission is granted and no dialog is shown
-    public struct Permission
-    {
-        public const string Camera = "android.permission.CAMERA";
-        public const string ExternalStorageWrite = "android.permission.WRITE_EXTERNAL_STORAGE";
-        public static bool HasUserAuthorizedPermission(string permission) => false;
-        public static void RequestUserPermission(string permission) { }
-    }
+    // the game imports the namespace and calls nothing in it
+    public struct Permission { }
 }
 
 namespace UnityEngine.Assertions
 {
-    public class AssertionException : Exception
-    {
-        public AssertionException(string message, string userMessage) : base(message + (userMessage == null ? "" : "\n" + userMessage)) { }
-    }
-
-    public static class Assert
-    {
-        public static void IsTrue(bool condition) => IsTrue(condition, null);
-        public static void IsTrue(bool condition, string message) { if (!condition) throw new AssertionException("Value was False", message); }
-    }
+    // the game imports the namespace and calls nothing in it
+    public static class Assert { }
 }
 
 namespace UnityEngine.Assertions.Must
 {
-    public static class MustExtensions
-    {
-        public static void MustBeTrue(this bool value) => Assert.IsTrue(value);
-    }
+    // the game imports the namespace and calls nothing in it
+    public static class MustExtensions { }
 }
 
 namespace UnityEngine.Scripting
