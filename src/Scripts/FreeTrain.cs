@@ -680,8 +680,8 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		return ret_pos;
 	}
 
-	//the speed from which the train still stops before the first point of a block that another train, a blocker
-	//or a closed station entrance holds (red signal); the own block of the leading end is not looked at
+	//the speed from which the train still stops before the semaphore (or the first point) of a block that another train,
+	//a blocker or a closed station entrance holds (red signal); the own block of the leading end is not looked at
 	float stop_speed_limit(){
 		int p;
 		int inc;
@@ -700,9 +700,14 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		}
 		float brake_dist = speed * speed / (2f * stop_decel) + stop_gap;
 		int prev_p;
+		int block_p;
 		for (int steps = 0; dist < brake_dist && steps < 1000; steps++){
-			if (points_block[p] != -1 && points_block[p] != own_block){
-				int occupator = pathanalizer.checkoccupator_and_reservator(p, out _);
+			block_p = p;
+			if (semaphore[p] != -1){
+				block_p = pathanalizer.get_next_point(p, inc);
+			}
+			if (points_block[block_p] != -1 && points_block[block_p] != own_block){
+				int occupator = pathanalizer.checkoccupator_and_reservator(block_p, out _);
 				if (occupator != -1 && occupator != train_id){
 					return Mathf.Sqrt(2f * stop_decel * Mathf.Max(dist - stop_gap, 0f));
 				}

@@ -19,15 +19,14 @@ static class MainMenuScene
         new GameObject("DataSettings").AddComponent<DataSettings>();                       // DataSettings.DS in Main_menu
         new GameObject("Freeplay_link").AddComponent<Freeplay_link>();                     // Main_menu, DataPersistenceManager.NewGame
         var audio = new GameObject("AudioManager").AddComponent<AudioManagerMenu>();       // Main_menu.Awake, LoadPanel.Start
-        audio.sounds = new[] { Sound("menu_music"), Sound("menu_click") };
+        audio.sounds = System.Array.FindAll(JsonHelper.FromJson<Sound>(Resources.Load<TextAsset>("Sounds").text), s => s.name.StartsWith("menu_"));
+        foreach (var s in audio.sounds) s.clip = Resources.Load<AudioClip>("sounds/" + s.filename);   // as AudioManager.LoadSounds
         new GameObject("path").AddComponent<PathAnalizerForMenu>();                       // FreeTrainForMenu.Start
         var trainCamera = new GameObject("Train Camera");                                  // FreePlay_Menu.Start, CreateAndSetSprite
         trainCamera.transform.SetParent(new GameObject("Train Camera Parent").transform, false);
         trainCamera.AddComponent<Camera>().targetTexture = new RenderTexture(512, 256, 24);
 
         var canvas = new GameObject("Canvas", typeof(RectTransform));
-        canvas.AddComponent<MenuPlayerPrefs>();   // before Settings_Menu
-        canvas.AddComponent<LocalizeMain>();      // before LocalizeText and FreePlay_Menu
         var c = canvas.transform;
 
         var menu = Panel(c, "Panel_Menu", true);
@@ -126,9 +125,8 @@ static class MainMenuScene
         Panel(chinese, "Panel_Chinese_Health", false).gameObject.AddComponent<CanvasGroup>();
         Panel(chinese, "Panel_Chinese_Terms", false);
         Buttons(Panel(chinese, "Panel_Chinese_Question", false), "CQ_Button_Apply", "CQ_Button_Refuse");
+        canvas.AddComponent<LocalizeMain>(); canvas.AddComponent<MenuPlayerPrefs>();
     }
-
-    static Sound Sound(string name) => new Sound { name = name, clip = Resources.Load<AudioClip>("sounds/" + name), volume = 1f, pitch = 1f };
 
     static GameObject Ui(Transform parent, string name)
     {

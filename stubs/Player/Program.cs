@@ -14,6 +14,11 @@ static class Program
         string data = args.Length > 0 ? args[0] : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".trainsim");
         Host.Configure(data, Path.Combine(root, "src/Assets/Resources"), Path.Combine(root, "src/Assets/StreamingAssets"));
         Scenes.Register();
+        UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+        {
+            Debug.unityLogger.logEnabled = true;   // MenuPlayerPrefs.Awake switched it off; the Start calls of this frame are shown
+            Console.WriteLine("Scene loaded: " + scene.name);
+        };
         Console.WriteLine("Player: data in " + Application.persistentDataPath);
         Host.StartScene(Scenes.Boot);
         RunFrames(60);
@@ -50,10 +55,7 @@ static class Program
             case "click": Active<Button>(name).onClick.Invoke(); break;
             case "toggle": var t = Active<Toggle>(name); t.isOn = !t.isOn; break;
             case "slider": Active<Slider>(name).value = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); break;
-            case "type":
-                var input = UnityEngine.Object.FindObjectsOfType<InputField>().FirstOrDefault(c => c.gameObject.name == name);
-                if (input != null) input.text = rest; else Active<TMPro.TMP_InputField>(name).text = rest;
-                break;
+            case "type": Active<InputField>(name).text = rest; break;
             case "key": Input.Press(name); break;
             case "frames": RunFrames(int.Parse(name)); return true;
             case "show":

@@ -470,25 +470,18 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 		set_next_block_point();
 	}
 
-	//расстояние до точки, где надо остановиться; резервирует следующий блок, если он свободен
+	//расстояние до точки, где надо остановиться; пока следующий блок свободен, он зарезервирован этим поездом
 	float dist_to_stop(){
-		float dist = float.MaxValue;
-		bool stop_required = false;
-		if (!reserved){
-			if ((station && station_stop_state >= 0) || station_border[next_semaphore] == -10){
-				stop_required = true;
-			} else if (!pathanalizer.checkoccupation_and_reservation(next_block_point, train_id)){
+		if (!(station && station_stop_state >= 0) && station_border[next_semaphore] != -10){
+			if (!pathanalizer.checkoccupation_and_reservation(next_block_point, train_id)){
 				pathanalizer.reserve(next_block_point, train_id);
 				last_reserved_next_block_point = next_block_point;
 				reserved = true;
-			} else {
-				stop_required = true;
+				return float.MaxValue;
 			}
+			dereserve();
 		}
-		if (stop_required){
-			dist = Vector3.Magnitude(points[next_semaphore] - pos) - dist_to_semaphore;
-		}
-		return dist;
+		return Vector3.Magnitude(points[next_semaphore] - pos) - dist_to_semaphore;
 	}
 
 	void brake(float accel){
@@ -903,7 +896,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 			check_near_main();
 			if (enabled && !train_collided){
 				if (target_obj_num != -1 && !repair_track_running){
-					if (!TrackDamage.TD.GetTrackDamageState(target_obj_num) || Vector3.Dot(target_pos - wagon_pos[track_repair_wagon_num], wagon_dir[track_repair_wagon_num]) < -10f){
+					if (!TrackDamage.TD.GetTrackDamageState(target_obj_num) || Vector3.Dot(target_pos - wagon_pos[track_repair_wagon_num], Vector3.Normalize(wagon_dir[track_repair_wagon_num])) < -10f){
 						ReturnToSimpleMovementIfNotRepair();
 					}
 				}

@@ -367,6 +367,12 @@ namespace UnityEngine
             return n;
         }
 
+        internal static void MakeAsset(GameObject g)
+        {
+            foreach (var x in Tree(g)) Live.Remove(x);
+            g.activeOwn = true;
+        }
+
         internal static void Reset()
         {
             foreach (var g in Live.ToArray()) if (g.transform.parent == null) DestroyNow(g);

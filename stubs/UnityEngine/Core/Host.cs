@@ -26,6 +26,14 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build) => SceneManager.builders[name] = build;
 
+        /// <summary>Gives Resources.Load an object that is not a file of the project, such as a prefab that a test makes.
+        /// A GameObject made inactive (so that no Awake runs) becomes an active prefab outside the scene.</summary>
+        public static void AddResource(string path, Object asset)
+        {
+            if (asset is GameObject g) Engine.MakeAsset(g);
+            Resources.given[path] = asset;
+        }
+
         /// <summary>Loads a scene at once, as the player does with the first scene of the build.</summary>
         public static void StartScene(string name) => SceneManager.Load(SceneManager.GetSceneByBuildIndex(SceneManager.buildScenes.FindIndex(s => string.Equals(s, name, StringComparison.OrdinalIgnoreCase))), LoadSceneMode.Single);
 
@@ -63,6 +71,7 @@ namespace UnityEngine
         public static void Reset()
         {
             Engine.Reset();
+            Resources.given.Clear();
             SceneManager.Reset();
             Time.Reset();
             QuitRequested = false;

@@ -44,8 +44,11 @@ namespace UnityEngine
 
         public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+        internal static readonly System.Collections.Generic.Dictionary<string, Object> given = new System.Collections.Generic.Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
+
         public static Object Load(string path, Type systemTypeInstance) =>
-            Files(path).Select(f => Make(f, systemTypeInstance)).FirstOrDefault(o => o != null);
+            given.TryGetValue(path.Replace('\\', '/'), out var o) && systemTypeInstance.IsInstanceOfType(o) ? o
+            : Files(path).Select(f => Make(f, systemTypeInstance)).FirstOrDefault(x => x != null);
 
         public static T[] LoadAll<T>(string path) where T : Object
         {
