@@ -27,6 +27,8 @@ static class MainMenuScene
         trainCamera.AddComponent<Camera>().targetTexture = new RenderTexture(512, 256, 24);
 
         var canvas = new GameObject("Canvas", typeof(RectTransform));
+        canvas.AddComponent<MenuPlayerPrefs>();   // before Settings_Menu
+        canvas.AddComponent<LocalizeMain>();      // before LocalizeText and FreePlay_Menu
         var c = canvas.transform;
 
         var menu = Panel(c, "Panel_Menu", true);
@@ -43,9 +45,7 @@ static class MainMenuScene
         Images(Buttons(mission, "Button_TimeOfDay_Random_Missions", "Button_Weather_Missions"));
 
         var free = Panel(c, "Panel_FreePlay_Menu", false);
-        var freePlay = free.gameObject.AddComponent<FreePlay_Menu>();
-        freePlay.levels = new FreePlay_Menu.Levels { level = new FreePlay_Menu.Level[0] };   // empty in the inspector: filled from Resources "FreePlay"
-        freePlay.trains = new FreePlay_Menu.Trains { train = new FreePlay_Menu.Train[0] };
+        free.gameObject.AddComponent<FreePlay_Menu>();
         Text(free, "Text_Name_FreePlay"); Text(free, "Text_Description_FreePlay"); Text(free, "Text_Unlock"); Text(free, "Text_Color");
         Text(free, "Text_Unlock_by_Points"); Text(free, "Text_Points_Value");
         Text(free, "Text_Points").gameObject.AddComponent<LocalizeText>().key = "available_points";
@@ -125,7 +125,6 @@ static class MainMenuScene
         Panel(chinese, "Panel_Chinese_Health", false).gameObject.AddComponent<CanvasGroup>();
         Panel(chinese, "Panel_Chinese_Terms", false);
         Buttons(Panel(chinese, "Panel_Chinese_Question", false), "CQ_Button_Apply", "CQ_Button_Refuse");
-        canvas.AddComponent<LocalizeMain>(); canvas.AddComponent<MenuPlayerPrefs>();
     }
 
     static GameObject Ui(Transform parent, string name)

@@ -62,6 +62,8 @@ static class Program
                 var g = GameObject.Find(name) ?? throw new Exception("no active object " + name);
                 foreach (var text in g.GetComponentsInChildren<Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
                 foreach (var text in g.GetComponentsInChildren<TMPro.TMP_Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
+                foreach (var slider in g.GetComponentsInChildren<Slider>()) Console.WriteLine(slider.gameObject.name + ": " + slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                foreach (var toggle in g.GetComponentsInChildren<Toggle>()) Console.WriteLine(toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
                 return true;
             case "quit": return false;
             default: Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, key NAME, frames N, show NAME, quit"); return true;
@@ -72,8 +74,9 @@ static class Program
 
     static string FindProjectRoot()
     {
-        for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-            if (Directory.Exists(Path.Combine(dir.FullName, "src/Assets"))) return dir.FullName;
+        foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+            for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+                if (Directory.Exists(Path.Combine(dir.FullName, "src/Assets"))) return dir.FullName;
         return Directory.GetCurrentDirectory();
     }
 }

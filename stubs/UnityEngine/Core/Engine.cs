@@ -50,6 +50,26 @@ namespace UnityEngine
             if (b.enabled && !c.destroyed && c.go.activeInHierarchy) Call(c, "OnEnable");
         }
 
+        // as Unity's serializer does for a new component: serialized arrays, lists and [Serializable] objects are never null
+        internal static void InitSerialized(object o, int depth)
+        {
+            if (depth > 7 || o.GetType().Assembly == typeof(Engine).Assembly) return;
+            for (var t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (!Serialized(f) || !UnitySerializable(f.FieldType) || f.GetValue(o) != null) continue;
+                    var ft = f.FieldType;
+                    if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType) f.SetValue(o, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft))
+                    {
+                        var n = Activator.CreateInstance(ft, true);
+                        f.SetValue(o, n);
+                        InitSerialized(n, depth + 1);
+                    }
+                }
+        }
+
         internal static void Added(Component c)
         {
             if (!c.go.activeInHierarchy) return;
@@ -90,7 +110,7 @@ namespace UnityEngine
         {
             foreach (var g in Live.ToArray())
                 foreach (var c in g.components.ToArray())
-                    if (c is Behaviour b && b.awoken && !b.started && b.enabled && !c.destroyed && g.activeInHierarchy)
+                    if (c is Behaviour b && b.awoken && !b.started && b.enabled && !c.destroyed && !c.doomed && !g.doomed && g.activeInHierarchy)
                     {
                         b.started = true;
                         Call(c, "Start");
@@ -101,7 +121,7 @@ namespace UnityEngine
         {
             foreach (var g in Live.ToArray())
                 foreach (var c in g.components.ToArray())
-                    if (c is Behaviour b && b.started && b.enabled && !c.destroyed && g.activeInHierarchy) Call(c, message);
+                    if (c is Behaviour b && b.started && b.enabled && !c.destroyed && !c.doomed && !g.doomed && g.activeInHierarchy) Call(c, message);
         }
 
         internal static void RunInvokes()
@@ -199,6 +219,7 @@ namespace UnityEngine
         internal static void Destroy(Object obj, float t)
         {
             if (obj is null) return;
+            if (t <= 0f) obj.doomed = true;
             toDestroy.Add((obj, Time.time + t));
         }
 

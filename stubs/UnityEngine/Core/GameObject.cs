@@ -62,6 +62,7 @@ namespace UnityEngine
                 return transform;
             }
             var c = (Component)Activator.CreateInstance(type, true);
+            Engine.InitSerialized(c, 0);
             Engine.Attach(this, c);
             Engine.Added(c);
             return c;

@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         static int lastId;
         readonly int id = ++lastId;
-        internal bool destroyed;
+        internal bool destroyed, doomed;   // doomed: Destroy was called, the object goes at the end of the frame
         string ownName;
 
         public virtual string name { get => ownName; set => ownName = value; }
