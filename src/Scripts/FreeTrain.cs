@@ -2,10 +2,10 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
-//Свободный состав: вагоны (или поезд без машиниста), которые катятся сами по точкам PathAnalizer.
-//Та же схема движения, что у MainTrain (points_passed, cur, increment, axis_pos), но без двигателя:
-//скорость получает от толчка (collision), уклона (G_force_mult), тормоза горки (brake_on_braker_run);
-//останавливается перед занятым чужим блоком, блокиратором или закрытым входом станции.
+//Free train: uncoupled wagons, or a train nobody drives, rolling along the points of PathAnalizer.
+//The same path following as MainTrain (points_passed, cur, increment, axis_pos), without an engine:
+//its speed comes from a push (collision), the slope (G_force_mult) and the retarder of the hump (brake_on_braker_run);
+//it stops before a block that another train, a blocker or a closed station entrance holds.
 public class FreeTrain : MonoBehaviour, IDataPersistence {
 
 	int Max_wagon_count = 60;
@@ -78,10 +78,10 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	private float force_friction;
 	float koef_air_resistance = 0.4f;
 	float koef_friction = 12f;
-	float rolling_resistance = 0.0003f; //потеря скорости за шаг FixedUpdate на ровном пути
-	float static_friction = 0.0015f; //стоящий состав трогается только на уклоне круче этого
-	float stop_decel = 1f; //замедление перед красным сигналом, м/с2
-	float stop_gap = 2f; //сколько не доезжать до занятого блока
+	float rolling_resistance = 0.0003f; //speed lost per FixedUpdate step on a level track
+	float static_friction = 0.0015f; //a standing train starts rolling by itself only on a steeper slope
+	float stop_decel = 1f; //deceleration before a red signal, m/s2
+	float stop_gap = 2f; //distance kept to an occupied block
 	public bool need_to_recalculate_pos = false;
 	bool lastCalculationWasDouble = false;
 	double posXd = 0, posYd = 0, posZd = 0;
@@ -1035,12 +1035,12 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 
 	public void crash_wagon(int index) {
 		if (this.wagon_collided[index]) { return; }
-		this.audiomanager.Play_Positional_Sound(this.audiomanager.hit_hard, this.wagon_pos[index], this.max_sound_distance, Random.Range(0.3f, 0.7f));
 		this.train_collided = true;
 		this.wagon_collided[index] = true;
 		this.wagon_tc[index].collided = true;
 		this.wagon[index].useGravity = true;
 		this.collision_crash(index);
+		this.audiomanager.Play_Positional_Sound(this.audiomanager.hit_hard, this.wagon_pos[index], this.max_sound_distance, Random.Range(0.3f, 0.7f));
 	}
 	public void crash_smaller_part(int index) {
 		if (index >= Real_wagon_count / 2) {
@@ -1094,11 +1094,11 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	public void brake_on_braker_run(float speed_limit, Vector3 braker_pos){
 		braker_speed_limit = speed_limit;
 		brake_on_braker_anim = 0f;
-		if (speed > speed_limit){
-			this.audiomanager.Play_Positional_Sound(this.audiomanager.braker, braker_pos, this.max_sound_distance, 1f);
-		}
 		if (!brake_on_braker_running){
 			StartCoroutine("brake_on_braker");
+		}
+		if (speed > speed_limit){
+			this.audiomanager.Play_Positional_Sound(this.audiomanager.braker, braker_pos, this.max_sound_distance, 1f);
 		}
 	}
 	IEnumerator brake_on_braker(){
@@ -1191,8 +1191,8 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	}
 	IEnumerator repair_train_coroutine(){
 		repair_train_running = true;
-		this.audiomanager.Play_Positional_Sound(this.audiomanager.repair, this.wagon_pos[0], this.max_sound_distance, 1f);
 		float anim = 0f;
+		this.audiomanager.Play_Positional_Sound(this.audiomanager.repair, this.wagon_pos[0], this.max_sound_distance, 1f);
 		while (anim < 1f) {
 			controls.CTRL.recover_slider_control(anim, true);
 			anim += Time.deltaTime * 0.2f;
@@ -1379,7 +1379,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		if (Real_wagon_count == 0) { return; }
 		if (this.speed < 0.001f){
 			this.speed = 0f;
-			//стоящий состав трогается сам только под уклон круче static_friction
+			//a standing train rolls away by itself only down a slope steeper than static_friction
 			float G_drive = 0.3f * G_force * G_force_mult / mass;
 			if (!train_collided && Mathf.Abs(G_drive) > static_friction){
 				int new_sign = G_drive > 0f ? 1 : -1;

@@ -4,7 +4,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-static class MainMenuScene
+public static class MainMenuScene
 {
     public static void Build()
     {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 
-static class Scenes
+public static class Scenes
 {
     public const string Boot = "boot";
 
