@@ -1,6 +1,7 @@
 // Each test starts on an empty engine stand-in with its own data folder, as a fresh start of the player.
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using Xunit;
 
@@ -29,11 +30,6 @@ public abstract class GameTest : IDisposable
         for (int i = 0; i < n; i++) { Debug.unityLogger.logEnabled = true; Host.RunFrame(); }
     }
 
-    static string FindRoot()
-    {
-        foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
-            for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                if (Directory.Exists(Path.Combine(dir.FullName, "src/Assets"))) return dir.FullName;
-        throw new DirectoryNotFoundException("src/Assets");
-    }
+    // the folder of this file's project, as it was built
+    static string FindRoot([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), ".."));
 }
