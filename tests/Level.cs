@@ -1,5 +1,6 @@
 // Stands for what the project does not hold: the scene of level_1 ("mission_1", and "fp_level_1" in free play), the prefabs
-// it loads from Resources ("interface", "train_electric", "level_1_scheme", "minimap_cube"), and what the main menu leaves alive
+// and assets it loads from Resources ("interface", "train_electric", "level_1_scheme", "minimap_cube", the ground tiles
+// "terrain/level_1/terrainXxZ", the material "MobileTerrainNoZWrite"), and what the main menu leaves alive
 // (the DontDestroyOnLoad "Adv" and the language that LocalizeMain loads). Scene and prefab files are not part of the project.
 // Each object is here because a line of the game looks it up (GameObject.Find, transform.Find, GetComponent, Resources.Load);
 // the comments name the class that does. Components are added in the order Awake must run (jobs.md 1b).
@@ -24,45 +25,76 @@ public abstract class LevelTest : GameTest, IDisposable
 
     public new void Dispose() { Debug.Logged -= collect; base.Dispose(); }
 
+    protected void AssertNoErrors() => Xunit.Assert.True(Errors.Count == 0, string.Join("\n\n", Errors.Distinct().Take(6)));
+
     protected static controls Ctrl => controls.CTRL;
-    protected static PathAnalizer Path => PathAnalizer.PA;
-    protected static ObjectsGenerator Objects => ObjectsGenerator.OG;
     protected static MainTrain Train => ObjectsGenerator.OG.maintrain;
 
-    /// <summary>Comes into the level as the game does: from the menu's objects through SceneManager.LoadScene, then runs frames.
-    /// For a free-play scene ("fp_level_1") the menu's Freeplay_link is made and can be set by <paramref name="freeplay"/>.</summary>
+    /// <summary>Comes into the level as the game does: from what the main menu leaves alive, through SceneManager.LoadScene, then runs
+    /// frames. For free play ("fp_level_1") the menu's Freeplay_link is made (set it with <paramref name="freeplay"/>) and a new game begun.</summary>
     protected void LoadLevel(string scene = "mission_1", int frames = 200, Action<Freeplay_link> freeplay = null)
     {
-        Host.SetScenes("boot", "main_menu", "mission_1", "fp_level_1", "fp_level_2");
-        Host.RegisterScene("mission_1", BuildScene);
-        Host.RegisterScene("fp_level_1", BuildScene);
-        AddPrefabs();
-        Host.Build(() => MenuLeftovers(scene, freeplay));
-        Frames(1);
+        Menu(scene.StartsWith("fp_"), freeplay);
+        if (scene.StartsWith("fp_")) DataPersistenceManager.DPM.NewGame(scene);   // Main_menu, Button_Start_FreePlay
         SceneManager.LoadScene(scene);
         Frames(frames);
     }
 
+    /// <summary>Loads the save persistentDataPath/<paramref name="name"/>.ets as the menu's LoadPanel does (DataPersistenceManager.LoadInit).</summary>
+    protected void LoadSave(string name, int frames = 200)
+    {
+        Menu(true, null);
+        DataPersistenceManager.DPM.LoadInit(name);
+        Frames(frames);
+    }
+
+    bool registered;
+
+    // back in the menu (a level that is running is left as the game leaves it), with the objects the menu keeps for the level
+    void Menu(bool freeplay, Action<Freeplay_link> set)
+    {
+        if (!registered)
+        {
+            Host.SetScenes("boot", "main_menu", "mission_1", "fp_level_1", "fp_level_2");
+            RegisterLevel();
+            registered = true;
+        }
+        if (SceneManager.GetActiveScene().IsValid()) { SceneManager.LoadScene("main_menu"); Frames(1); }
+        Host.Build(() => MenuLeftovers(freeplay, set));
+        Frames(1);
+        Errors.Clear();   // the menu's own log (no Addressables catalogue in this player) is not the level's
+    }
+
+    /// <summary>Registers the builder of level_1's scenes and gives Resources the level's prefabs (also for a test that comes
+    /// from the player's own main menu).</summary>
+    public static void RegisterLevel()
+    {
+        Host.RegisterScene("mission_1", BuildScene);
+        Host.RegisterScene("fp_level_1", BuildScene);
+        AddPrefabs();
+        SceneManager.sceneLoaded += (s, m) => Debug.unityLogger.logEnabled = true;   // ObjectsGenerator.Awake switched it off (jobs.md 1b)
+    }
+
     // ---- what the main menu leaves: Advertisment.AD (controls.LoadUserPrefs reads AD.noadv), IAPManager and AddressablesManager
-    // (Advertisment.Start), the dictionary (controls.Start), and in free play Freeplay_link and DataPersistenceManager (controls.Awake)
-    static void MenuLeftovers(string scene, Action<Freeplay_link> freeplay)
+    // (Advertisment.Start), the dictionary (controls.Start), and in free play Freeplay_link and DataPersistenceManager (controls.Awake, G21)
+    static void MenuLeftovers(bool freeplay, Action<Freeplay_link> set)
     {
         var canvas = new GameObject("Canvas", typeof(RectTransform));   // menu canvas: LocalizeMain; Advertisment.Start hides the settings buttons
         canvas.AddComponent<LocalizeMain>();
         var settings = Ui(canvas.transform, "Panel_Settings_Menu").transform;
         Names(settings, "Button_Show_Privacy_Chinese Button_Show_Terms_Chinese Button_Privacy_Protection_Settings Button_Privacy_Settings");
+        Ui(canvas.transform, "Button_Back_from_Load", typeof(Button));   // DataPersistenceManager.LoadInit
         var adv = new GameObject("Adv");
         adv.AddComponent<IAPManager>();
         adv.AddComponent<AddressablesManager>();
         adv.AddComponent<Advertisment>();
-        if (!scene.StartsWith("fp_")) return;
-        var link = new GameObject("Freeplay_link").AddComponent<Freeplay_link>();
+        if (!freeplay) return;
+        var link = new GameObject("Freeplay_link").AddComponent<Freeplay_link>();   // Main_menu keeps it (DontDestroyOnLoad)
         link.task = "task_passenger_1";
         link.train = "train_electric";
-        freeplay?.Invoke(link);
+        set?.Invoke(link);
         UnityEngine.Object.DontDestroyOnLoad(link.gameObject);
-        var dpm = new GameObject("DataPersistenceManager").AddComponent<DataPersistenceManager>();
-        UnityEngine.Object.DontDestroyOnLoad(dpm.gameObject);
+        new GameObject("DataPersistenceManager").AddComponent<DataPersistenceManager>();   // NewGame or LoadInit keeps it
     }
 
     // ---- the scene: DataSettings -> PathAnalizer -> (interface: controls) -> ObjectsGenerator
@@ -76,7 +108,6 @@ public abstract class LevelTest : GameTest, IDisposable
         og.Material_sufix = "_summer";
         og.Main_train_name = "train_electric";
         og.Main_train_start_point = 17;
-        og.Main_train_start_points = new[] { 17 };
         og.Main_train_start_increment = 1;
         objects.AddComponent<DisableFarObjects>().enabled = false;     // CreateObjs (unit), CreateSemaphores enables it, controls.Start
 
@@ -92,6 +123,7 @@ public abstract class LevelTest : GameTest, IDisposable
         new GameObject("Terrain");                                     // controls.Awake sets its layer
         new GameObject("Directional Light").AddComponent<Light>();     // controls.Awake
         new GameObject("tupiki");                                      // controls.Awake: the Blockers under it
+        new GameObject("tupik").transform.position = new Vector3(-180, 0, 0);   // mission_1_help: the dead end by switch 0 (point 20)
     }
 
     // ---- prefabs from Resources
@@ -100,6 +132,11 @@ public abstract class LevelTest : GameTest, IDisposable
         Host.AddResource("interface", Interface());
         Host.AddResource("train_electric", TrainElectric());
         Host.AddResource("level_1_scheme", Prefab("level_1_scheme", g => Rend(g)));   // controls.Awake (minimap), CameraMinimap.Start
+        var range = Resources.Load<TextAsset>("terrain/level_1_terrain").text.Split(':').Select(int.Parse).ToArray();   // xmin:xmax:zmin:zmax
+        for (int x = range[0]; x <= range[1]; x++)                      // the ground tiles: CreateObjs, DisableFarObjects.Start
+            for (int z = range[2]; z <= range[3]; z++)
+                Host.AddResource("terrain/level_1/terrain" + x + "x" + z, Prefab("terrain" + x + "x" + z, g => Rend(g)));
+        Host.AddResource("material/MobileTerrainNoZWrite", Mat());   // ObjectsGenerator.CreateObjs; not among the data files yet
         Host.AddResource("minimap_cube", Prefab("minimap_cube", g => Rend(g)));       // TrainCollisionMain.Awake
     }
 
@@ -114,25 +151,14 @@ public abstract class LevelTest : GameTest, IDisposable
     // the train of configurations.txt line 1: electric, wagon types 1, 2, 2, -1
     static GameObject TrainElectric() => Prefab("train_electric", root =>
     {
-        var mt = root.AddComponent<MainTrain>();
-        mt.is_electric = true;
-        mt.electricity_type = 1;
-        mt.max_speed = 56f;
-        mt.min_derail_accel = 3000000f;
-        mt.max_derail_accel = 250000000f;
-        mt.engine_force = 10000f;
-        mt.friction_force_at_max_speed = 20000f;
-        mt.brake_force = 50000f;
-        mt.koef_air_resistance = 0.4f;
-        mt.koef_friction = 12f;
-        mt.fuel_start = 300f;
-        mt.engine_sound = "engine";
-        mt.svistok_sound = "svistok_er2";
-        mt.tifon_sound = "tifon_er2";
-        mt.enginePitchMin = 1f;
-        mt.enginePitchMax = 1f;
-        mt.is_locomotive = true;
-        mt.allow_connection = true;
+        root.tag = "train";                                            // controls.Start: the trains whose wagons get ids (saves)
+        var mt = root.AddComponent<MainTrain>();                      // the values of configurations.txt, line 1
+        mt.is_electric = true; mt.electricity_type = 1; mt.max_speed = 56f; mt.min_derail_accel = 3000000f; mt.max_derail_accel = 250000000f;
+        mt.engine_force = 10000f; mt.friction_force_at_max_speed = 20000f; mt.brake_force = 50000f; mt.koef_air_resistance = 0.4f;
+        mt.koef_friction = 12f; mt.fuel_start = 300f; mt.engine_sound = "engine"; mt.svistok_sound = "svistok_er2"; mt.tifon_sound = "tifon_er2";
+        mt.enginePitchMin = 1f; mt.enginePitchMax = 1f;
+        mt.is_locomotive = mt.allow_connection = true;                 // as TrainConfigurationManager.SetMainTrainParams for a type below 100
+        mt.allow_door_open = true;                                     // a passenger train: MainTrain.Awake inits the doors of each wagon
         root.AddComponent<FreeTrain>();                                // ObjectsGenerator.Awake, MainTrain.Awake
         int[] types = { 1, 2, 2, -1 };
         for (int i = 0; i < types.Length; i++)
@@ -142,13 +168,13 @@ public abstract class LevelTest : GameTest, IDisposable
             wagon.AddComponent<BoxCollider>();
             var tc = wagon.AddComponent<TrainCollisionMain>();
             tc.trainType = 1;
-            tc.wagonType = Math.Abs(types[i]);
+            tc.wagonType = types[i];
             tc.first_axis = 4f;
             tc.second_axis = 15f;
             tc.third_axis = 4f;
-            tc.mass = 60000f;
-            tc.Bad_colliders = new BoxCollider[0];
-            Rend(Child(wagon.transform, "model"));                     // GetChild(0): the body
+            var body = Child(wagon.transform, "parent");               // GetChild(0): the body; TrainCollisionMain.init_doors: parent/doors/dver0NN
+            Rend(body);
+            Names(Child(body.transform, "doors").transform, "dver001 dver002 dver003 dver004");
             if (types[i] < 0) wagon.transform.GetChild(0).localPosition = new Vector3(0, 0, 15f);   // turned round (MainTrain.Start)
         }
     });
@@ -156,38 +182,50 @@ public abstract class LevelTest : GameTest, IDisposable
     // ---- the "interface" prefab
     static GameObject Interface() => Prefab("interface", root =>
     {
+        // minimap, before the Interface Camera: CameraMinimap.Awake finds minimapTargetDummyTrain before controls.Awake switches them off
+        var minimap = Child(root.transform, "Minimap").transform;
+        var mc = Child(minimap, "Camera_minimap");
+        mc.AddComponent<Camera>();
+        mc.AddComponent<CameraMinimap>();
+        Names(minimap, "minimap_target minimapMainTrain minimapTargetDummyTrain");
+        Ui(Child(minimap, "minimap_freetrain_disp_target").transform, "number").AddComponent<TMPro.TextMeshPro>();
+
         var ic = Child(root.transform, "Interface Camera");            // PathAnalizer.Awake and everyone: controls
         ic.AddComponent<Camera>();
-        ic.AddComponent<controls>();
+        ic.AddComponent<controls>().freetrainpool = new FreeTrain[100];   // inspector: the pool that controls.Start fills
 
         var canvas = Ui(root.transform, "Canvas");
         canvas.AddComponent<Canvas>();
+        canvas.AddComponent<ScreenMessages>();                         // ScreenMessages.SM: controls' toasts
         var c = canvas.transform;
+        Add<Text>(Add<Image>(Ui(c, "Panel_Plashka").transform, "Image_SCREEN_MESSAGE"), "Text_SCREEN_MESSAGE_1 Text_SCREEN_MESSAGE_2");
         // controls.Awake
         Add<CanvasGroup>(c, "Panel_transparent_interface Panel_top_interface Image_SPEED_LIMIT TYPE_SET");
         Add<Text>(c, "Text_SPEED_LIMIT_TEXT Text_USE_ZOOM Text_SCORES_Add_Train Text_SCORES_FULL_Add_Train Text_WAGON_COUNT Text_REPAIR_NAME");
-        Add<Image>(c, "Image_SIGNAL Image_OPEN_DOOR_door_1 Image_OPEN_DOOR_door_2 Image_OPEN_DOOR_lamp Image_CONNECT_lamp Image_SWITCH_ROTATION " +
-            "Image_TYPE_SWITCH Image_DISCONNECT_lamp Image_CONNECT_FREE_lamp Image_CONNECT_FREE Image_FOLLOW_TRAIN_lamp Image_SHOW_ICONS_lamp " +
-            "Image_HEADLIGHT_lamp Image_INSIDELIGHT_lamp Image_INSIDELIGHT Image_ALL_POWER Image_ALL_POWER_lamp Image_SNOWBLADE Image_SNOWBLADE_lamp " +
-            "Image_TRACK_REPAIR_lamp Image_TRACK_REPAIR Image_TRACK_MEASURE_lamp Image_TRACK_MEASURE Image_CRUISE_CONTROL_lamp Image_CRUISE_CONTROL " +
-            "Image_GRINDING_lamp Image_GRINDING Image_RAILDIRTCLEAN_lamp Image_RAILDIRTCLEAN Image_SETTINGS_lamp " +
-            "Image_GO Image_REVERSE Image_STOP Image_SWITCH Image_HORN Image_CAMERA_v2 Image_CAMERA_POINT Image_MAP_OFF Image_MAP_OFF_lamp Image_SETTINGS " +
+        // the buttons: controls.Update raycasts them by name; controls.Start moves some and switches their colliders off
+        Add<Image, BoxCollider>(c, "Image_ADD_TRAIN Image_ALL_POWER Image_CAMERA_POINT Image_CAMERA_v2 Image_CONNECT Image_CRANE Image_CRANE_MODE " +
+            "Image_CRUISE_CONTROL Image_DISCONNECT Image_FXSOUND Image_GO Image_GRINDING Image_HORN Image_INSIDELIGHT " +
+            "Image_MAP Image_MAP_OFF Image_MENU Image_MESSAGES Image_MUSIC Image_OPEN_DOOR Image_PAUSE Image_RAILDIRTCLEAN " +
+            "Image_REVERSE Image_SAVE Image_SETTINGS Image_SIGNAL Image_SNOWBLADE Image_STOP Image_SWITCH Image_SWITCH_ROTATION " +
+            "Image_TRACK_MEASURE Image_TRACK_REPAIR Image_TYPE_SWITCH");
+        Add<Image, BoxCollider>(Ui(c, "SETTINGS_PARENT").transform, "Image_HEADLIGHT");   // controls.Start: settings_parent.Find
+        // lamps and highlights: controls.Awake/Start
+        Add<Image>(c, "Image_OPEN_DOOR_door_1 Image_OPEN_DOOR_door_2 Image_OPEN_DOOR_lamp Image_CONNECT_lamp Image_DISCONNECT_lamp " +
+            "Image_CONNECT_FREE_lamp Image_CONNECT_FREE Image_FOLLOW_TRAIN_lamp Image_SHOW_ICONS_lamp Image_HEADLIGHT_lamp Image_INSIDELIGHT_lamp " +
+            "Image_ALL_POWER_lamp Image_SNOWBLADE_lamp Image_TRACK_REPAIR_lamp Image_TRACK_MEASURE_lamp Image_CRUISE_CONTROL_lamp Image_GRINDING_lamp " +
+            "Image_RAILDIRTCLEAN_lamp Image_SETTINGS_lamp Image_MAP_OFF_lamp Image_CRANE_lamp Image_MESSAGES_lamp Image_OPEN_DOOR_PROGRESS Image_VINETKA " +
             "Image_OPEN_DOOR_HL Image_CONNECT_HL Image_DISCONNECT_HL Image_GO_HL Image_REVERSE_HL Image_STOP_HL Image_SWITCH_HL Image_SWITCH_ROTATION_HL " +
             "Image_TARGET_HL Image_CAMERA_HL Image_HORN_HL Image_MAP_HL Image_CRANE_HL Image_SETTINGS_HL Image_ALL_POWER_HL Image_SNOWBLADE_HL " +
-            "Image_TRACK_REPAIR_HL Image_CRUISE_HL Image_MEASURE_HL Image_BUTTON_FOCUS Image_VINETKA " +
-            // controls.Start
-            "Image_OPEN_DOOR Image_PAUSE Image_FXSOUND Image_MUSIC Image_CRANE_MODE Image_CONNECT Image_DISCONNECT Image_MENU Image_SAVE " +
-            "Image_OPEN_DOOR_PROGRESS Image_ADD_TRAIN Image_CRANE Image_CRANE_lamp Image_MESSAGES_lamp");
+            "Image_TRACK_REPAIR_HL Image_CRUISE_HL Image_MEASURE_HL Image_BUTTON_FOCUS");
         Add<Text>(c, "Text_PATH_NUMBER Text_SPEED Text_SCORES Text_BEST_SCORES Text_BEST_SCORES_NAME Text_TIME Text_TIMELIMIT_NAME Text_TIMELIMIT Text_TARGET");
         Ui(c, "Banner").AddComponent<Button>();
-        Names(c, "SETTINGS_PARENT");
         Add<Image>(Ui(c, "LOAD_INDICATOR").transform, "Image_LOAD_INDICATOR");     // its parent is the rect switched off
         Add<Image>(Ui(c, "BUSY_INDICATOR").transform, "Image_BUSY_INDICATOR");     // controls.Start: same
         Labelled(c, "Button_Minimap Button_Minimap_2 Button_Minimap_3");
-        Bar(c, "FUEL_PARENT", "Slider_FUEL");
-        Bar(c, "RECOVER_PARENT", "Slider_RECOVER");
-        Bar(c, "REPAIR_PARENT", "Slider_REPAIR");
-        Bar(c, "SHOCK_PARENT", "Slider_Speed_Shock_Time");
+        Bar(Ui(c, "FUEL_PARENT").transform, "Slider_FUEL");           // the parents are switched off by controls
+        Bar(Ui(c, "RECOVER_PARENT").transform, "Slider_RECOVER");
+        Bar(Ui(c, "REPAIR_PARENT").transform, "Slider_REPAIR");
+        Bar(c, "Slider_Speed_Shock_Time");
         Ui(c, "Image_TARGET_ARROW").AddComponent<Image>().gameObject.AddComponent<Signal_Arrow_on_screen>();
         var progress = Ui(c, "Image_MISSION_PROGRESS");
         progress.AddComponent<Image>();
@@ -205,9 +243,24 @@ public abstract class LevelTest : GameTest, IDisposable
         Add<Text>(dialog2, "Text_Message_v2");
         Add<Button>(dialog2, "Button_Close_v2");
 
+        canvas.AddComponent<Messages>();                               // Messages.MES: the message log (ScreenMessages adds to it)
         var messages = Ui(c, "Panel_Messages").transform;              // controls.Awake, Messages.Start
-        Ui(messages, "Scroll View");
-        var save = Ui(c, "Panel_Save").transform;                      // controls.Awake
+        var message = Ui(Ui(Ui(messages, "Scroll View").transform, "Viewport").transform, "Content").transform;
+        message = Add<Text>(Ui(message, "Message").transform, "Text_Time Text_Text").parent;   // children 0-3: time, text, two buttons
+        Labelled(message, "Button_Action_1 Button_Action_2");
+        foreach (var mode in new[] { "DELETE_MESSAGES", "TRACK_DAMAGE_MODE", "CRANE_MODE_v2", "AI_BREAKDOWN_MODE", "BREAKDOWN_MODE" })
+        {
+            var image = Ui(messages, "Image_" + mode, typeof(Button)).transform;   // Messages.Start: the Button, found on the closed panel
+            Ui(image, "Image_" + mode.Replace("_v2", "") + "_lamp");
+        }
+        var save = Ui(c, "Panel_Save", typeof(SavePanel)).transform;    // controls.Awake; SavePanel.Start when the panel first opens
+        Labelled(save, "Button_Close_Save");
+        var edit = Ui(Ui(save, "File_Edit_Parent").transform, "File_Edit").transform;
+        Ui(edit, "File_Edit_name_InputField", typeof(InputField));
+        Labelled(edit, "File_Edit_Button_1");
+        var file = Ui(Ui(Ui(Ui(Ui(save, "Scroll Parent").transform, "Scroll View").transform, "Viewport").transform, "Content").transform, "File").transform;
+        Add<Text>(file, "Text_Date Text_Name");                        // children 0-3: date, name, delete, select
+        Labelled(file, "Button_Delete_File Button_Select_File");
         var add = Ui(c, "Panel_Add_Train").transform;                  // controls.Awake
         Add<Button>(add, "Button_Next_Train Button_Prev_Train Button_Add_Train Button_Add_Wagon Button_Remove_Wagon");
         for (int i = 1; i <= 10; i++) Names(Ui(add, "Button_Color_" + i, typeof(Button)).transform, "Image_Ruble_Sign Image_Download_Sign");
@@ -229,7 +282,7 @@ public abstract class LevelTest : GameTest, IDisposable
         Shock(root.transform, "ElectricShockAtSwitchTurn_2");
         var hill = Child(root.transform, "sorting_hill_arrow");
         hill.AddComponent<Sorting_Hill_Arrow>();
-        Rend(Child(hill.transform, "arrow"));
+        Child(hill.transform, "arrow").AddComponent<SpriteRenderer>().sharedMaterial = Mat();   // Renderer and SpriteRenderer in one
         foreach (var name in new[] { "path_highlight_helper", "path_of_target_helper", "path_of_repair_highlight_helper", "path_route_helper" })
         {
             var h = Child(root.transform, name);
@@ -252,14 +305,6 @@ public abstract class LevelTest : GameTest, IDisposable
         Names(twi.transform, "part_1 part_2");
         Names(root.transform, "cleaner");
         Rend(Child(Child(root.transform, "semaphore_line").transform, "line"));
-
-        // minimap: controls.Awake switches these off
-        var minimap = Child(root.transform, "Minimap").transform;
-        var mc = Child(minimap, "Camera_minimap");
-        mc.AddComponent<Camera>();
-        mc.AddComponent<CameraMinimap>();
-        Names(minimap, "minimap_target minimapMainTrain minimapTargetDummyTrain");
-        Ui(Child(minimap, "minimap_freetrain_disp_target").transform, "number").AddComponent<TMPro.TextMeshPro>();
     });
 
     // ---- small builders
@@ -279,19 +324,21 @@ public abstract class LevelTest : GameTest, IDisposable
     }
 
     static void Names(Transform parent, string names) { foreach (var n in names.Split(' ')) Ui(parent, n); }
-    static void Add<T>(Transform parent, string names) where T : Component { foreach (var n in names.Split(' ')) Ui(parent, n, typeof(T)); }
+    static Transform Add<T>(Transform parent, string names) where T : Component
+    {
+        GameObject last = null;
+        foreach (var n in names.Split(' ')) last = Ui(parent, n, typeof(T));
+        return last.transform;
+    }
+    static void Add<T, U>(Transform parent, string names) where T : Component where U : Component { foreach (var n in names.Split(' ')) Ui(parent, n, typeof(T), typeof(U)); }
     static void Labelled(Transform parent, string names) { foreach (var n in names.Split(' ')) Ui(Ui(parent, n, typeof(Button)).transform, "Text", typeof(Text)); }
     static void Labelled(Transform parent, params (string button, string label)[] names)
     {
         foreach (var (button, label) in names) Ui(Ui(parent, button, typeof(Button)).transform, label, typeof(Text));
     }
 
-    // a slider with its fill image (controls reads "Fill Area/Fill") inside a parent that is switched off
-    static void Bar(Transform parent, string holder, string slider)
-    {
-        var s = Ui(Ui(parent, holder).transform, slider, typeof(Slider)).transform;
-        Ui(Ui(s, "Fill Area").transform, "Fill", typeof(Image));
-    }
+    // a slider with its fill image: controls reads "Fill Area/Fill"
+    static void Bar(Transform parent, string slider) => Ui(Ui(Ui(parent, slider, typeof(Slider)).transform, "Fill Area").transform, "Fill", typeof(Image));
 
     // ElectricShock at a switch (PathAnalizer.Awake): child 0 the sprite, child 1 switched off
     static void Shock(Transform parent, string name)

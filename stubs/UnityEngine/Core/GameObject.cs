@@ -78,8 +78,8 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
-            var list = new List<T>();
-            Collect(this, includeInactive, list);
+            var list = new List<T>(GetComponents<T>());   // as in Unity, the object itself is searched even when it is inactive
+            foreach (var child in transform.children.ToArray()) Collect(child.gameObject, includeInactive, list);
             return list.ToArray();
         }
         static void Collect<T>(GameObject g, bool includeInactive, List<T> list)

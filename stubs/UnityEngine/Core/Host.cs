@@ -74,6 +74,7 @@ namespace UnityEngine
             Resources.given.Clear();
             SceneManager.Reset();
             Time.Reset();
+            Input.Reset();
             QuitRequested = false;
         }
     }

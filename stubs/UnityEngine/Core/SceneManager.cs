@@ -89,7 +89,12 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static void MoveGameObjectToScene(GameObject go, Scene scene) { go.transform.root.gameObject.sceneOwn = scene; }
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            var root = go.transform.root.gameObject;
+            root.sceneOwn = scene;
+            if (scene != DontDestroyScene) Engine.Kept.Remove(root);   // it leaves DontDestroyOnLoad and goes with its new scene
+        }
 
         // runs the loads asked for since the last frame
         internal static void RunPending()

@@ -32,6 +32,8 @@ namespace UnityEngine
             held.Clear(); down.Clear();
         }
 
+        internal static void Reset() { EndFrame(); up.Clear(); axes.Clear(); touchList.Clear(); mousePosition = Vector3.zero; mouseScrollDelta = Vector2.zero; }
+
         public static bool GetButton(string buttonName) => held.Contains(buttonName);
         public static bool GetButtonDown(string buttonName) => down.Contains(buttonName);
         public static bool GetButtonUp(string buttonName) => up.Contains(buttonName);
