@@ -16,8 +16,6 @@ namespace UnityEngine
             System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ru" ? SystemLanguage.Russian : SystemLanguage.English;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
         public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
         public static int targetFrameRate { get; set; } = -1;
         public static void OpenURL(string url) => Console.WriteLine("OpenURL: " + url);
         public static void Quit() { Host.QuitRequested = true; }

@@ -5,7 +5,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum FindObjectsSortMode { None, InstanceID }
 
     public class Object
@@ -16,7 +15,6 @@ namespace UnityEngine
         string ownName;
 
         public virtual string name { get => ownName; set => ownName = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
@@ -37,7 +35,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Engine.Destroy(obj, 0f);
         public static void Destroy(Object obj, float t) => Engine.Destroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         [Obsolete] public static void DestroyObject(Object obj) => Engine.Destroy(obj, 0f);
         public static void DontDestroyOnLoad(Object target) => Engine.KeepOnLoad(target);
 

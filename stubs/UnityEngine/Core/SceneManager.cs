@@ -13,7 +13,6 @@ namespace UnityEngine
         public bool isDone => done;
         public float progress => done ? 1f : allowSceneActivation ? 0f : 0.9f;
         public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
         public event Action<AsyncOperation> completed;
         internal void Complete() { if (done) return; done = true; completed?.Invoke(this); }
     }
@@ -29,14 +28,8 @@ namespace UnityEngine.SceneManagement
         internal int index;
         public string name => sceneName;
         public int buildIndex => index;
-        public bool isLoaded => sceneName != null;
         public bool IsValid() => sceneName != null;
         public int handle => index;
-        public GameObject[] GetRootGameObjects()
-        {
-            var self = this;
-            return Engine.Live.Where(g => g.transform.parent == null && g.scene == self).ToArray();
-        }
         public static bool operator ==(Scene a, Scene b) => a.sceneName == b.sceneName && a.index == b.index;
         public static bool operator !=(Scene a, Scene b) => !(a == b);
         public override bool Equals(object o) => o is Scene s && s == this;
@@ -59,7 +52,6 @@ namespace UnityEngine.SceneManagement
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static int sceneCountInBuildSettings => buildScenes.Count;
-        public static int sceneCount => 1;
         public static Scene GetActiveScene() => active;
         public static Scene GetSceneByBuildIndex(int index) => Named(index >= 0 && index < buildScenes.Count ? buildScenes[index] : null);
 
@@ -115,7 +107,6 @@ namespace UnityEngine.SceneManagement
                 foreach (var g in Engine.Live.ToArray())
                     if (g.transform.parent == null && !Engine.Kept.Contains(g)) Engine.DestroyNow(g);
                 active = scene;
-                Time.levelLoadTime = Time.time;
             }
             var previous = active;
             active = scene;

@@ -11,16 +11,12 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
-        public static float smoothDeltaTime => frameDelta;
         public static float unscaledDeltaTime => unscaledDelta;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float time => inFixedStep ? fixedTimeOwn : scaledTime;
         public static float fixedTime => fixedTimeOwn;
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => scaledTime - levelLoadTime;
         public static int frameCount { get; internal set; }
-        internal static float levelLoadTime;
 
         internal static void Advance(float frame)
         {
@@ -41,7 +37,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            scaledTime = fixedTimeOwn = unscaledDelta = frameDelta = fixedAccumulator = levelLoadTime = 0f;
+            scaledTime = fixedTimeOwn = unscaledDelta = frameDelta = fixedAccumulator = 0f;
             unscaledTime = 0f; frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f; inFixedStep = false;
         }
     }

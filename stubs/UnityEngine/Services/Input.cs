@@ -3,14 +3,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Mouse0 = 323, Mouse1 = 324, Mouse2 = 325 }
+    public enum KeyCode { None = 0, Escape = 27 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
     }
 
@@ -38,8 +36,6 @@ namespace UnityEngine
         public static bool GetButtonDown(string buttonName) => down.Contains(buttonName);
         public static bool GetButtonUp(string buttonName) => up.Contains(buttonName);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key.ToString());
-        public static bool GetKeyDown(KeyCode key) => down.Contains(key.ToString());
-        public static bool GetKey(KeyCode key) => held.Contains(key.ToString());
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
         public static bool GetMouseButton(int button) => held.Contains("Mouse" + button);
         public static bool GetMouseButtonDown(int button) => down.Contains("Mouse" + button);
