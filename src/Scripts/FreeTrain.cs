@@ -559,8 +559,18 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		return pos + Vector3.Normalize(points[points_passed[points_passed_cur]] - pos) * calc_speed;
 	}
 
-	//moves the first axis along the path by calc_speed, without blocks and stations (placing the train, repair, editor)
+	//the first axis of a train put back on the path so that its last wagon begins at pos (the train added ahead of the
+	//main train, controls.Add_Train, which has checked that its length is free there): pos moved ahead by the train's length
 	public Vector3 first_axis_pos_for_repair(){
+		float shift = calc_speed;
+		calc_speed += calculate_train_length();
+		Vector3 first = first_axis_pos_shift();
+		calc_speed = shift;
+		return first;
+	}
+
+	//moves the first axis along the path by calc_speed, without blocks and stations (placing the train, editor)
+	Vector3 first_axis_pos_shift(){
 		lastCalculationWasDouble = false;
 		float dist = Vector3.Magnitude(points[cur] - pos);
 		float control_dist = 0f;
@@ -1029,7 +1039,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		if (start_speed > 0.1f) {
 			calc_speed = start_speed;
 		}
-		pos = first_axis_pos_for_repair();
+		pos = first_axis_pos_shift();
 		calc_speed = 0f;
 	}
 
@@ -1212,6 +1222,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		train_collided = false;
 		setpos();
 		controls.CTRL.recover_slider_control_hide_invoke();
+		controls.CTRL.RecoveryComplete();
 		repair_train_running = false;
 	}
 
@@ -1288,6 +1299,14 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		objgen = GameObject.Find("objects").GetComponent<ObjectsGenerator>();
 		pathanalizer = GameObject.Find("path").GetComponent<PathAnalizer>();
 		first_axis = new delegate_first_axis(this.first_axis_pos);
+	}
+
+	//enabled again (the wagons the main train uncoupled, MainTrain.disconnect): its wagons roll and collide as its own
+	private void OnEnable(){
+		for (int i = 0; i < Real_wagon_count; i++) {
+			wagon_tc[i].ftcur = this;
+			wagon_tc[i].set_collision_func_to_free_simple();
+		}
 	}
 
 	private void OnDisable(){

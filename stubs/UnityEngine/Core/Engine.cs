@@ -353,7 +353,7 @@ namespace UnityEngine
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsArray) return t.GetArrayRank() == 1 && !t.GetElementType().IsArray && UnitySerializable(t.GetElementType());
             if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && UnitySerializable(t.GetGenericArguments()[0]);
-            if (t.Assembly == typeof(Engine).Assembly) return t.IsValueType;
+            if (t.Assembly == typeof(Engine).Assembly) return t.IsValueType || typeof(Events.UnityEventBase).IsAssignableFrom(t);   // UnityEvent is [Serializable]
             return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && t.Namespace?.StartsWith("System") != true;
         }
 

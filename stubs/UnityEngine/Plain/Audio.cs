@@ -24,7 +24,9 @@ namespace UnityEngine
         bool playing;
         float startedAt;
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
+        float vol = 1f;
+        // Unity keeps a source's volume between 0 and 1
+        public float volume { get => vol; set => vol = Mathf.Clamp01(value); }
         public float pitch { get; set; } = 1f;
         public bool loop { get; set; }
         public bool playOnAwake { get; set; } = true;
