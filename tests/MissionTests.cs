@@ -169,7 +169,6 @@ public class MissionTests : MissionTest
         SceneManager.sceneLoaded += (scene, mode) =>
         {
             if (scene.name != "fp_level_1") return;
-            DataSettings.DS.enabled = false;                           // the wagon count the menu set, before the cut sizes its arrays
             Host.Build(() =>                                           // the scene's: after controls.Awake, which loads the brakers
             {
                 var cut = Inactive("cut");

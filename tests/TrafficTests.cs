@@ -41,7 +41,6 @@ public abstract class TrafficTest : LevelTest
     protected static void InLevel(Action build) => SceneManager.sceneLoaded += (s, m) =>
     {
         if (!s.name.Contains("level") && !s.name.Contains("mission")) return;
-        DataSettings.DS.enabled = false;
         Host.Build(build);
     };
 

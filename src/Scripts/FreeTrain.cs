@@ -10,6 +10,8 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 
 	int Max_wagon_count = 60;
 	public static int points_passed_count = 240;
+	//the length of this train's own points_passed less 2 (points_passed_count is the last one set, for PathAnalizer)
+	int own_points_passed_count = 240;
 	public int train_id;
 	public string sourceName;
 	public bool base_train;
@@ -196,7 +198,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 			this.points_passed = FT_data.points_passed;
 			this.points_passed_increment = FT_data.points_passed_increment;
 			this.points_passed_cur = FT_data.points_passed_cur;
-			points_passed_count = this.points_passed.Length - 2;
+			points_passed_count = own_points_passed_count = this.points_passed.Length - 2;
 			this.next_block_point = FT_data.next_block_point;
 			this.lastblock = FT_data.lastblock;
 			this.lastpoint = FT_data.lastpoint;
@@ -499,7 +501,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		pathanalizer.deoccupy(points_passed[train_point], train_id);
 		pathanalizer.deoccupy(cur, train_id);
 		while (train_point != sec_point) {
-			train_point = train_point > 0 ? train_point - 1 : points_passed_count + 1;
+			train_point = train_point > 0 ? train_point - 1 : own_points_passed_count + 1;
 			pathanalizer.deoccupy(points_passed[train_point], train_id);
 		}
 		if (reserved) {
@@ -518,16 +520,16 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		if (dist < calc_speed){
 			lastCalculationWasDouble = false;
 			float control_dist = 0f;
-			int prev_point = points_passed_cur == 0 ? points_passed_count + 1 : points_passed_cur - 1;
+			int prev_point = points_passed_cur == 0 ? own_points_passed_count + 1 : points_passed_cur - 1;
 			while (dist < calc_speed){
 				cur = points_passed[points_passed_cur];
 				increment = points_passed_increment[points_passed_cur];
-				int temp_point = points_passed_cur > points_passed_count ? 0 : points_passed_cur + 1;
+				int temp_point = points_passed_cur > own_points_passed_count ? 0 : points_passed_cur + 1;
 				pathanalizer.get_next_point(points_passed[temp_point], -points_passed_increment[temp_point], out points_passed[points_passed_cur], out points_passed_increment[points_passed_cur]);
 				points_passed_increment[points_passed_cur] = -points_passed_increment[points_passed_cur];
 				points_passed_cur = prev_point;
 
-				prev_point = points_passed_cur == 0 ? points_passed_count + 1 : points_passed_cur - 1;
+				prev_point = points_passed_cur == 0 ? own_points_passed_count + 1 : points_passed_cur - 1;
 				control_dist = calc_speed - dist;
 				dist += Vector3.Magnitude(points[cur] - points[points_passed[points_passed_cur]]);
 			}
@@ -576,7 +578,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		float control_dist = 0f;
 		if (dist < calc_speed){
 			while (dist < calc_speed){
-				points_passed_cur = points_passed_cur > points_passed_count ? 0 : points_passed_cur + 1;
+				points_passed_cur = points_passed_cur > own_points_passed_count ? 0 : points_passed_cur + 1;
 				points_passed[points_passed_cur] = cur;
 				points_passed_increment[points_passed_cur] = increment;
 				pathanalizer.get_next_point(cur, increment, out cur, out increment);
@@ -598,7 +600,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 			lastCalculationWasDouble = false;
 			float control_dist = 0f;
 			while (dist < calc_speed){
-				points_passed_cur = points_passed_cur > points_passed_count ? 0 : points_passed_cur + 1;
+				points_passed_cur = points_passed_cur > own_points_passed_count ? 0 : points_passed_cur + 1;
 				points_passed[points_passed_cur] = cur;
 				points_passed_increment[points_passed_cur] = increment;
 				pathanalizer.get_next_point(cur, increment, out cur, out increment);
@@ -665,7 +667,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		int count_points = points_passed_wagon_cur;
 		int count_point_num = 0;
 		while (Vector3.SqrMagnitude(pos - points[points_passed[count_points]]) < use_dist_pow2){
-			count_points = count_points > 0 ? count_points - 1 : points_passed_count + 1;
+			count_points = count_points > 0 ? count_points - 1 : own_points_passed_count + 1;
 			count_point_num++;
 		}
 		sec_point = count_points;
@@ -674,7 +676,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 			ret_pos = pos - Vector3.ClampMagnitude(pos - points[points_passed[sec_point]], use_dist);
 			return ret_pos;
 		} else {
-			sec_point_next = sec_point > points_passed_count ? 0 : sec_point + 1;
+			sec_point_next = sec_point > own_points_passed_count ? 0 : sec_point + 1;
 			float dist_last = Vector3.Magnitude(points[points_passed[sec_point]] - pos);
 			float dist_first = Vector3.Magnitude(points[points_passed[sec_point_next]] - pos);
 			float k = (use_dist - dist_first) / (dist_last - dist_first);
@@ -705,7 +707,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		} else {
 			p = points_passed[sec_point];
 			inc = -points_passed_increment[sec_point];
-			own_block = points_block[points_passed[sec_point > points_passed_count ? 0 : sec_point + 1]];
+			own_block = points_block[points_passed[sec_point > own_points_passed_count ? 0 : sec_point + 1]];
 			dist = Vector3.Magnitude(points[p] - pos_for_reverse);
 		}
 		float brake_dist = speed * speed / (2f * stop_decel) + stop_gap;
@@ -735,7 +737,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		}
 		int count_points = points_passed_cur;
 		while (count_points != sec_point) {
-			count_points = count_points > 0 ? count_points - 1 : points_passed_count + 1;
+			count_points = count_points > 0 ? count_points - 1 : own_points_passed_count + 1;
 			if (points_block[points_passed[count_points]] == test_block){
 				return true;
 			}
@@ -835,13 +837,13 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 
 			int tempcur = points_passed[i2];
 			int tempincrement = -points_passed_increment[i2];
-			int[] temppoints_passed = new int[points_passed_count + 2];
-			int[] temppoints_passed_increment = new int[points_passed_count + 2];
+			int[] temppoints_passed = new int[own_points_passed_count + 2];
+			int[] temppoints_passed_increment = new int[own_points_passed_count + 2];
 
 			for (int i = points_passed.Length - 1; i >= 0; i--){
 				if (i2 == points_passed_cur) { sec_points = points_passed_cur; }
 				if (sec_points == -1) {
-					i2 = i2 > points_passed_count ? 0 : i2 + 1;
+					i2 = i2 > own_points_passed_count ? 0 : i2 + 1;
 					temppoints_passed[i] = points_passed[i2];
 					temppoints_passed_increment[i] = -points_passed_increment[i2];
 				} else {
@@ -857,7 +859,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 			}
 			this.cur = tempcur;
 			this.increment = tempincrement;
-			points_passed_cur = points_passed_count + 1;
+			points_passed_cur = own_points_passed_count + 1;
 
 			if (reserved) {
 				pathanalizer.dereserve(last_reserved_next_block_point, train_id);
@@ -935,7 +937,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	}
 
 	public void reinit_passed_points(){
-		points_passed_cur = points_passed_count + 1;
+		points_passed_cur = own_points_passed_count + 1;
 		int temp_p = cur;
 		int temp_i = -increment;
 		for (int i = this.points_passed.Length - 1; i >= 0; i--) {
@@ -976,8 +978,8 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		wagon_dir = new Vector3[Max_wagon_count];
 		first_axis_distance = new float[Max_wagon_count];
 		second_axis_distance = new float[Max_wagon_count];
-		points_passed = new int[points_passed_count + 2];
-		points_passed_increment = new int[points_passed_count + 2];
+		points_passed = new int[own_points_passed_count + 2];
+		points_passed_increment = new int[own_points_passed_count + 2];
 	}
 
 	//the wagons are the children of the train, as in MainTrain.Start
@@ -1021,7 +1023,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	void set_start_points(){
 		cur = start_cur;
 		increment = start_increment;
-		points_passed_cur = points_passed_count + 1;
+		points_passed_cur = own_points_passed_count + 1;
 		int temp_p = cur;
 		int temp_i = -increment;
 		for (int i = points_passed.Length - 1; i >= 0; i--) {
@@ -1292,7 +1294,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	private void Awake(){
 		if (GameObject.Find("objects") == null) { return; }
 		Max_wagon_count = DataSettings.DS.Max_wagon_count;
-		points_passed_count = DataSettings.DS.points_passed_count;
+		points_passed_count = own_points_passed_count = DataSettings.DS.points_passed_count;
 		init_arrays();
 		this.audiomanager = GameObject.Find("AudioManager").GetComponent<AudioManager>();
 		this.max_sound_distance = this.audiomanager.max_main_sound_distance;
