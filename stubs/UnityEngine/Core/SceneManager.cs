@@ -116,6 +116,6 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(scene, mode);
         }
 
-        internal static void Reset() { pending.Clear(); active = default; sceneLoaded = null; }
+        internal static void Reset() { pending.Clear(); builders.Clear(); buildScenes.Clear(); active = default; sceneLoaded = null; }
     }
 }
