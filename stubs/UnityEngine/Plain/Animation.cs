@@ -52,8 +52,6 @@ namespace UnityEngine
         internal void Set(string name, System.Func<State, State> change) => states = states.Select(s => s.name == name ? change(s) : s).ToArray();
 
         public AnimationState this[string name] => states.Any(s => s.name == name) ? new AnimationState(this, name) : null;
-        public void AddClip(AnimationClip clip, string newName) =>
-            states = states.Where(s => s.name != newName).Append(new State { name = newName, clip = clip, weight = 1f }).ToArray();
 
         public bool isPlaying => states.Any(s => s.Running);
         public bool Play(string animation)

@@ -272,8 +272,7 @@ namespace UnityEngine
         public float startWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public void SetPosition(int index, Vector3 position) { var p = (Vector3[])points.Clone(); p[index] = position; points = p; }
-        public Vector3 GetPosition(int index) => points[index];
-        public void SetPositions(Vector3[] positions)
+                public void SetPositions(Vector3[] positions)
         {
             var p = new Vector3[points.Length];
             Array.Copy(positions, p, Math.Min(positions.Length, p.Length));

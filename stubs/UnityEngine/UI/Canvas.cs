@@ -26,8 +26,7 @@ namespace UnityEngine
         float Now => unscaled ? Time.unscaledTime : Time.time;
 
         public float GetAlpha() => duration <= 0f ? to : Mathf.Lerp(from, to, (Now - start) / duration);
-        public void SetAlpha(float alpha) { from = to = alpha; duration = 0f; }
-
+        
         internal void FadeAlpha(float alpha, float seconds, bool ignoreTimeScale)
         {
             from = GetAlpha();

@@ -10,15 +10,6 @@ namespace UnityEngine.UI
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-
-        /// <summary>Interactable by itself and not held back by a CanvasGroup above it.</summary>
-        public virtual bool IsInteractable()
-        {
-            if (!interactable) return false;
-            foreach (var g in gameObject.GetComponentsInParent<CanvasGroup>(true))
-                if (g.enabled && !g.interactable) return false;
-            return true;
-        }
     }
 
     public class Button : Selectable
@@ -63,8 +54,7 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
+                public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
         public float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value); }
 
@@ -118,12 +108,6 @@ namespace UnityEngine.UI
             RefreshShownValue();
         }
 
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
 
         public void RefreshShownValue()
         {
