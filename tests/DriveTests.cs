@@ -1,27 +1,9 @@
 // G2 drive the locomotive, G3 switches and blocks, G4 signals and target guidance; then the rules of PathAnalizer's switches
 // and blocks that these jobs rest on. Level_1: ring 0-161, switch 0 at point 20 (straight 21, diverging 163), track 1 = block 2
 // (points 22-28), track 2 = block 3 (164-170), block 1 the west throat, block 4 the east throat with switch 1 at point 30.
-using System.Linq;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 public class DriveTests : LevelTest
 {
-    static string Text(string name) => GameObject.Find(name).GetComponent<Text>().text;
-
-    static void Drive(float vertical, int frames)
-    {
-        Input.SetAxis("Vertical", vertical);
-        Frames(frames);
-    }
-
-    static void Press(string button)
-    {
-        Input.Press(button);
-        Frames(2);   // down in the first frame, up in the second
-    }
-
     [Fact]   // G2
     public void ThrottleBrakeReverseAndDoorsDriveTheTrainAndItsTexts()
     {
@@ -29,14 +11,14 @@ public class DriveTests : LevelTest
 
         Drive(1f, 1000);
         Assert.True(Train.speed > 30f && Train.cur > 22, Train.speed + " at " + Train.cur);
-        Assert.Equal(((int)(Train.speed * 1.8f)).ToString("000"), Text("Text_SPEED"));
-        Assert.Equal(((int)Ctrl.timer / 60).ToString("00") + ":" + ((int)Ctrl.timer % 60).ToString("00"), Text("Text_TIME"));
+        Assert.Equal(((int)(Train.speed * 1.8f)).ToString("000"), TextOf("Text_SPEED"));
+        Assert.Equal(((int)Ctrl.timer / 60).ToString("00") + ":" + ((int)Ctrl.timer % 60).ToString("00"), TextOf("Text_TIME"));
         Assert.True(Ctrl.score > 0f);
-        Assert.Equal(Ctrl.score.ToString("00000"), Text("Text_SCORES"));
+        Assert.Equal(Ctrl.score.ToString("00000"), TextOf("Text_SCORES"));
 
         Drive(-1f, 300);
         Assert.Equal(0f, Train.speed);
-        Assert.Equal("000", Text("Text_SPEED"));
+        Assert.Equal("000", TextOf("Text_SPEED"));
 
         Drive(0f, 1);
         int stop = Train.cur;
@@ -88,7 +70,7 @@ public class DriveTests : LevelTest
         var entry = Signal(19, 1, 1);       // before the west throat
         var home = Signal(22, 2, 3);        // at the entry of track 1
         var station = GameObject.Find("display_target_station").transform.position;
-        Assert.Equal("0.3", Text("Text_TARGET"));   // km to the first target, station 1 track 1
+        Assert.Equal("0.3", TextOf("Text_TARGET"));   // km to the first target, station 1 track 1
         Assert.InRange(station.x, -150f, 150f);
         Assert.Equal(new Vector3(0, 1, 0), Lamp(entry));
         Assert.Equal(new Vector3(0, 1, 0), Lamp(home));
@@ -99,7 +81,7 @@ public class DriveTests : LevelTest
         Assert.Equal(-1, PathAnalizer.PA.blocks[1]);
         Assert.Equal(new Vector3(1, 0, 0), Lamp(home));    // red: its block is occupied
         Assert.Equal(new Vector3(1, 1, 0), Lamp(entry));   // yellow: free, but the next one is occupied
-        Assert.Equal("0.0", Text("Text_TARGET"));
+        Assert.Equal("0.0", TextOf("Text_TARGET"));
 
         Drive(1f, 900);                     // gone on beyond the station
         Assert.Equal(new Vector3(0, 1, 0), Lamp(home));
@@ -228,9 +210,7 @@ public class DriveTests : LevelTest
         var obj = new GameObject("semaphore_lights");
         obj.transform.SetParent(ObjectsGenerator.OG.transform);
         obj.transform.position = PathAnalizer.PA.points[point];
-        var light = new GameObject("light");
-        light.transform.SetParent(obj.transform, false);
-        light.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        var light = Child(obj.transform, "light", typeof(MeshRenderer));
         var s = obj.AddComponent<semaphore>();
         s.light = light;
         s.color_red_on = new Color(1, 0, 0, 1);
@@ -268,13 +248,9 @@ public class DriveTests : LevelTest
     {
         var detect = GameObject.Find("switch_detect");
         var arrows = detect.transform.GetChild(0);
-        foreach (var name in new[] { "forward", "turn" })
-        {
-            var arrow = new GameObject(name);
-            arrow.transform.SetParent(arrows, false);
-            arrow.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-        }
-        new GameObject("no_electricity").transform.SetParent(detect.transform, false);
+        Child(arrows, "forward", typeof(MeshRenderer));
+        Child(arrows, "turn", typeof(MeshRenderer));
+        Child(detect.transform, "no_electricity");
         detect.AddComponent<switch_detect>();
         return arrows.GetChild(1);
     }
@@ -283,7 +259,7 @@ public class DriveTests : LevelTest
     // prefab's cars with the diesel's MainTrain values; fuelAtStart is MainTrain.fuel_set_at_start.
     static void Diesel(Freeplay_link link, float fuelAtStart)
     {
-        var prefab = Object.Instantiate(Resources.Load<GameObject>("train_electric"));
+        var prefab = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("train_electric"));
         prefab.name = "train_diesel";
         var mt = prefab.GetComponent<MainTrain>();
         mt.is_electric = false; mt.electricity_type = 0; mt.max_speed = 33f; mt.engine_force = 12000f; mt.brake_force = 60000f;

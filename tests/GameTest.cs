@@ -1,9 +1,13 @@
 // Each test starts on an empty engine stand-in with its own data folder, as a fresh start of the player.
-using System;
+// The namespaces every test file uses, once for all:
+global using System;
+global using System.Linq;
+global using UnityEngine;
+global using UnityEngine.SceneManagement;
+global using UnityEngine.UI;
+global using Xunit;
 using System.IO;
 using System.Runtime.CompilerServices;
-using UnityEngine;
-using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 

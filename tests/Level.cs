@@ -1,15 +1,14 @@
 // Stands for what the project does not hold: the scene of level_1 ("mission_1", and "fp_level_1" in free play), the prefabs
 // and assets it loads from Resources ("interface", "train_electric", "level_1_scheme", "minimap_cube", the ground tiles
-// "terrain/level_1/terrainXxZ", the material "MobileTerrainNoZWrite"), and what the main menu leaves alive
-// (the DontDestroyOnLoad "Adv" and the language that LocalizeMain loads). Scene and prefab files are not part of the project.
+// "terrain/level_1/terrainXxZ", the material "MobileTerrainNoZWrite", the free-hunt pools "TrackDamageSign" and
+// "TrackRoughnessObj", the doors' lit texture), and what the main menu leaves alive (the DontDestroyOnLoad "Adv" and the
+// language that LocalizeMain loads). Scene and prefab files are not part of the project.
 // Each object is here because a line of the game looks it up (GameObject.Find, transform.Find, GetComponent, Resources.Load);
 // the comments name the class that does. Components are added in the order Awake must run (jobs.md 1b).
-using System;
+// Below the fixture: the helpers the level tests share (the driver's hands and eyes, what a test adds to the scene, and the
+// physics messages and raycast hits that the stand-in does not send, which a test hands to the game's own handler).
 using System.Collections.Generic;
-using System.Linq;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
+using System.Reflection;
 
 public abstract class LevelTest : GameTest, IDisposable
 {
@@ -124,32 +123,53 @@ public abstract class LevelTest : GameTest, IDisposable
         new GameObject("Directional Light").AddComponent<Light>();     // controls.Awake
         new GameObject("tupiki");                                      // controls.Awake: the Blockers under it
         new GameObject("tupik").transform.position = new Vector3(-180, 0, 0);   // mission_1_help: the dead end by switch 0 (point 20)
+        var fx = new GameObject("Crash_FX");                           // Crash_FX.FX: a crash's smoke (TrainCollisionMain), controls.quick_restart
+        for (int i = 0; i < 4; i++) Child(fx.transform, "smoke_" + i, typeof(ParticleSystem), typeof(Smoke_Crash));   // its pool
+        fx.AddComponent<Crash_FX>();
+        new GameObject("ElectricShockGenerator").AddComponent<ElectricShockGenerator>();   // controls.quick_restart; quantity 0: no sparks
     }
 
     // ---- prefabs from Resources
     static void AddPrefabs()
     {
-        Host.AddResource("interface", Interface());
-        Host.AddResource("train_electric", TrainElectric());
-        Host.AddResource("level_1_scheme", Prefab("level_1_scheme", g => Rend(g)));   // controls.Awake (minimap), CameraMinimap.Start
+        Prefab("interface", Interface);
+        Prefab("train_electric", TrainElectric);
+        Prefab("level_1_scheme", g => Rend(g));                        // controls.Awake (minimap), CameraMinimap.Start
         var range = Resources.Load<TextAsset>("terrain/level_1_terrain").text.Split(':').Select(int.Parse).ToArray();   // xmin:xmax:zmin:zmax
         for (int x = range[0]; x <= range[1]; x++)                      // the ground tiles: CreateObjs, DisableFarObjects.Start
             for (int z = range[2]; z <= range[3]; z++)
-                Host.AddResource("terrain/level_1/terrain" + x + "x" + z, Prefab("terrain" + x + "x" + z, g => Rend(g)));
+                Prefab("terrain/level_1/terrain" + x + "x" + z, g => Rend(g));
         Host.AddResource("material/MobileTerrainNoZWrite", Mat());   // ObjectsGenerator.CreateObjs; not among the data files yet
-        Host.AddResource("minimap_cube", Prefab("minimap_cube", g => Rend(g)));       // TrainCollisionMain.Awake
+        Prefab("minimap_cube", g => Rend(g));                          // TrainCollisionMain.Awake
+        Host.AddResource("textures/trains/emission/doors_emission", new Texture2D(1, 1));   // TrainCollisionMain.SetEmissionTex (night): "doors" + _emission
+        // free hunt: controls.Start adds TrackDamage and TrackRoughness, whose Awake fill their pools with these
+        Prefab("TrackDamageSign", g =>
+        {
+            Child(g.transform, "Minimap_Icon", typeof(BoxCollider));
+            Rend(Child(g.transform, "dirt"));
+            g.AddComponent<TrackDamageObj>();
+        });
+        Prefab("TrackRoughnessObj", g =>
+        {
+            g.AddComponent<LineRenderer>().sharedMaterial = Mat();
+            Child(g.transform, "Minimap_Icon");
+            g.AddComponent<TrackRoughnessObj>();
+        });
     }
 
-    static GameObject Prefab(string name, Action<GameObject> fill)
+    /// <summary>A prefab in Resources at <paramref name="resource"/> (named as its last part): an inactive root that
+    /// <paramref name="fill"/> builds, an asset outside the scene.</summary>
+    protected static GameObject Prefab(string resource, Action<GameObject> fill)
     {
-        var root = new GameObject(name);
+        var root = new GameObject(resource.Substring(resource.LastIndexOf('/') + 1));
         root.SetActive(false);
         fill(root);
+        Host.AddResource(resource, root);
         return root;
     }
 
     // the train of configurations.txt line 1: electric, wagon types 1, 2, 2, -1
-    static GameObject TrainElectric() => Prefab("train_electric", root =>
+    static void TrainElectric(GameObject root)
     {
         root.tag = "train";                                            // controls.Start: the trains whose wagons get ids (saves)
         var mt = root.AddComponent<MainTrain>();                      // the values of configurations.txt, line 1
@@ -174,13 +194,15 @@ public abstract class LevelTest : GameTest, IDisposable
             tc.third_axis = 4f;
             var body = Child(wagon.transform, "parent");               // GetChild(0): the body; TrainCollisionMain.init_doors: parent/doors/dver0NN
             Rend(body);
-            Names(Child(body.transform, "doors").transform, "dver001 dver002 dver003 dver004");
+            var doors = Child(body.transform, "doors").transform;      // meshes: SetEmissionTex lights them at night
+            foreach (var door in "dver001 dver002 dver003 dver004".Split(' ')) Child(doors, door, typeof(MeshRenderer));
+            if (i == 0) Child(body.transform, "pantograf", typeof(BoxCollider));   // ElectricShock.OnTriggerEnter: what meets a spark
             if (types[i] < 0) wagon.transform.GetChild(0).localPosition = new Vector3(0, 0, 15f);   // turned round (MainTrain.Start)
         }
-    });
+    }
 
     // ---- the "interface" prefab
-    static GameObject Interface() => Prefab("interface", root =>
+    static void Interface(GameObject root)
     {
         // minimap, before the Interface Camera: CameraMinimap.Awake finds minimapTargetDummyTrain before controls.Awake switches them off
         var minimap = Child(root.transform, "Minimap").transform;
@@ -190,10 +212,7 @@ public abstract class LevelTest : GameTest, IDisposable
         Names(minimap, "minimap_target minimapMainTrain minimapTargetDummyTrain");
         Ui(Child(minimap, "minimap_freetrain_disp_target").transform, "number").AddComponent<TMPro.TextMeshPro>();
 
-        var ic = Child(root.transform, "Interface Camera");            // PathAnalizer.Awake and everyone: controls
-        ic.AddComponent<Camera>();
-        ic.AddComponent<controls>().freetrainpool = new FreeTrain[100];   // inspector: the pool that controls.Start fills
-
+        // the canvas before the Interface Camera: Messages.Start sets Messages.MES, to which controls.Start adds (free hunt)
         var canvas = Ui(root.transform, "Canvas");
         canvas.AddComponent<Canvas>();
         canvas.AddComponent<ScreenMessages>();                         // ScreenMessages.SM: controls' toasts
@@ -263,11 +282,16 @@ public abstract class LevelTest : GameTest, IDisposable
         Labelled(file, "Button_Delete_File Button_Select_File");
         var add = Ui(c, "Panel_Add_Train").transform;                  // controls.Awake
         Add<Button>(add, "Button_Next_Train Button_Prev_Train Button_Add_Train Button_Add_Wagon Button_Remove_Wagon");
-        for (int i = 1; i <= 10; i++) Names(Ui(add, "Button_Color_" + i, typeof(Button)).transform, "Image_Ruble_Sign Image_Download_Sign");
+        for (int i = 1; i <= 10; i++)                                  // controls.Set_Train_Buttons colours their Image
+            Names(Ui(add, "Button_Color_" + i, typeof(Image), typeof(Button)).transform, "Image_Ruble_Sign Image_Download_Sign");
         Names(add, "Image_Button_Color_Select");
 
         // ObjectsGenerator.Awake: the loading bar
         Add<Slider>(Ui(c, "Panel_Progress").transform, "Slider_Progress");
+
+        var ic = Child(root.transform, "Interface Camera");            // PathAnalizer.Awake and everyone: controls
+        ic.AddComponent<Camera>();
+        ic.AddComponent<controls>().freetrainpool = new FreeTrain[100];   // inspector: the pool that controls.Start fills
 
         // 3-D helpers: PathAnalizer.Awake/Start, controls.Awake/Start
         var station = Child(root.transform, "display_target_station");
@@ -305,13 +329,16 @@ public abstract class LevelTest : GameTest, IDisposable
         Names(twi.transform, "part_1 part_2");
         Names(root.transform, "cleaner");
         Rend(Child(Child(root.transform, "semaphore_line").transform, "line"));
-    });
+    }
 
     // ---- small builders
-    static GameObject Child(Transform parent, string name)
+    /// <summary>A child object with these components; a renderer gets a material.</summary>
+    protected static GameObject Child(Transform parent, string name, params Type[] types)
     {
         var g = new GameObject(name);
         g.transform.SetParent(parent, false);
+        foreach (var t in types) g.AddComponent(t);
+        foreach (var r in g.GetComponents<Renderer>()) r.sharedMaterial = Mat();
         return g;
     }
 
@@ -349,6 +376,128 @@ public abstract class LevelTest : GameTest, IDisposable
         shock.AddComponent<ElectricShock>();
     }
 
-    static Material Mat() => new Material(Shader.Find("Standard"));
+    protected static Material Mat() => new Material(Shader.Find("Standard"));
     static Renderer Rend(GameObject g) { var r = g.AddComponent<MeshRenderer>(); r.sharedMaterial = Mat(); return r; }
+
+    // ==== what the level tests share
+
+    // ---- the driver's hands and eyes
+    /// <summary>An Input button held for <paramref name="hold"/> frames, up in the frame after; and the frame after its action.</summary>
+    protected static void Press(string button, int hold = 1)
+    {
+        for (int i = 0; i < hold; i++) { Input.Press(button); Frames(1); }
+        Frames(2);
+    }
+
+    /// <summary>The throttle (1 full, -1 the brake) set for <paramref name="frames"/> frames, and left so.</summary>
+    protected static void Drive(float vertical, int frames) { Input.SetAxis("Vertical", vertical); Frames(frames); }
+
+    /// <summary>Full throttle until <paramref name="until"/> holds, then <see cref="Stop"/>.</summary>
+    protected static void DriveTo(Func<bool> until) { Input.SetAxis("Vertical", 1f); Until(until); Stop(); }
+
+    /// <summary>The brake until the train stands, then the throttle off.</summary>
+    protected static void Stop()
+    {
+        Input.SetAxis("Vertical", -1f);
+        Until(() => Train.speed <= 0.01f, 2000);
+        Drive(0f, 5);
+    }
+
+    protected static void Until(Func<bool> done, int most = 5000) { for (int f = 0; f < most && !done(); f++) Frames(1); }
+    protected static void Click(string button) { GameObject.Find(button).GetComponent<Button>().onClick.Invoke(); Frames(2); }
+    protected static string TextOf(string name) => GameObject.Find(name).GetComponent<Text>().text;
+    protected static string Word(string key) => LocalDictionary.dictionary[key];
+    /// <summary>An object of the interface, also one switched off.</summary>
+    protected static GameObject InUi(string name) => Ctrl.transform.root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+
+    // ---- what a test adds to the level
+    /// <summary>Level data that level_1's files do not hold, in the form the game reads it (a Resources text).</summary>
+    protected static void LevelData(string resource, string text) => Host.AddResource(resource, new TextAsset(text));
+
+    /// <summary>Free play's free hunt (Freeplay/fp_level_1_task_free_hunt, not among level_1's files): the start point, then <paramref name="slots"/>.</summary>
+    protected static void FreeHunt(Freeplay_link link, string slots)
+    {
+        link.task = "task_free_hunt";
+        LevelData("Freeplay/fp_level_1_task_free_hunt", "17:1\n" + slots);
+    }
+
+    /// <summary>What the level's scene holds beyond the fixture: built with it each time it loads (also from a save), before the first Start.</summary>
+    protected static void InScene(Action build) => SceneManager.sceneLoaded += (s, m) => { if (s.name != "main_menu") Host.Build(build); };
+
+    protected static readonly Action<TrainCollisionMain> Flat = tc => { };
+
+    /// <summary>A train prefab as the generators get it ("prefab/<paramref name="name"/>", where saves reload it): tagged "train", the
+    /// train class on the root, one wagon per <paramref name="wagons"/> entry (a flat wagon: Rigidbody, BoxCollider, TrainCollisionMain,
+    /// the body "parent" as child 0), which that entry then sets.</summary>
+    protected static GameObject TrainPrefab<T>(string name, params Action<TrainCollisionMain>[] wagons) where T : Component => Prefab("prefab/" + name, root =>
+    {
+        root.tag = "train";                                            // controls.Start: the trains whose wagons get ids
+        root.AddComponent<T>();
+        foreach (var set in wagons)
+        {
+            var tc = Child(root.transform, "vagon_platforma", typeof(Rigidbody), typeof(BoxCollider)).AddComponent<TrainCollisionMain>();
+            tc.first_axis = 3f; tc.second_axis = 12f; tc.third_axis = 3f;
+            Child(tc.transform, "parent", typeof(MeshRenderer));
+            set(tc);
+        }
+    });
+
+    /// <summary>The scene's FreeTrainGenerator: trains "FreeTrain_1".. (ids 11001..), each with its head at point <c>cur</c>
+    /// (direction +1) moved by <c>shift</c> metres.</summary>
+    protected static void FreeTrains(params (GameObject prefab, int cur, float shift)[] trains) =>
+        new GameObject("FreeTrainGenerator").AddComponent<FreeTrainGenerator>().freevrera =
+            trains.Select((t, n) => new FreevreRaToGenerate("FreeTrain_" + (n + 1), t.prefab, 11001 + n, t.cur, 1, t.shift, 0)).ToArray();
+
+    protected static FreeTrain Free(int n = 1) => GameObject.Find("FreeTrain_" + n).GetComponent<FreeTrain>();
+
+    // ---- what the physics engine would send (the stand-in sends nothing), handed to the game's own handlers
+    /// <summary>Creeps up to the free train ahead until the buffers touch (see <see cref="Touch"/>), and stops.</summary>
+    protected static void CreepTo(FreeTrain ft, float impulse = 50f)
+    {
+        Drive(1f, 20);
+        Input.SetAxis("Vertical", 0f);
+        Until(() => ft.pos_for_reverse.x - Train.pos.x <= ft.between_wagon_distance);
+        Touch(Train.wagon_tc[0], ft.wagon_tc[ft.Real_wagon_count - 1], impulse);
+        Drive(-1f, 10);
+        Input.SetAxis("Vertical", 0f);
+    }
+
+    /// <summary>Two wagons' buffers touch: OnCollisionEnter to each, with the other's collider, the contact point between them,
+    /// the normal towards the receiver and the impulse of the contact.</summary>
+    protected static void Touch(TrainCollisionMain a, TrainCollisionMain b, float impulse = 50f)
+    {
+        var point = (a.transform.position + b.transform.position) / 2;
+        Collide(a, b, point, (a.transform.position - b.transform.position).normalized, impulse);
+        Collide(b, a, point, (b.transform.position - a.transform.position).normalized, impulse);
+    }
+
+    /// <summary>What <paramref name="to"/> gets when <paramref name="other"/>'s collider hits it: OnCollisionEnter with the contact.</summary>
+    protected static void Collide(TrainCollisionMain to, Component other, Vector3 point, Vector3 normal, float impulse)
+    {
+        object contact = new ContactPoint();
+        Set(contact, "point", point);
+        Set(contact, "normal", normal);
+        var c = (Collision)Activator.CreateInstance(typeof(Collision), true);
+        Set(c, "collider", other.GetComponent<BoxCollider>());
+        Set(c, "impulse", normal * impulse);
+        Set(c, "contacts", new[] { (ContactPoint)contact });
+        Call(to, "OnCollisionEnter", c);
+    }
+
+    /// <summary>A tap on a wagon: controls.Update raycasts from the camera and hands the hit to click_train (a short tap) or
+    /// click_train_long (held); the stand-in's raycasts hit nothing, so the hit is the wagon's collider, as Unity would return it.</summary>
+    protected static void Tap(Component wagon, bool held = false)
+    {
+        object hit = new RaycastHit();
+        Set(hit, "collider", wagon.GetComponent<BoxCollider>());
+        Set(hit, "point", wagon.transform.position);
+        typeof(controls).GetField("hit", Private).SetValue(Ctrl, hit);
+        Call(Ctrl, held ? "click_train_long" : "click_train");
+        Frames(2);
+    }
+
+    // ---- reflection: a private handler (also a trigger message: OnTriggerEnter/Stay with the collider that touches), an internal setter
+    const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
+    protected static void Call(object o, string method, params object[] args) => o.GetType().GetMethod(method, Private).Invoke(o, args);
+    protected static void Set(object o, string property, object value) => o.GetType().GetProperty(property).SetValue(o, value);
 }

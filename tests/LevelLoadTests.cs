@@ -1,8 +1,5 @@
 // G1: loading level_1 through the game's own start-up chain reads the path, builds the interface, the train and the ground,
 // and unpauses the game.
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using Xunit;
 
 public class LevelLoadTests : LevelTest
 {

@@ -1,8 +1,6 @@
 // The rules that G6 (missions) and G9 (adding a train) rest on: targets in their order, the mission's time limit and its
 // fail window, no points for a mission under a minute (jobs.md §3), and the add-train gates: 20 missions, a cargo station,
 // enough points.
-using UnityEngine;
-using Xunit;
 
 public class MissionRuleTests : MissionTest
 {
@@ -13,7 +11,7 @@ public class MissionRuleTests : MissionTest
     {
         LoadLevel();
         Press("SwitchTrack");                      // switch 0 to the diverging track: straight into track 2
-        Drive(() => Train.pos.x > 40);
+        DriveTo(() => Train.pos.x > 40);
         Assert.Equal(5f, Train.pos.z, 2);
         Press("Opendoors");
         Frames(400);
@@ -44,7 +42,7 @@ public class MissionRuleTests : MissionTest
     {
         LevelData("targets/mission_1_targets", "0:1:1:none");   // one stop, done in half a minute
         LoadLevel();
-        Drive(() => Train.pos.x > 60);
+        DriveTo(() => Train.pos.x > 60);
         Press("Opendoors");
         Frames(400);
 
@@ -61,10 +59,7 @@ public class MissionRuleTests : MissionTest
     public void AddTrainKeyDoesNothingBeforeTwentyMissions()
     {
         CargoStation();
-        Player(18, 5000);                          // 19 with the no-ads build's extra one
-        LoadLevel("fp_level_1");
-        Drive(() => Train.pos.x > -60);
-        Press("AddTrain");
+        AddTrainInTrack1(18, 5000);                // 19 with the no-ads build's extra one
 
         Assert.Null(GameObject.Find("Panel_Add_Train"));
         Assert.Equal(1f, Time.timeScale);
@@ -74,10 +69,7 @@ public class MissionRuleTests : MissionTest
     [Fact]
     public void AddTrainIsRefusedAtAPassengerStation()
     {
-        Player(19, 5000);
-        LoadLevel("fp_level_1");                   // level_1 as it is: station 1 is a passenger station
-        Drive(() => Train.pos.x > -60);
-        Press("AddTrain");
+        AddTrainInTrack1(19, 5000);                // level_1 as it is: station 1 is a passenger station
 
         Assert.Null(GameObject.Find("Panel_Add_Train"));
         Assert.True(Logged("message_cargostationfunc"));
@@ -88,11 +80,7 @@ public class MissionRuleTests : MissionTest
     public void AddTrainIsRefusedWithoutPoints()
     {
         CargoStation();
-        Player(19, 0);
-        LoadLevel("fp_level_1");
-        ColourButtonImages();
-        Drive(() => Train.pos.x > -60);
-        Press("AddTrain");
+        AddTrainInTrack1(19, 0);
         Click("Button_Add_Train");
         Assert.Equal(Word("add_train_points_not_enough"), TextOf("Text_Message"));
         Click("Button_1");

@@ -1,43 +1,20 @@
 // In-game jobs G6-G9 (shared/gaps/jobs.md §2) on level_1, driven as a player drives: missions and their score, the free-hunt
 // message log, the sorting hill and adding a train in free play. The gates and branches they rest on are in MissionRuleTests.cs.
-using System;
-using System.Linq;
-using System.Reflection;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-using Object = UnityEngine.Object;
 
-// the driver's hands and eyes, shared with the rule tests
+// the driver's eyes on missions, shared with the rule tests
 public abstract class MissionTest : LevelTest
 {
-    // full throttle until the condition holds, then the brake until the train stands
-    protected static void Drive(Func<bool> until)
-    {
-        Input.SetAxis("Vertical", 1f);
-        for (int i = 0; i < 5000 && !until(); i++) Frames(1);
-        Input.SetAxis("Vertical", -1f);
-        for (int i = 0; i < 2000 && Train.speed > 0.01f; i++) Frames(1);
-        Input.SetAxis("Vertical", 0f);
-        Frames(5);
-    }
-
-    // a key pressed and let go; the frame after its action has run too
-    protected static void Press(string button) { Input.Press(button); Frames(3); }
-    protected static void Click(string name) { Object.FindObjectsOfType<Button>().First(b => b.name == name).onClick.Invoke(); Frames(3); }
-    protected static string TextOf(string name) => GameObject.Find(name).GetComponent<Text>().text;
-    protected static string Word(string key) => LocalDictionary.dictionary[key];
     protected static bool Logged(string key) => Messages.MES.Messages_list.Any(m => m.text == Word(key));   // a toast also goes to the log
 
-    protected static void Player(int missionComplete, int points)
+    // free play for a player with these missions done and points, stopped with room ahead in track 1: the AddTrain key
+    protected void AddTrainInTrack1(int missionComplete, int points)
     {
         PlayerPrefs.SetInt("MissionComplete", missionComplete);
         PlayerPrefs.SetInt("Available_Points", points);
+        LoadLevel("fp_level_1");
+        DriveTo(() => Train.pos.x > -60);
+        Press("AddTrain");
     }
-
-    // level data that level_1's files do not hold, in the form the game reads it (Resources text)
-    protected static void LevelData(string resource, string text) => Host.AddResource(resource, new TextAsset(text));
 
     // level_1 with station 1 track 1 as a cargo station: station type (field 12 of a border point of the path file) 3
     protected static void CargoStation()
@@ -51,47 +28,6 @@ public abstract class MissionTest : LevelTest
         }
         LevelData("terrain/level_1_path", string.Join("\n", lines));
     }
-
-    // what a free-hunt scene has that the fixture's lacks: the prefabs TrackDamage and TrackRoughness pool, and the project's
-    // script order, in which Messages.Start (it sets Messages.MES) runs before controls.Start (which adds the random task to
-    // it): the interface's canvas first. Called from the menu's Freeplay_link set-up, after the fixture gave its prefabs.
-    protected static void FreeHuntScene()
-    {
-        Resources.Load<GameObject>("interface").transform.Find("Canvas").SetSiblingIndex(0);
-        var sign = Inactive("TrackDamageSign");                        // TrackDamage.Awake: its pool
-        Child(sign, "Minimap_Icon").AddComponent<BoxCollider>();
-        Child(sign, "dirt").AddComponent<MeshRenderer>().sharedMaterial = Mat();
-        sign.AddComponent<TrackDamageObj>();
-        Host.AddResource("TrackDamageSign", sign);
-        var rough = Inactive("TrackRoughnessObj");                     // TrackRoughness.Awake: its pool
-        rough.AddComponent<LineRenderer>().sharedMaterial = Mat();
-        Child(rough, "Minimap_Icon");
-        rough.AddComponent<TrackRoughnessObj>();
-        Host.AddResource("TrackRoughnessObj", rough);
-    }
-
-    protected static GameObject Inactive(string name)
-    {
-        var g = new GameObject(name);
-        g.SetActive(false);
-        return g;
-    }
-
-    protected static GameObject Child(GameObject parent, string name)
-    {
-        var g = new GameObject(name);
-        g.transform.SetParent(parent.transform, false);
-        return g;
-    }
-
-    protected static Material Mat() => new Material(Shader.Find("Standard"));
-
-    // the colour buttons of Panel_Add_Train carry their Image (controls.Set_Train_Buttons colours it); the fixture's lack it
-    protected static void ColourButtonImages()
-    {
-        foreach (var b in Object.FindObjectsOfType<Button>(true).Where(b => b.name.StartsWith("Button_Color_") && !b.GetComponent<Image>()))
-            b.gameObject.AddComponent<Image>();
-    }
 }
 
 public class MissionTests : MissionTest
@@ -102,7 +38,7 @@ public class MissionTests : MissionTest
     {
         LoadLevel();
         var progress = GameObject.Find("Image_MISSION_PROGRESS").GetComponent<Image>();
-        Drive(() => Train.pos.x > 60);             // into track 1 (points 22-28)
+        DriveTo(() => Train.pos.x > 60);           // into track 1 (points 22-28)
         Press("Opendoors");
         Frames(400);                               // passengers board in 3 s; the bar catches up once a second
         Assert.Equal(1, Ctrl.currentTarget);
@@ -112,10 +48,10 @@ public class MissionTests : MissionTest
         Press("Opendoors");                        // doors shut; back out west of switch 0, set it, run into track 2 (164-170)
         Frames(100);
         Press("Reverse");
-        Drive(() => Train.pos.x < -290);
+        DriveTo(() => Train.pos.x < -290);
         Press("Reverse");
         Press("SwitchTrack");
-        Drive(() => Train.pos.x > 40);
+        DriveTo(() => Train.pos.x > 40);
         Press("Opendoors");
         Frames(250);
 
@@ -134,8 +70,7 @@ public class MissionTests : MissionTest
     [Fact]
     public void FreeHuntLogOffersARandomTaskAndReportsTheDraw()
     {
-        LevelData("Freeplay/fp_level_1_task_free_hunt", "17:1\n0:-1:-1:none");   // a free-hunt task: start point, one passenger target
-        LoadLevel("fp_level_1", freeplay: link => { link.task = "task_free_hunt"; FreeHuntScene(); });
+        LoadLevel("fp_level_1", freeplay: link => FreeHunt(link, "0:-1:-1:none"));   // one passenger target
         Press("Messages");
         Assert.True(GameObject.Find("Panel_Messages").activeSelf);
         Assert.Equal(0f, Time.timeScale);
@@ -152,7 +87,7 @@ public class MissionTests : MissionTest
         // level_1 has one station: two stops at different stations cannot be drawn, and the toast says so
         Assert.True(Logged("task_is_not_generated"));
         Assert.Contains(Word("task_is_not_generated"), new[] { TextOf("Text_SCREEN_MESSAGE_1"), TextOf("Text_SCREEN_MESSAGE_2") });
-        Assert.False(GameObject.Find("Canvas").transform.Find("Panel_Messages").gameObject.activeSelf);
+        Assert.False(InUi("Panel_Messages").activeSelf);
         AssertNoErrors();
     }
 
@@ -165,45 +100,23 @@ public class MissionTests : MissionTest
         // per sort type the switch state (2: not routed here, so it also brakes); wagon types to sort types (a cistern, 2,
         // is sort type 1: track 2); station 1 and its tracks by sort type; the speed limits
         LevelData("terrain/level_1_brakers", "1\n19:0:0:0:1:2:2:2:2:2:2\n0:0:1:0:0:0:0:0\n1:1:2\n3");
+        Action<TrainCollisionMain> cistern = tc => tc.name = "vagon_cisterna";   // TrainCollisionMain gives the type by name
+        var cut = TrainPrefab<FreeTrain>("cut", cistern, cistern);
         braker retarder = null;
-        SceneManager.sceneLoaded += (scene, mode) =>
+        InScene(() =>                                                  // after controls.Awake, which loads the brakers
         {
-            if (scene.name != "fp_level_1") return;
-            Host.Build(() =>                                           // the scene's: after controls.Awake, which loads the brakers
-            {
-                var cut = Inactive("cut");
-                cut.tag = "train";
-                cut.AddComponent<FreeTrain>();
-                for (int i = 0; i < 2; i++)
-                {
-                    var wagon = Child(cut, "vagon_cisterna");          // TrainCollisionMain gives the type by name
-                    wagon.tag = "wagon";
-                    wagon.AddComponent<Rigidbody>();
-                    wagon.AddComponent<BoxCollider>();
-                    var tc = wagon.AddComponent<TrainCollisionMain>();
-                    tc.first_axis = 3f; tc.second_axis = 12f; tc.third_axis = 3f;
-                    Child(wagon, "parent").AddComponent<MeshRenderer>().sharedMaterial = Mat();
-                }
-                Host.AddResource("cut", cut);
-                new GameObject("FreeTrainGenerator").AddComponent<FreeTrainGenerator>().freevrera =
-                    new[] { new FreevreRaToGenerate("cut_1", cut, 11001, 18, 1, -10f, 0) };   // standing ahead of the train
-                var b = new GameObject("braker");
-                b.transform.position = PathAnalizer.PA.points[19];
-                b.AddComponent<BoxCollider>().isTrigger = true;
-                Child(b, "retarder").AddComponent<MeshRenderer>().sharedMaterial = Mat();
-                retarder = b.AddComponent<braker>();
-                retarder.nearpoint = 19;
-            });
-        };
+            FreeTrains((cut, 18, -10f));                               // standing ahead of the train
+            var b = new GameObject("braker");
+            b.transform.position = PathAnalizer.PA.points[19];
+            b.AddComponent<BoxCollider>().isTrigger = true;
+            Child(b.transform, "retarder", typeof(MeshRenderer));
+            retarder = b.AddComponent<braker>();
+            retarder.nearpoint = 19;
+        });
         LoadLevel("fp_level_1");
-        foreach (var tc in Train.wagon_tc.Take(Train.Real_wagon_count)) tc.gameObject.tag = "wagon";   // as the train's prefab tags them
-        var ft = GameObject.Find("cut_1").GetComponent<FreeTrain>();
+        var ft = Free();
 
-        Input.SetAxis("Vertical", 1f);                                 // creep up to the cut; the buffers touch and couple
-        Frames(20);
-        Input.SetAxis("Vertical", 0f);
-        for (int f = 0; f < 3000 && ft.pos_for_reverse.x - Train.pos.x > ft.between_wagon_distance; f++) Frames(1);
-        Touch(Train.wagon_tc[0], ft.wagon_tc[1]);
+        CreepTo(ft);                                                   // the buffers touch and couple
         Press("Couple");
         Assert.Equal(6, Train.Real_wagon_count);
 
@@ -214,7 +127,7 @@ public class MissionTests : MissionTest
             foreach (var w in wagons.Where(w => w.transform.position.x > retarder.transform.position.x).ToArray())
             {
                 wagons.Remove(w);
-                typeof(braker).GetMethod("OnTriggerEnter", Private).Invoke(retarder, new object[] { w.GetComponent<Collider>() });
+                Call(retarder, "OnTriggerEnter", w.GetComponent<Collider>());
             }
         }
         Input.SetAxis("Vertical", 1f);                                 // push at 8 m/s and uncouple before the hump
@@ -233,37 +146,13 @@ public class MissionTests : MissionTest
         AssertNoErrors();
     }
 
-    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-
-    // what the physics step sends when two wagons' buffers touch: OnCollisionEnter to each, with the other's collider
-    static void Touch(TrainCollisionMain a, TrainCollisionMain b)
-    {
-        foreach (var (to, other) in new[] { (a, b), (b, a) })
-        {
-            object contact = new ContactPoint();
-            Set(contact, "point", (a.transform.position + b.transform.position) / 2);
-            Set(contact, "normal", (to.transform.position - other.transform.position).normalized);
-            var c = (Collision)Activator.CreateInstance(typeof(Collision), true);
-            Set(c, "collider", other.GetComponent<BoxCollider>());
-            Set(c, "impulse", (to.transform.position - other.transform.position).normalized * 50f);
-            Set(c, "contacts", new[] { (ContactPoint)contact });
-            typeof(TrainCollisionMain).GetMethod("OnCollisionEnter", Private).Invoke(to, new object[] { c });
-        }
-    }
-
-    static void Set(object o, string property, object value) => o.GetType().GetProperty(property).SetValue(o, value);
-
     // G9: in free play, after 20 missions, stopped at a cargo station: the AddTrain key opens the panel, Add asks the price,
     // and the train appears ahead of the player's, paid with points
     [Fact]
     public void AddTrainAtACargoStationSpawnsItAheadForPoints()
     {
         CargoStation();
-        Player(19, 5000);                          // + 1 for the forced no-ads build (controls.LoadUserPrefs): 20 missions
-        LoadLevel("fp_level_1");
-        ColourButtonImages();
-        Drive(() => Train.pos.x > -60);            // stopped with room ahead in track 1
-        Press("AddTrain");
+        AddTrainInTrack1(19, 5000);                // + 1 for the forced no-ads build (controls.LoadUserPrefs): 20 missions
         Assert.True(GameObject.Find("Panel_Add_Train").activeSelf);
         Click("Button_Add_Train");
         Assert.Equal(Word("add_train_points_needed").Replace("3000", "100"), TextOf("Text_Message"));

@@ -2,29 +2,18 @@
 // then the rules it rests on: the Vector3/Quaternion converters, the overwrite prompt, the empty name, a save that cannot be written.
 // (A corrupt or missing save on loading is the menu's: MenuRuleTests.CorruptSaveShowsTheErrorAndStaysInTheMenu.)
 using System.IO;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 
 public class SaveTests : TrafficTest
 {
-    static string Dialog => GameObject.Find("Panel_Dialog") ? GameObject.Find("Text_Message").GetComponent<Text>().text : null;
+    static string Dialog => GameObject.Find("Panel_Dialog") ? TextOf("Text_Message") : null;
     string File(string name) => Path.Combine(DataPath, name + ".ets");
-
-    void Drive(int frames)
-    {
-        Input.SetAxis("Vertical", 1f);
-        Frames(frames);
-        Input.SetAxis("Vertical", -1f);
-        Frames(400);
-        Input.SetAxis("Vertical", 0f);
-    }
 
     [Fact]
     public void SavingWritesTheNamedFileAndLoadingPutsTheTrainBack()
     {
         LoadLevel("fp_level_1");
-        Drive(300);
+        Drive(1f, 300);
+        Stop();
         var (pos, cur) = (Train.pos, Train.cur);
         Assert.Equal(0f, Train.speed);
         Assert.NotEqual(17, cur);
@@ -45,12 +34,12 @@ public class SaveTests : TrafficTest
     [Fact]
     public void AWreckComesBackWhereItLay()
     {
-        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", 1);
-        InLevel(() => { FreeTrains(flat, 18); CrashHelpers(); });
+        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", Flat);
+        InScene(() => FreeTrains((flat, 18, 0f)));
         LoadLevel("fp_level_1", 100);
-        Hit(Free, 0, 10f, 5000f);                                  // far above TrainCollisionMain's hi_imp: the wagon crashes
-        Assert.True(Free.wagon_collided[0]);
-        var wreck = Free.wagon[0].transform;                       // the stand-in runs no physics: the test lays the wreck down
+        Hit(Free(), 0, 10f, 5000f);                                // far above TrainCollisionMain's hi_imp: the wagon crashes
+        Assert.True(Free().wagon_collided[0]);
+        var wreck = Free().wagon[0].transform;                     // the stand-in runs no physics: the test lays the wreck down
         wreck.position = new Vector3(-251.25f, -1.5f, 3.75f);
         wreck.rotation = Quaternion.Euler(12.5f, 80f, 91f);
         var (pos, rot) = (wreck.position, wreck.rotation);
@@ -58,9 +47,9 @@ public class SaveTests : TrafficTest
         SaveAs("wreck");
         LoadSave("wreck");
 
-        Assert.True(Free.wagon_collided[0]);
-        Assert.Equal(pos, Free.wagon[0].transform.position);
-        Assert.Equal(rot, Free.wagon[0].transform.rotation);
+        Assert.True(Free().wagon_collided[0]);
+        Assert.Equal(pos, Free().wagon[0].transform.position);
+        Assert.Equal(rot, Free().wagon[0].transform.rotation);
         AssertNoErrors();
     }
 
@@ -70,13 +59,14 @@ public class SaveTests : TrafficTest
         LoadLevel("fp_level_1");
         SaveAs("slot");
         var first = System.IO.File.ReadAllText(File("slot"));
-        Drive(300);
+        Drive(1f, 300);
+        Stop();
 
         SaveAs("slot");
         Assert.Equal(LocalDictionary.dictionary["saveOwerwrite"], Dialog);
         Assert.Equal(first, System.IO.File.ReadAllText(File("slot")));
-        GameObject.Find("Button_1").GetComponent<Button>().onClick.Invoke();   // okay
-        Frames(10);
+        Click("Button_1");                                         // okay
+        Frames(8);
         Assert.Null(Dialog);
         Assert.NotEqual(first, System.IO.File.ReadAllText(File("slot")));
         AssertNoErrors();

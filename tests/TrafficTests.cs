@@ -1,56 +1,9 @@
 // G15 AI rail traffic on level_1: a free train (FreeTrainGenerator) and a bot (DummyTrainGenerator) run along PathAnalizer's
 // points, follow the switches, stop behind occupied blocks and at stations; TrainChecker breaks a bot down; both come back from a save.
-using System;
-using System.Linq;
-using System.Reflection;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
 
-// what the traffic and save tests add to level_1's scene: the generators and their train prefabs, the crash helpers, a save
+// what the traffic and save tests add to level_1's scene: the bots' generator, a hit, a save
 public abstract class TrafficTest : LevelTest
 {
-    // a train prefab as the generators get it: tagged "train" (controls.Start gives its wagons ids), the train class on the root,
-    // the wagons as children (Rigidbody, BoxCollider, TrainCollisionMain; the model as child 0); also "prefab/<name>" in Resources,
-    // where DummyTrainGenerator.LoadTrainsFromSave takes it
-    protected static GameObject TrainPrefab<T>(string name, int wagons) where T : Component
-    {
-        var root = new GameObject(name) { tag = "train" };
-        root.SetActive(false);
-        root.AddComponent<T>();
-        for (int i = 0; i < wagons; i++)
-        {
-            var w = new GameObject("wagon_" + i);
-            w.transform.SetParent(root.transform, false);
-            w.AddComponent<Rigidbody>();
-            w.AddComponent<BoxCollider>();
-            var tc = w.AddComponent<TrainCollisionMain>();
-            tc.first_axis = 4f; tc.second_axis = 15f; tc.third_axis = 4f; tc.mass = 40000f;
-            var model = new GameObject("model");
-            model.transform.SetParent(w.transform, false);
-            model.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
-        }
-        Host.AddResource("prefab/" + name, root);
-        return root;
-    }
-
-    // objects the level's scene holds besides the fixture's, built with it each time it loads (also from a save).
-    // The scene's DataSettings keeps the counts that the scene's trains took in Awake: its Start (SetWagonCount(100)) would
-    // change FreeTrain's shared points_passed_count after the generated trains sized their arrays (see the report).
-    protected static void InLevel(Action build) => SceneManager.sceneLoaded += (s, m) =>
-    {
-        if (!s.name.Contains("level") && !s.name.Contains("mission")) return;
-        Host.Build(build);
-    };
-
-    protected static FreeTrainGenerator FreeTrains(GameObject prefab, int startCur, int startIncrement = 1)
-    {
-        var g = new GameObject("FreeTrainGenerator").AddComponent<FreeTrainGenerator>();
-        g.freevrera = new[] { new FreevreRaToGenerate("FreeTrain_1", prefab, 11001, startCur, startIncrement, 0f, 0) };
-        return g;
-    }
-
     // quantitys {2} over 36 points: bots 1 and 2 at points 0 and 18; the black list leaves one of them
     protected static void DummyTrains(GameObject prefab, int leaveOut)
     {
@@ -61,13 +14,6 @@ public abstract class TrafficTest : LevelTest
         g.ids_black_list = new[] { leaveOut };
     }
 
-    protected static void CrashHelpers()
-    {
-        new GameObject("Crash_FX").AddComponent<Crash_FX>();
-        new GameObject("CrashCollidersManager").AddComponent<CrashCollidersManager>();
-    }
-
-    protected static FreeTrain Free => GameObject.Find("FreeTrain_1").GetComponent<FreeTrain>();
     protected static DummyTrain Bot => UnityEngine.Object.FindObjectsOfType<DummyTrain>().Single();
     protected static PathAnalizer PA => PathAnalizer.PA;
 
@@ -77,44 +23,17 @@ public abstract class TrafficTest : LevelTest
     {
         var dir = ft.wagon_dir[wagon].normalized;
         ft.wagon[wagon].velocity = dir * velocity;
-        object contact = new ContactPoint();
-        Set(contact, "point", ft.wagon[wagon].position);
-        Set(contact, "normal", dir);
-        var c = (Collision)Activator.CreateInstance(typeof(Collision), true);
-        Set(c, "collider", Train.wagon_tc[0].GetComponent<BoxCollider>());
-        Set(c, "impulse", dir * impulse);
-        Set(c, "contacts", new[] { (ContactPoint)contact });
-        typeof(TrainCollisionMain).GetMethod("OnCollisionEnter", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ft.wagon_tc[wagon], new object[] { c });
-    }
-
-    static void Set(object o, string property, object value) => o.GetType().GetProperty(property).SetValue(o, value);
-
-    // a tap on a wagon: controls.Update raycasts from the camera and calls click_train with what the ray hit (the stand-in's
-    // raycasts hit nothing): the test gives controls that hit and calls click_train
-    protected static void Tap(Component wagon)
-    {
-        object hit = new RaycastHit();
-        Set(hit, "collider", wagon.GetComponent<BoxCollider>());
-        Set(hit, "point", wagon.transform.position);
-        typeof(controls).GetField("hit", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Ctrl, hit);
-        typeof(controls).GetMethod("click_train", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ctrl, null);
-        Frames(1);
+        Collide(ft.wagon_tc[wagon], Train.wagon_tc[0], ft.wagon[wagon].position, dir, impulse);
     }
 
     // Image_SAVE is hit by the raycast of controls.Update, which calls controls.Save (no Input button saves): the test calls
     // that handler; then the name is typed and the panel's save button clicked
-    protected static void OpenSavePanel()
-    {
-        typeof(controls).GetMethod("Save", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Ctrl, null);
-        Frames(2);
-    }
-
     protected static void SaveAs(string name)
     {
-        if (GameObject.Find("Panel_Save") == null) OpenSavePanel();
+        if (GameObject.Find("Panel_Save") == null) { Call(Ctrl, "Save"); Frames(2); }
         GameObject.Find("File_Edit_name_InputField").GetComponent<InputField>().text = name;
-        GameObject.Find("File_Edit_Button_1").GetComponent<Button>().onClick.Invoke();
-        Frames(10);
+        Click("File_Edit_Button_1");
+        Frames(8);
     }
 
     protected static bool Near(Vector3 a, Vector3 b, float within = 0.01f) => Vector3.Distance(a, b) < within;
@@ -125,10 +44,10 @@ public class TrafficTests : TrafficTest
     [Fact]
     public void FreeTrainFollowsTheSwitchStopsBehindOccupiedBlocksAndReverses()
     {
-        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", 1);
-        InLevel(() => FreeTrains(flat, 18));
+        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", Flat);
+        InScene(() => FreeTrains((flat, 18, 0f)));
         LoadLevel("fp_level_1", 100);
-        var ft = Free;
+        var ft = Free();
         Assert.True(Near(PA.points[18], ft.pos));
         Input.Press("SwitchTrack");                                // the player sets switch 0 (point 20, ahead) to the siding 163
         Frames(1);
@@ -154,9 +73,9 @@ public class TrafficTests : TrafficTest
     [Fact]
     public void BotWaitsBehindAnOccupiedBlockThenStopsAtItsStation()
     {
-        var bot = TrainPrefab<DummyTrain>("D_test", 2);
+        var bot = TrainPrefab<DummyTrain>("D_test", Flat, Flat);
         bot.GetComponent<DummyTrain>().station_type_to_use = 1;
-        InLevel(() => DummyTrains(bot, 1));
+        InScene(() => DummyTrains(bot, 1));
         LoadLevel("fp_level_1", 20, l => l.difficulty = 2);        // hard: every bot of the generator is made
         PA.occupy(20, 999);                                        // a train in the west throat (block 1)
         var dt = Bot;
@@ -177,22 +96,22 @@ public class TrafficTests : TrafficTest
     [Fact]
     public void ThePlayerTellsABotToStopAndToGoBack()
     {
-        var bot = TrainPrefab<DummyTrain>("D_test", 2);
-        InLevel(() => DummyTrains(bot, 1));
+        var bot = TrainPrefab<DummyTrain>("D_test", Flat, Flat);
+        InScene(() => DummyTrains(bot, 1));
         LoadLevel("fp_level_1", 200, l => l.difficulty = 2);
         var dt = Bot;
         Assert.True(dt.speed > 10f);
 
         Tap(dt.wagon[1]);
-        Assert.Equal(LocalDictionary.dictionary["ask_bot"], GameObject.Find("Text_Message").GetComponent<Text>().text);
-        GameObject.Find("Button_1").GetComponent<Button>().onClick.Invoke();   // stop
+        Assert.Equal(Word("ask_bot"), TextOf("Text_Message"));
+        Click("Button_1");                                         // stop
         Frames(700);                                               // brakes at brake_accel, stands for emergency_stop_time
         Assert.Equal(0f, dt.speed);
         Assert.True(dt.cur < 28);                                  // on the station track, short of any signal
 
         var tail = dt.pos_for_reverse;
         Tap(dt.wagon[0]);
-        GameObject.Find("Button_2").GetComponent<Button>().onClick.Invoke();   // go back
+        Click("Button_2");                                         // go back
         Frames(5);
         Assert.Equal(-1, dt.increment);                            // turned round: the tail leads
         Assert.True(Near(tail, dt.pos));
@@ -203,13 +122,12 @@ public class TrafficTests : TrafficTest
     [Fact]
     public void TrainCheckerBreaksABotDown()
     {
-        var bot = TrainPrefab<DummyTrain>("D_test", 2);
+        var bot = TrainPrefab<DummyTrain>("D_test", Flat, Flat);
         bot.GetComponent<DummyTrain>().start_increment = -1;       // away from the player's train, round the ring
-        InLevel(() =>
+        InScene(() =>
         {
             DummyTrains(bot, 2);
             new GameObject("TrainChecker").AddComponent<TrainChecker>();
-            CrashHelpers();
         });
         LoadLevel("fp_level_1", 300, l => l.difficulty = 2);
         var dt = Bot;
@@ -234,28 +152,28 @@ public class TrafficTests : TrafficTest
     [Fact]
     public void TheAiTrainsComeBackFromASave()
     {
-        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", 1);
-        var bot = TrainPrefab<DummyTrain>("D_test", 2);
+        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", Flat);
+        var bot = TrainPrefab<DummyTrain>("D_test", Flat, Flat);
         bot.GetComponent<DummyTrain>().station_type_to_use = 1;
         bot.GetComponent<DummyTrain>().station_stop_time = 100;
-        InLevel(() =>
+        InScene(() =>
         {
-            FreeTrains(flat, 166);                                 // on track 2
+            FreeTrains((flat, 166, 0f));                                 // on track 2
             DummyTrains(bot, 1);
         });
         LoadLevel("fp_level_1", 20, l => l.difficulty = 2);
-        Hit(Free, 0, 20f, 5f);
+        Hit(Free(), 0, 20f, 5f);
         Frames(2500);                                              // the free train stops before semaphore 3 (block 0: the player's train), the bot at the station
-        var (ftPos, ftCur, dtPos) = (Free.pos, Free.cur, Bot.pos);
+        var (ftPos, ftCur, dtPos) = (Free().pos, Free().cur, Bot.pos);
         Assert.Equal(31, ftCur);
-        Assert.Equal(0f, Free.speed);
+        Assert.Equal(0f, Free().speed);
         Assert.True(Bot.station_loading);
 
         SaveAs("traffic");
         LoadSave("traffic");
 
-        Assert.True(Near(ftPos, Free.pos));
-        Assert.Equal(ftCur, Free.cur);
+        Assert.True(Near(ftPos, Free().pos));
+        Assert.Equal(ftCur, Free().cur);
         Assert.True(Near(dtPos, Bot.pos));
         Assert.True(Bot.station_loading);
         Assert.Equal(0f, Bot.speed);

@@ -2,96 +2,14 @@
 // weather, G19 audio, G20 pause, restart and quit; then the rules they rest on. What level_1's scene and its prefabs hold
 // beyond the fixture is made here, each where a line of the game looks it up. The stand-in runs no physics: where a job goes
 // through a trigger message, the test hands the game's own handler the collider that would touch it.
-using System;
-using System.Linq;
-using System.Reflection;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-
 public class WorldTests : LevelTest
 {
-    static void Call(object o, string method, params object[] args) =>
-        o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(o, args);
-
-    static void Press(string button, int hold = 1)
-    {
-        for (int i = 0; i < hold; i++) { Input.Press(button); Frames(1); }
-        Frames(1);   // up in the frame after
-    }
-
-    static void Drive(float vertical, int frames) { Input.SetAxis("Vertical", vertical); Frames(frames); }
-
-    static void Click(string button) => GameObject.Find(button).GetComponent<Button>().onClick.Invoke();
-
-    // ---- what the scene holds beyond the fixture: built with the level, before the first Start
-    static void Scene(Action build) => SceneManager.sceneLoaded += (s, m) => { if (s.name != "main_menu") Host.Build(build); };
-
-    // controls.quick_restart: the crash smoke pool (Crash_FX.FX) and the ElectricShockGenerator looked up by name (no shocks)
-    static void RestartObjects()
-    {
-        new GameObject("Crash_FX").AddComponent<Crash_FX>();
-        new GameObject("ElectricShockGenerator").AddComponent<ElectricShockGenerator>();
-    }
-
-    static Material Mat() => new Material(Shader.Find("Standard"));
-
-    static GameObject Child(GameObject parent, string name, params Type[] types)
-    {
-        var g = new GameObject(name);
-        if (parent != null) g.transform.SetParent(parent.transform, false);
-        foreach (var t in types) g.AddComponent(t);
-        if (g.GetComponent<Renderer>() != null) g.GetComponent<Renderer>().sharedMaterial = Mat();
-        return g;
-    }
-
-    static GameObject Prefab(string name, Action<GameObject> fill)
-    {
-        var g = Child(null, name);
-        g.SetActive(false);
-        fill(g);
-        Host.AddResource(name, g);
-        return g;
-    }
-
-    static Transform TrainPrefab => Resources.Load<GameObject>("train_electric").transform;
-
-    // free play's free hunt on level_1 (Freeplay/fp_level_1_task_free_hunt: the start point, then the first slot), with the
-    // prefabs of the track damage and roughness that controls.Start adds there
-    static void FreeHunt(Freeplay_link link)
-    {
-        link.task = "task_free_hunt";
-        Host.AddResource("Freeplay/fp_level_1_task_free_hunt", new TextAsset("17:1\n-100:-1:-1:none"));
-        // controls.Start uses Messages.MES in free hunt, which Messages.Start sets: the canvas starts first
-        Resources.Load<GameObject>("interface").transform.Find("Canvas").SetSiblingIndex(0);
-        Prefab("TrackDamageSign", g =>
-        {
-            g.AddComponent<TrackDamageObj>();
-            Child(g, "Minimap_Icon", typeof(BoxCollider));
-            Child(g, "dirt", typeof(MeshRenderer));
-        });
-        Prefab("TrackRoughnessObj", g =>
-        {
-            g.AddComponent<LineRenderer>().sharedMaterial = Mat();
-            g.AddComponent<TrackRoughnessObj>();
-            Child(g, "Minimap_Icon");
-        });
-    }
-
-    // the doors are meshes: at night MainTrain.Start gives them their lit texture (TrainCollisionMain.SetEmissionTex)
-    static void DoorMeshes()
-    {
-        foreach (var t in TrainPrefab.GetComponentsInChildren<Transform>(true).Where(t => t.name.StartsWith("dver")))
-            t.gameObject.AddComponent<MeshRenderer>().sharedMaterial = Mat();
-    }
-
     // ---------------------------------------------------------------- G12
 
     // the train's last wagon repairs track: its crane arm (Animator) plays a 2 s clip, then a reload clip
     static void RepairWagon()
     {
-        var wagon = TrainPrefab.GetChild(3).gameObject;
+        var wagon = Resources.Load<GameObject>("train_electric").transform.GetChild(3).gameObject;
         wagon.GetComponent<TrainCollisionMain>().track_repair_wagon = true;
         var clips = new[] { new AnimationClip { length = 2f }, new AnimationClip { length = 2f } };
         wagon.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips };
@@ -112,7 +30,7 @@ public class WorldTests : LevelTest
     void LoadRepairTrain(int missionComplete)
     {
         PlayerPrefs.SetInt("MissionComplete", missionComplete);
-        LoadLevel("fp_level_1", 200, link => { FreeHunt(link); RepairWagon(); });
+        LoadLevel("fp_level_1", 200, link => { FreeHunt(link, "-100:-1:-1:none"); RepairWagon(); });
     }
 
     [Fact]
@@ -169,16 +87,14 @@ public class WorldTests : LevelTest
 
     // ---------------------------------------------------------------- G13
 
-    const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
-
     // winter free hunt with weather (controls.Start adds Snowdrifts): the drift "sugrob" (a mesh whose upper vertices the
     // plough clears), its map icon and Sediment's snow
     static void Winter(Freeplay_link link)
     {
-        FreeHunt(link);
+        FreeHunt(link, "-100:-1:-1:none");
         link.season = 2;
         link.sediment = 1;
-        Prefab("snow", g => Child(g, "flakes", typeof(MeshRenderer)));
+        Prefab("snow", g => Child(g.transform, "flakes", typeof(MeshRenderer)));
         Prefab("Snowdrifts_Icon", g => { });
         Prefab("sugrob", g =>
         {
@@ -188,7 +104,7 @@ public class WorldTests : LevelTest
             {
                 vertices = Enumerable.Range(0, 12).Select(i => new Vector3(0.5f * Mathf.Cos(i * 0.52f), 0.3f, 0.5f * Mathf.Sin(i * 0.52f))).ToArray()
             };
-            Child(Child(g, "top"), "mesh", typeof(MeshRenderer));
+            Child(Child(g.transform, "top").transform, "mesh", typeof(MeshRenderer));
             g.AddComponent<Snowdrift>();
         });
     }
@@ -197,79 +113,39 @@ public class WorldTests : LevelTest
     // (Plug_1, Plug_2) with its two animated blades and its cleaning box
     static void PloughAhead()
     {
-        var prefab = Prefab("sdpm2", root =>
+        var prefab = TrainPrefab<FreeTrain>("sdpm2", tc =>
         {
-            root.tag = "train";
-            root.AddComponent<FreeTrain>();
-            var wagon = Child(root, "vagon_sdpm2", typeof(Rigidbody), typeof(BoxCollider));
-            var tc = wagon.AddComponent<TrainCollisionMain>();
-            tc.first_axis = 3f; tc.second_axis = 12f; tc.third_axis = 3f;
+            tc.name = "vagon_sdpm2";
             tc.snowplow_wagon = true;
-            var body = Child(wagon, "parent", typeof(MeshRenderer));
             foreach (var end in new[] { "Plug_1", "Plug_2" })
             {
-                var plug = Child(body, end);
-                var blade = Child(plug, "sdpm2_plug", typeof(Animator));
+                var plug = Child(tc.transform.GetChild(0), end).transform;
+                var blade = Child(plug, "sdpm2_plug", typeof(Animator)).transform;
                 Child(blade, "PL_14_low", typeof(BoxCollider));
                 Child(blade, "PL_21_low", typeof(BoxCollider));
                 Child(plug, "sdpm2_plug_niz", typeof(Animator));
                 var system = Child(plug, "Dynamic_System");
-                Child(system, "Spray Particle System", typeof(ParticleSystem));
-                Child(system, "Foggy Particle System", typeof(ParticleSystem));
-                var box = Child(system, "clean_cube", typeof(BoxCollider));
+                Child(system.transform, "Spray Particle System", typeof(ParticleSystem));
+                Child(system.transform, "Foggy Particle System", typeof(ParticleSystem));
+                var box = Child(system.transform, "clean_cube", typeof(BoxCollider));
                 box.tag = "snowplow";
                 box.SetActive(false);
                 system.AddComponent<Snowplow>();
             }
         });
-        SceneManager.sceneLoaded += (s, m) =>
-        {
-            if (s.name == "main_menu") return;
-            Host.Build(() => new GameObject("FreeTrainGenerator").AddComponent<FreeTrainGenerator>().freevrera =
-                new[] { new FreevreRaToGenerate("sdpm2_1", prefab, 11001, 18, 1, -10f, 0) });
-        };
-    }
-
-    static void Set(object o, string p, object v) => o.GetType().GetProperty(p).SetValue(o, v);
-
-    // what the physics step sends when the buffers touch: OnCollisionEnter to each wagon, with the other's collider
-    static void Touch(TrainCollisionMain a, TrainCollisionMain b)
-    {
-        foreach (var (to, other) in new[] { (a, b), (b, a) })
-        {
-            object contact = new ContactPoint();
-            Set(contact, "point", (a.transform.position + b.transform.position) / 2);
-            Set(contact, "normal", (to.transform.position - other.transform.position).normalized);
-            var c = (Collision)Activator.CreateInstance(typeof(Collision), true);
-            Set(c, "collider", other.GetComponent<BoxCollider>());
-            Set(c, "impulse", ((ContactPoint)contact).normal * 50f);
-            Set(c, "contacts", new[] { (ContactPoint)contact });
-            typeof(TrainCollisionMain).GetMethod("OnCollisionEnter", Private).Invoke(to, new object[] { c });
-        }
-    }
-
-    static void CoupleAhead(FreeTrain ft)
-    {
-        Drive(1f, 20);
-        Input.SetAxis("Vertical", 0f);
-        for (int f = 0; f < 3000 && ft.pos_for_reverse.x - Train.pos.x > ft.between_wagon_distance; f++) Frames(1);
-        Touch(Train.wagon_tc[0], ft.wagon_tc[ft.Real_wagon_count - 1]);
-        Drive(-1f, 10);
-        Input.SetAxis("Vertical", 0f);
-        Press("Couple");
+        InScene(() => FreeTrains((prefab, 18, -10f)));
     }
 
     // drives on to x; each physics step, every drift near a collider in `touching` gets OnTriggerStay with it
     static void DriveThroughDrifts(float x, Func<Collider[]> touching)
     {
-        var stay = typeof(Snowdrift).GetMethod("OnTriggerStay", Private);
         Input.SetAxis("Vertical", 1f);
         for (int f = 0; f < 2000 && Train.pos.x < x; f++)
         {
             Frames(1);
             foreach (var c in touching())
                 foreach (var d in UnityEngine.Object.FindObjectsOfType<Snowdrift>().Where(d => Vector3.Distance(d.transform.position, c.transform.position) < 3f))
-                    stay.Invoke(d, new object[] { c });
+                    Call(d, "OnTriggerStay", c);
         }
         Input.SetAxis("Vertical", 0f);
     }
@@ -288,7 +164,8 @@ public class WorldTests : LevelTest
     {
         PloughAhead();
         LoadLevel("fp_level_1", 200, Winter);
-        CoupleAhead(GameObject.Find("sdpm2_1").GetComponent<FreeTrain>());
+        CreepTo(Free());
+        Press("Couple");
         Assert.True(Train.contains_snowplow_wagon);
         var drifts = DriftsOnTrack1();
         Assert.Equal(10, drifts.Length);
@@ -330,15 +207,15 @@ public class WorldTests : LevelTest
         var lines = road.Select((p, i) => i + ":" + p.x + ":0:" + p.z + ":" + p.block + ":" + (i + n - 1) % n + ":" + (i + 1) % n + ":" +
             Dist(i, (i + n - 1) % n) + ":" + Dist(i, (i + 1) % n) + ":" + (i == 0 ? 0 : 1));
         // then, for each block, its first point going back and going on; then the respawn points
-        Host.AddResource("terrain/level_1_roadpaths", new TextAsset(n + "\n" + string.Join("\n", lines) + "\n1:4:9:12\n14:3:6:11\n15"));
+        LevelData("terrain/level_1_roadpaths", n + "\n" + string.Join("\n", lines) + "\n1:4:9:12\n14:3:6:11\n15");
         var car = Prefab("vaz", g =>
         {
             g.AddComponent<Car>();
-            var body = Child(g, "vaz_body", typeof(Rigidbody), typeof(BoxCollider));
-            Child(body, "parent", typeof(MeshRenderer));
+            var body = Child(g.transform, "vaz_body", typeof(Rigidbody), typeof(BoxCollider));
+            Child(body.transform, "parent", typeof(MeshRenderer));
             body.AddComponent<CarCollision>();
         });
-        Scene(() =>
+        InScene(() =>
         {
             var paths = new GameObject("RoadPaths");
             paths.AddComponent<CarGenerator>().cars = new[] { new CarGenerator.CarToGen { obj = car, quantity = 1 } };
@@ -347,8 +224,8 @@ public class WorldTests : LevelTest
             crossing.transform.position = new Vector3(600f, 0f, 0f);
             foreach (var side in new[] { "1", "2" })
             {
-                Child(Child(crossing, "pereezd_shlagbaum_" + side), "arm").transform.localRotation = new Quaternion(0f, 0f, 0.65f, 0.76f);
-                var lights = Child(crossing, "pereezd_svetofor_" + side);
+                Child(Child(crossing.transform, "pereezd_shlagbaum_" + side).transform, "arm").transform.localRotation = new Quaternion(0f, 0f, 0.65f, 0.76f);
+                var lights = Child(crossing.transform, "pereezd_svetofor_" + side).transform;
                 Child(lights, "post");
                 Child(lights, "lamp_1", typeof(MeshRenderer));
                 Child(lights, "lamp_2", typeof(MeshRenderer));
@@ -376,7 +253,7 @@ public class WorldTests : LevelTest
     public void TheCrossingClosesForTheTrainAndTheCarWaits()
     {
         Road();
-        LoadLevel("fp_level_1", 200, link => { foreach (Transform w in TrainPrefab) w.tag = "wagon"; });
+        LoadLevel("fp_level_1");
         var car = UnityEngine.Object.FindObjectOfType<Car>();
         var arm = GameObject.Find("pereezd").transform.Find("pereezd_shlagbaum_1").GetChild(0);
         float z = car.pos.z;
@@ -444,8 +321,7 @@ public class WorldTests : LevelTest
         {
             link.time_of_day = 3;   // changing
             link.sediment = 1;
-            DoorMeshes();
-            Prefab("rain", g => Child(g, "drops", typeof(MeshRenderer)));   // Sediment.Start: the rain cells
+            Prefab("rain", g => Child(g.transform, "drops", typeof(MeshRenderer)));   // Sediment.Start: the rain cells
         });
         var light = GameObject.Find("Directional Light").GetComponent<Light>();
         float intensity = light.intensity;
@@ -467,7 +343,7 @@ public class WorldTests : LevelTest
     [Fact]
     public void AFixedNightStaysAndNoWeatherWithoutIt()
     {
-        LoadLevel("fp_level_1", 200, link => { link.time_of_day = 2; DoorMeshes(); });
+        LoadLevel("fp_level_1", 200, link => link.time_of_day = 2);
         var light = GameObject.Find("Directional Light").GetComponent<Light>();
         Assert.Equal(1.1f, light.intensity, 3);   // the night preset
         Frames(1000);
@@ -516,7 +392,6 @@ public class WorldTests : LevelTest
     [Fact]
     public void PauseRestartAndQuitToTheMenu()
     {
-        Scene(RestartObjects);
         LoadLevel();
         Drive(1f, 600);
         Drive(0f, 1);
@@ -529,14 +404,14 @@ public class WorldTests : LevelTest
         Assert.Equal(1f, Time.timeScale);
 
         Press("Restart");
-        Assert.Equal(LocalDictionary.dictionary["restart_question"], GameObject.Find("Text_Message").GetComponent<Text>().text);
+        Assert.Equal(Word("restart_question"), TextOf("Text_Message"));
         Click("Button_1");
         Frames(20);
         Assert.Equal(17, Train.cur);
         Assert.True(Vector3.Distance(PathAnalizer.PA.points[17], Train.pos) < 0.01f);
 
         Call(Ctrl, "Menu");   // Image_MENU on the pause overlay: reached only by the raycast on the screen
-        Assert.Equal(LocalDictionary.dictionary["to_menu_question"], GameObject.Find("Text_Message").GetComponent<Text>().text);
+        Assert.Equal(Word("to_menu_question"), TextOf("Text_Message"));
         Click("Button_1");
         Frames(2);
         Assert.Equal("main_menu", SceneManager.GetActiveScene().name);
@@ -546,7 +421,6 @@ public class WorldTests : LevelTest
     [Fact]
     public void WhilePausedTheTrainMapAndViewsStayAndCancelKeepsTheRun()
     {
-        Scene(RestartObjects);
         LoadLevel();
         Press("Pause");
         Drive(1f, 100);
