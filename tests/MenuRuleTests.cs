@@ -111,9 +111,7 @@ public class MenuRuleTests : MenuTest
     [Fact]
     public void CorruptSaveShowsTheErrorAndStaysInTheMenu()
     {
-        WriteSave("broken", "not a save");
-        OpenLoadPanel();
-        Click(SlotButton("broken", "Button_Load_File"));
+        LoadFromPanel("broken", "not a save");
         Assert.Equal("main_menu", Scene);
         Assert.StartsWith("Could not load the saved game.", TextOf("Text_Message"));
         Assert.True(Get<Button>("Button_Back_from_Load").interactable);

@@ -59,6 +59,14 @@ public abstract class MenuTest : GameTest
         Click("Button_Load_FreePlay");
     }
 
+    // a save file in the player's folder, loaded from the menu's load panel
+    protected static void LoadFromPanel(string name, string json)
+    {
+        WriteSave(name, json);
+        OpenLoadPanel();
+        Click(SlotButton(name, "Button_Load_File"));
+    }
+
     // the button of the save slot that shows this file name
     protected static Button SlotButton(string file, string button) =>
         Object.FindObjectsOfType<Text>().First(t => t.name == "Text_Name" && t.text == file).transform.parent.Find(button).GetComponent<Button>();
@@ -159,9 +167,7 @@ public class MenuTests : MenuTest
     [Fact]
     public void LoadListsTheSavesAndLoadsOne()
     {
-        WriteSave("my_game", "{\"version\":0.915,\"level\":\"fp_level_1\",\"task\":\"task_passenger_2\",\"train\":\"train_diesel\",\"season\":2,\"Max_wagon_count\":100}");
-        OpenLoadPanel();
-        Click(SlotButton("my_game", "Button_Load_File"));
+        LoadFromPanel("my_game", "{\"version\":0.915,\"level\":\"fp_level_1\",\"task\":\"task_passenger_2\",\"train\":\"train_diesel\",\"season\":2,\"Max_wagon_count\":100}");
         Assert.Equal("fp_level_1", Scene);
         var link = Object.FindObjectOfType<Freeplay_link>();
         Assert.Equal(("my_game.ets", "train_diesel", 2), (link.loadFromFile, link.train, link.season));
