@@ -8,8 +8,8 @@ namespace UnityEngine
 {
     public static class Host
     {
-        /// <summary>Unscaled length of one frame, in seconds.</summary>
-        public static float FrameTime = 0.02f;
+        // unscaled length of one frame, in seconds
+        const float FrameTime = 0.02f;
         public static string ResourcesPath { get; private set; }
         public static bool QuitRequested { get; internal set; }
 
@@ -64,8 +64,6 @@ namespace UnityEngine
             Time.frameCount++;
             Input.EndFrame();
         }
-
-        public static void RunFrames(int count) { for (int i = 0; i < count; i++) RunFrame(); }
 
         /// <summary>Destroys every object and sets time and scenes back to the start (between tests).</summary>
         public static void Reset()
