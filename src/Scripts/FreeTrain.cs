@@ -6,27 +6,18 @@ using UnityEngine;
 //The same path following as MainTrain (points_passed, cur, increment, axis_pos), without an engine:
 //its speed comes from a push (collision), the slope (G_force_mult) and the retarder of the hump (brake_on_braker_run);
 //it stops before a block that another train, a blocker or a closed station entrance holds.
-public class FreeTrain : MonoBehaviour, IDataPersistence {
+public class FreeTrain : AiTrain, IDataPersistence {
 
 	int Max_wagon_count = 60;
-	public static int points_passed_count = 240;
-	//the length of this train's own points_passed less 2 (points_passed_count is the last one set, for PathAnalizer)
-	int own_points_passed_count = 240;
-	public int train_id;
-	public string sourceName;
+	public static int points_passed_count = 240; //the last own_points_passed_count set, for PathAnalizer
 	public bool base_train;
 	public bool allow_train_switch = false;
 	public MainTrain maintrainMirror;
-	public float between_wagon_distance = 0.4f;
 	public int disconnect_index = 1;
 	public int index_for_target = 0;
 	public int texture_version;
 	public int lightshift_is_required = 999999;
 	public int bornWagonCount = -1;
-
-	//reverse
-	public bool reversed = false;
-	private int reversed_int = 1;
 
 	//main_collision_pos
 	public Vector3 main_collision_pos;
@@ -34,31 +25,16 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	public bool last_collided_with_main;
 
 	//wagons
-	public int Real_wagon_count;
-	[System.NonSerialized]
-	public Rigidbody[] wagon;
-	[System.NonSerialized]
-	public TrainCollisionMain[] wagon_tc;
 	[System.NonSerialized]
 	public GameObject[] wagon_parent;
-	[System.NonSerialized]
-	public Vector3[] wagon_pos;
-	[System.NonSerialized]
-	public Vector3[] wagon_pos_2;
-	[System.NonSerialized]
-	public Vector3[] wagon_dir;
 	[System.NonSerialized]
 	public float[] first_axis_distance;
 	[System.NonSerialized]
 	public float[] second_axis_distance;
 	public float last_axis_distance;
 	float length;
-	float mass;
 
 	//collided
-	[System.NonSerialized]
-	public bool[] wagon_collided;
-	public bool train_collided = false;
 	public bool not_hide_after_crash = false;
 	float crash_brake_force = 0f;
 
@@ -70,14 +46,8 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	public float door_anim = 0f;
 
 	//speed and forces
-	public float speed;
-	private int speed_sign = 1;
-	public float calc_speed;
 	public float G_force_mult = 1f;
-	public float timeBrakeBySnow = 0f;
 	private float G_force;
-	private float force_air_resistance;
-	private float force_friction;
 	float koef_air_resistance = 0.4f;
 	float koef_friction = 12f;
 	float rolling_resistance = 0.0003f; //speed lost per FixedUpdate step on a level track
@@ -88,21 +58,10 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	bool lastCalculationWasDouble = false;
 	double posXd = 0, posYd = 0, posZd = 0;
 
-	private delegate Vector3 delegate_first_axis();
-	delegate_first_axis first_axis;
-
-	//check_p
-	Vector3[] points;
-	int[] points_block;
 	//semaphores
-	int[] semaphore;
 	bool semaphore_passed = false;
 	//stations
 	int[][] station_side;
-	int[][] station_number;
-	int[][] station_path_number;
-	int[] station_border;
-	int[][] station_type;
 	[System.NonSerialized]
 	public int station_side_cur;
 	[System.NonSerialized]
@@ -113,51 +72,18 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	public int station_path_number_cur = 1;
 
 	//axis_pos
-	public int cur;
 	public int last_cur;
-	public int increment = 1;
-	public int start_cur;
-	public int start_increment = 1;
 	public float start_speed;
 	[System.NonSerialized]
-	public int[] points_passed;
-	[System.NonSerialized]
-	public int[] points_passed_increment;
-	[System.NonSerialized]
-	public int points_passed_cur;
-	[System.NonSerialized]
-	public int points_passed_wagon_cur;
-	public Vector3 pos;
-	[System.NonSerialized]
-	public Vector3 pos_for_reverse;
-	[System.NonSerialized]
 	public Vector3 axis_P;
-	private Vector3 pos_temp;
-	Vector3 ret_pos;
-	[System.NonSerialized]
-	public int sec_point;
-	int sec_point_next;
 
-	//blocks
-	int lastblock = -1;
-	int lastpoint = -1;
-	bool reserved = false;
-	int last_reserved_next_block_point;
-	public int next_block_point;
-
-	PathAnalizer pathanalizer;
 	ObjectsGenerator objgen;
-	AudioManager audiomanager;
-	float max_sound_distance;
-	public bool near_main_status = false;
 
 	//coupling
 	public bool freetrain_move_to_right_distance_running = false;
 
 	//repair
-	public bool repair_train_running = false;
 	public bool repair_train_functionality_running = false;
-	WaitForSeconds one_sec_delay = new WaitForSeconds(1f);
 
 	//brake_on_braker
 	bool brake_on_braker_running = false;
@@ -215,15 +141,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 			this.reserved = false;
 
 			if (DataPersistenceManager.DPM.loadPointsReferenceRequired){
-				this.cur = pathanalizer.ref_points[this.cur];
-				this.start_cur = pathanalizer.ref_points[this.start_cur];
-				for (int j = 0; j < this.points_passed.Length; j++) {
-					this.points_passed[j] = pathanalizer.ref_points[this.points_passed[j]];
-				}
-				if (this.lastpoint != -1){
-					this.lastpoint = pathanalizer.ref_points[this.lastpoint];
-				}
-				this.next_block_point = pathanalizer.ref_points[this.next_block_point];
+				this.points_to_ref_points();
 			}
 
 			int wagon_door_num = 0;
@@ -504,10 +422,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 			train_point = train_point > 0 ? train_point - 1 : own_points_passed_count + 1;
 			pathanalizer.deoccupy(points_passed[train_point], train_id);
 		}
-		if (reserved) {
-			pathanalizer.dereserve(last_reserved_next_block_point, train_id);
-			reserved = false;
-		}
+		dereserve();
 		for (int i = 0; i < Real_wagon_count; i++) {
 			wagon[i].gameObject.SetActive(false);
 		}
@@ -515,25 +430,11 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		enabled = false;
 	}
 
-	Vector3 first_axis_pos_backward(){
+	protected override Vector3 first_axis_pos_backward(){
 		float dist = Vector3.Magnitude(points[points_passed[points_passed_cur]] - pos);
 		if (dist < calc_speed){
 			lastCalculationWasDouble = false;
-			float control_dist = 0f;
-			int prev_point = points_passed_cur == 0 ? own_points_passed_count + 1 : points_passed_cur - 1;
-			while (dist < calc_speed){
-				cur = points_passed[points_passed_cur];
-				increment = points_passed_increment[points_passed_cur];
-				int temp_point = points_passed_cur > own_points_passed_count ? 0 : points_passed_cur + 1;
-				pathanalizer.get_next_point(points_passed[temp_point], -points_passed_increment[temp_point], out points_passed[points_passed_cur], out points_passed_increment[points_passed_cur]);
-				points_passed_increment[points_passed_cur] = -points_passed_increment[points_passed_cur];
-				points_passed_cur = prev_point;
-
-				prev_point = points_passed_cur == 0 ? own_points_passed_count + 1 : points_passed_cur - 1;
-				control_dist = calc_speed - dist;
-				dist += Vector3.Magnitude(points[cur] - points[points_passed[points_passed_cur]]);
-			}
-			return points[cur] - Vector3.Normalize(points[cur] - points[points_passed[points_passed_cur]]) * control_dist;
+			return step_back_over_points(dist);
 		}
 		if (calc_speed < 0.001f){
 			lastCalculationWasDouble = false;
@@ -607,16 +508,9 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 				if (semaphore_passed){
 					pathanalizer.occupy(cur, train_id);
 					semaphore_passed = false;
-					if (reserved){
-						pathanalizer.dereserve(last_reserved_next_block_point, train_id);
-						reserved = false;
-					}
+					dereserve();
 					next_block_point = pathanalizer.init_block_point_free(points_passed[points_passed_cur], points_passed_increment[points_passed_cur]);
-					if (!pathanalizer.checkoccupation_and_reservation(next_block_point, train_id)){
-						pathanalizer.reserve(next_block_point, train_id);
-						last_reserved_next_block_point = next_block_point;
-						reserved = true;
-					}
+					reserve_next_block();
 				}
 				if (this.semaphore[cur] != -1){
 					if (station_border[cur] == increment){
@@ -661,37 +555,6 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		return pos;
 	}
 
-	Vector3 axis_pos_no_occupy(float use_dist, in Vector3 pos){
-		sec_point = -1;
-		float use_dist_pow2 = use_dist * use_dist;
-		int count_points = points_passed_wagon_cur;
-		int count_point_num = 0;
-		while (Vector3.SqrMagnitude(pos - points[points_passed[count_points]]) < use_dist_pow2){
-			count_points = count_points > 0 ? count_points - 1 : own_points_passed_count + 1;
-			count_point_num++;
-		}
-		sec_point = count_points;
-
-		if (count_point_num == 0){
-			ret_pos = pos - Vector3.ClampMagnitude(pos - points[points_passed[sec_point]], use_dist);
-			return ret_pos;
-		} else {
-			sec_point_next = sec_point > own_points_passed_count ? 0 : sec_point + 1;
-			float dist_last = Vector3.Magnitude(points[points_passed[sec_point]] - pos);
-			float dist_first = Vector3.Magnitude(points[points_passed[sec_point_next]] - pos);
-			float k = (use_dist - dist_first) / (dist_last - dist_first);
-			ret_pos = points[points_passed[sec_point_next]] + k * (points[points_passed[sec_point]] - points[points_passed[sec_point_next]]);
-			points_passed_wagon_cur = sec_point;
-			return ret_pos;
-		}
-	}
-
-	Vector3 axis_pos(float use_dist, in Vector3 pos){
-		ret_pos = axis_pos_no_occupy(use_dist, pos);
-		pathanalizer.occupy(points_passed[sec_point], train_id);
-		return ret_pos;
-	}
-
 	//the speed from which the train still stops before the semaphore (or the first point) of a block that another train,
 	//a blocker or a closed station entrance holds (red signal); the own block of the leading end is not looked at
 	float stop_speed_limit(){
@@ -731,42 +594,6 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		return speed;
 	}
 
-	public bool CheckTrainIsInBlock(int test_block){
-		if (points_block[points_passed[points_passed_cur]] == test_block){
-			return true;
-		}
-		int count_points = points_passed_cur;
-		while (count_points != sec_point) {
-			count_points = count_points > 0 ? count_points - 1 : own_points_passed_count + 1;
-			if (points_block[points_passed[count_points]] == test_block){
-				return true;
-			}
-		}
-		return false;
-	}
-
-	void reverseByWagon(int index){
-		wagon_tc[index].reversed_int = -wagon_tc[index].reversed_int;
-		float temp_axis;
-		temp_axis = wagon_tc[index].first_axis;
-		wagon_tc[index].first_axis = wagon_tc[index].third_axis;
-		wagon_tc[index].third_axis = temp_axis;
-		if (wagon[index].transform.GetChild(0).localPosition.z != 0f) {
-			wagon[index].transform.GetChild(0).localRotation = Quaternion.Euler(0f, 0f, 0f);
-			wagon[index].transform.GetChild(0).localPosition = new Vector3(0f, 0f, 0f);
-		} else {
-			wagon[index].transform.GetChild(0).localRotation = Quaternion.Euler(0f, 180f, 0f);
-			wagon[index].transform.GetChild(0).localPosition = new Vector3(0f, 0f, wagon_tc[index].second_axis);
-		}
-		Vector3 reverse_collider = Vector3.zero;
-		reverse_collider.z = 2f * (wagon_tc[index].second_axis * 0.5f - wagon[index].GetComponent<BoxCollider>().center.z);
-		wagon[index].GetComponent<BoxCollider>().center += reverse_collider;
-		if (this.wagon_collided[index]) {
-			wagon[index].transform.position += wagon[index].transform.forward * wagon_tc[index].second_axis;
-			wagon[index].transform.Rotate(0f, 180f, 0f, Space.World);
-		}
-	}
-
 	public void reverse(){
 		if (speed < 0.7f){
 			lastCalculationWasDouble = false;
@@ -787,84 +614,33 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 				wagon_parent[i] = wagon_parent[Real_wagon_count - 1 - i];
 				wagon_parent[Real_wagon_count - 1 - i] = tempwagon_parent;
 			}
-			Vector3 reverse_collider = Vector3.zero;
 			for (int i = 0; i < Real_wagon_count; i++) {
 				wagon_tc[i].index = i;
 				wagon_collided[i] = wagon_tc[i].collided;
-				wagon_tc[i].reversed_int = -wagon_tc[i].reversed_int;
 				if (wagon_tc[i].Bad_colliders != null && wagon_tc[i].Bad_colliders.Length != 0) {
 					for (int j = 0; j < wagon_tc[i].Bad_colliders.Length; j++) {
 						wagon_tc[i].Bad_colliders[j].enabled = false;
 					}
 				}
-				float temp_axis;
-				temp_axis = wagon_tc[i].first_axis;
-				wagon_tc[i].first_axis = wagon_tc[i].third_axis;
-				wagon_tc[i].third_axis = temp_axis;
+				reverseByWagon(i);
 				if (i == 0) {
 					first_axis_distance[i] = wagon_tc[i].first_axis;
 				} else {
 					if (i < (Real_wagon_count + 1) / 2) {
-						temp_axis = first_axis_distance[i];
+						float temp_axis = first_axis_distance[i];
 						first_axis_distance[i] = first_axis_distance[Real_wagon_count - i];
 						first_axis_distance[Real_wagon_count - i] = temp_axis;
 					}
 				}
 				second_axis_distance[i] = wagon_tc[i].second_axis;
-
-				if (wagon[i].transform.GetChild(0).localPosition.z != 0f) {
-					wagon[i].transform.GetChild(0).localRotation = Quaternion.Euler(0f, 0f, 0f);
-					wagon[i].transform.GetChild(0).localPosition = new Vector3(0f, 0f, 0f);
-				} else {
-					wagon[i].transform.GetChild(0).localRotation = Quaternion.Euler(0f, 180f, 0f);
-					wagon[i].transform.GetChild(0).localPosition = new Vector3(0f, 0f, second_axis_distance[i]);
-				}
-				reverse_collider.z = 2f * (second_axis_distance[i] * 0.5f - wagon[i].GetComponent<BoxCollider>().center.z);
-				wagon[i].GetComponent<BoxCollider>().center += reverse_collider;
-				if (this.wagon_collided[i]) {
-					wagon[i].transform.position += wagon[i].transform.forward * second_axis_distance[i];
-					wagon[i].transform.Rotate(0f, 180f, 0f, Space.World);
-				}
 			}
 			last_axis_distance = wagon_tc[Real_wagon_count - 1].third_axis;
 			reversed = !reversed;
 			reversed_int = reversed ? -1 : 1;
 
-			int sec_points = -1;
-			int i2 = points_passed_wagon_cur;
-			lastpoint = this.cur;
-			lastblock = points_block[this.cur];
+			reverse_passed_points();
 
-			int tempcur = points_passed[i2];
-			int tempincrement = -points_passed_increment[i2];
-			int[] temppoints_passed = new int[own_points_passed_count + 2];
-			int[] temppoints_passed_increment = new int[own_points_passed_count + 2];
-
-			for (int i = points_passed.Length - 1; i >= 0; i--){
-				if (i2 == points_passed_cur) { sec_points = points_passed_cur; }
-				if (sec_points == -1) {
-					i2 = i2 > own_points_passed_count ? 0 : i2 + 1;
-					temppoints_passed[i] = points_passed[i2];
-					temppoints_passed_increment[i] = -points_passed_increment[i2];
-				} else {
-					temppoints_passed[i] = this.cur;
-					temppoints_passed_increment[i] = -this.increment;
-					pathanalizer.get_next_point(this.cur, this.increment, out this.cur, out this.increment);
-				}
-			}
-
-			for (int i = points_passed.Length - 1; i >= 0; i--) {
-				points_passed[i] = temppoints_passed[i];
-				points_passed_increment[i] = temppoints_passed_increment[i];
-			}
-			this.cur = tempcur;
-			this.increment = tempincrement;
-			points_passed_cur = own_points_passed_count + 1;
-
-			if (reserved) {
-				pathanalizer.dereserve(last_reserved_next_block_point, train_id);
-				reserved = false;
-			}
+			dereserve();
 			semaphore_passed = false;
 			pos = pos_for_reverse;
 			calc_speed = 0f;
@@ -934,17 +710,6 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		semaphore_passed = false;
 		pathanalizer.station_init(5, cur, increment, reversed_int, out station_number_cur, out station_path_number_cur, out station_side_cur, out station_type_cur);
 		next_block_point = pathanalizer.init_block_point_free(this.cur, this.increment);
-	}
-
-	public void reinit_passed_points(){
-		points_passed_cur = own_points_passed_count + 1;
-		int temp_p = cur;
-		int temp_i = -increment;
-		for (int i = this.points_passed.Length - 1; i >= 0; i--) {
-			pathanalizer.get_next_point(temp_p, temp_i, out temp_p, out temp_i);
-			this.points_passed[i] = temp_p;
-			this.points_passed_increment[i] = -temp_i;
-		}
 	}
 
 	//editor: puts the wagons (children) at start_cur, start_increment, shifted by start_speed, without touching the blocks
@@ -1023,14 +788,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	void set_start_points(){
 		cur = start_cur;
 		increment = start_increment;
-		points_passed_cur = own_points_passed_count + 1;
-		int temp_p = cur;
-		int temp_i = -increment;
-		for (int i = points_passed.Length - 1; i >= 0; i--) {
-			pathanalizer.get_next_point(temp_p, temp_i, out temp_p, out temp_i);
-			points_passed[i] = temp_p;
-			points_passed_increment[i] = -temp_i;
-		}
+		reinit_passed_points();
 		pos = points[cur];
 		calc_speed = 0f;
 		if (start_speed < -0.1f) {
@@ -1045,7 +803,7 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		calc_speed = 0f;
 	}
 
-	public void crash_wagon(int index) {
+	public override void crash_wagon(int index) {
 		if (this.wagon_collided[index]) { return; }
 		this.train_collided = true;
 		this.wagon_collided[index] = true;
@@ -1054,21 +812,10 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 		this.collision_crash(index);
 		this.audiomanager.Play_Positional_Sound(this.audiomanager.hit_hard, this.wagon_pos[index], this.max_sound_distance, Random.Range(0.3f, 0.7f));
 	}
-	public void crash_smaller_part(int index) {
-		if (index >= Real_wagon_count / 2) {
-			for (int i = index; i < Real_wagon_count; i++) { crash_wagon(i); }
-		} else {
-			for (int i = 0; i <= index; i++) { crash_wagon(i); }
-			float shock_sp = speed;
-			speed = 0f;
-			calc_speed = 0f;
-			reverse();
-			if (shock_sp > 1f){
-				speed_sign = -1;
-				first_axis = new delegate_first_axis(this.first_axis_pos_backward);
-				speed = shock_sp;
-			}
-		}
+	protected override void reverse_direction(){
+		speed = 0f;
+		calc_speed = 0f;
+		reverse();
 	}
 	public void collision_crash(int index = 0){
 		CrashCollidersManager.CCM.SetCollider(this.pos, this.train_id, this.wagon_tc[index]);
@@ -1314,21 +1061,12 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 	private void OnDisable(){
 		lastCalculationWasDouble = false;
 		repair_train_functionality_running = false;
-		if (reserved){
-			pathanalizer.dereserve(last_reserved_next_block_point, train_id);
-			reserved = false;
-		}
+		dereserve();
 	}
 
 	public void Start(){
-		this.points = this.pathanalizer.points;
-		this.points_block = this.pathanalizer.points_block;
-		this.semaphore = this.pathanalizer.semaphore;
+		this.take_path_arrays();
 		this.station_side = this.pathanalizer.station_side;
-		this.station_border = this.pathanalizer.station_border;
-		this.station_number = this.pathanalizer.station_number;
-		this.station_path_number = this.pathanalizer.station_path_number;
-		this.station_type = this.pathanalizer.station_type;
 
 		lastCalculationWasDouble = false;
 		reversed = false;
@@ -1451,33 +1189,11 @@ public class FreeTrain : MonoBehaviour, IDataPersistence {
 
 		if (speed_sign == 1){
 			if (!reserved) {
-				if (speed >= 0.5f && !pathanalizer.checkoccupation_and_reservation(next_block_point, train_id)) {
-					pathanalizer.reserve(next_block_point, train_id);
-					last_reserved_next_block_point = next_block_point;
-					reserved = true;
-				}
+				if (speed >= 0.5f) { reserve_next_block(); }
 			} else {
-				if (speed < 0.5f){
-					pathanalizer.dereserve(last_reserved_next_block_point, train_id);
-					reserved = false;
-				}
-			}
-			if (lastblock != points_block[points_passed[sec_point]] && points_block[points_passed[sec_point]] != -1) {
-				pathanalizer.deoccupy_and_switch(lastpoint, train_id);
-				lastpoint = points_passed[sec_point];
-				lastblock = points_block[points_passed[sec_point]];
-			}
-		} else {
-			pathanalizer.occupy(points_passed[sec_point], train_id);
-			if (lastblock != points_block[cur] && points_block[cur] != -1){
-				pathanalizer.deoccupy_and_switch(lastpoint, train_id);
-				lastpoint = cur;
-				lastblock = points_block[cur];
-			}
-			if (reserved){
-				pathanalizer.dereserve(last_reserved_next_block_point, train_id);
-				reserved = false;
+				if (speed < 0.5f){ dereserve(); }
 			}
 		}
+		leave_passed_blocks();
 	}
 }

@@ -5,11 +5,10 @@ using UnityEngine;
 //AI traffic train (bot). Runs along the points of PathAnalizer from start_cur, sets the switches ahead of itself by the AI methods
 //of PathAnalizer, occupies and frees blocks like MainTrain, waits at red signals, stops at the stations of station_type_to_use,
 //reverses away from traffic jams. TrainChecker breaks it down, crashes it and asks it about track repair; its state is saved in DummyTrainData.
-public class DummyTrain : MonoBehaviour, IDataPersistence {
+public class DummyTrain : AiTrain, IDataPersistence {
 
 	public bool is_electric = true;
 	public byte electricity_type = 1;
-	public string sourceName;
 	public int seed;
 
 	public string engine_sound = "engine";
@@ -21,13 +20,9 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 	[System.NonSerialized]
 	public int tifon = 0;
 
-	public int train_id;
-	public int start_cur;
-	public int start_increment = 1;
 	public int station_type_to_use = -1;
 	public float speed_max = 44f;
 	public float speed_max_cur;
-	public float between_wagon_distance = 0.4f;
 	public float engine_force = 10000f;
 	public float brake_force = 50000f;
 	public float brake_accel = 2f; //замедление при остановке у светофора, станции, м/с2
@@ -36,80 +31,34 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 	public int station_stop_time = 20; //стоянка на станции, сек
 	public int emergency_stop_time = 20;
 	float dist_to_semaphore = 4f;
-	float mass;
 
 	//speed and forces
-	public float speed;
-	public float calc_speed;
-	public int speed_sign = 1;
 	public float engine_force_mult;
 	public float power_mult;
 	public float crash_brake_force = 0f;
-	public float timeBrakeBySnow = 0f;
 	public int speed_limit_in_block_cur = -1;
 	private float R_force;
-	private float force_air_resistance;
-	private float force_friction;
 
 	//wagons
-	public int Real_wagon_count;
-	[System.NonSerialized]
-	public Rigidbody[] wagon;
-	[System.NonSerialized]
-	public TrainCollisionMain[] wagon_tc;
-	[System.NonSerialized]
-	public Vector3[] wagon_pos;
-	[System.NonSerialized]
-	public Vector3[] wagon_pos_2;
-	[System.NonSerialized]
-	public Vector3[] wagon_dir;
-	public bool[] wagon_collided;
 	float[] first_axis_distance;
 	float[] second_axis_distance;
 	float last_axis_distance;
-	Vector3 reverse_collider = new Vector3(0f, 0f, 0f);
 	private Rigidbody tempwagon;
 	private TrainCollisionMain tempwagon_tc;
 	int track_repair_wagon_num = -1;
 
 	//state
-	public bool train_collided = false;
 	public bool train_hidden = false;
-	public bool near_main_status = false;
-	public bool reversed = false;
-	int reversed_int = 1;
 	bool first_collision = true;
 
 	//axis_pos
-	public int cur;
-	public int increment = 1;
-	public Vector3 pos;
-	[System.NonSerialized]
-	public Vector3 pos_for_reverse;
 	private Vector3 axis_P;
-	private Vector3 pos_temp;
-	private Vector3 ret_pos;
-	int points_passed_count = 240;
-	[System.NonSerialized]
-	public int[] points_passed;
-	[System.NonSerialized]
-	public int[] points_passed_increment;
-	[System.NonSerialized]
-	public int points_passed_cur;
-	int points_passed_wagon_cur;
-	int sec_point;
-	int sec_point_next;
 
 	//blocks
-	public int next_block_point;
 	int next_semaphore;
 	int next_semaphore_increment;
 	int next_next_block_point;
-	int last_reserved_next_block_point;
 	int reserved_point = -1;
-	bool reserved = false;
-	int lastblock = -1;
-	int lastpoint = -1;
 
 	//stations
 	public bool station;
@@ -124,7 +73,6 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 	public bool going_from_trafic_jam;
 	public bool reverse_and_go_away_running;
 	int semaphores_to_go_away;
-	public bool repair_train_running;
 	bool brakedown_train_running;
 	bool emergency_stop_running;
 	public bool not_turn_to_station;
@@ -139,23 +87,8 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 	[System.NonSerialized]
 	public bool routeFailedToLoad;
 
-	PathAnalizer pathanalizer;
 	controls ctrl;
-	AudioManager audiomanager;
-	float max_sound_distance;
-	Vector3[] points;
-	int[] points_block;
-	int[] semaphore;
-	int[] station_border;
-	int[][] station_type;
-	int[][] station_number;
-	int[][] station_path_number;
 	int[][] speed_limit_in_block;
-
-	WaitForSeconds one_sec_delay = new WaitForSeconds(1f);
-
-	private delegate Vector3 delegate_first_axis();
-	delegate_first_axis first_axis;
 
 	//save-load system
 	public void LoadData(ref GameData data){
@@ -193,7 +126,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 			this.points_passed = DT_data.points_passed;
 			this.points_passed_increment = DT_data.points_passed_increment;
 			this.points_passed_cur = DT_data.points_passed_cur;
-			this.points_passed_count = this.points_passed.Length - 2;
+			this.own_points_passed_count = this.points_passed.Length - 2;
 			this.next_block_point = DT_data.next_block_point;
 			this.last_reserved_next_block_point = DT_data.last_reserved_next_block_point;
 			this.next_next_block_point = DT_data.next_next_block_point;
@@ -212,15 +145,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 			this.not_turn_to_station = DT_data.measure_wagon_status;
 
 			if (DataPersistenceManager.DPM.loadPointsReferenceRequired){
-				this.cur = pathanalizer.ref_points[this.cur];
-				this.start_cur = pathanalizer.ref_points[this.start_cur];
-				for (int j = 0; j < this.points_passed.Length; j++) {
-					this.points_passed[j] = pathanalizer.ref_points[this.points_passed[j]];
-				}
-				if (this.lastpoint != -1){
-					this.lastpoint = pathanalizer.ref_points[this.lastpoint];
-				}
-				this.next_block_point = pathanalizer.ref_points[this.next_block_point];
+				this.points_to_ref_points();
 				this.next_semaphore = pathanalizer.ref_points[this.next_semaphore];
 				this.last_reserved_next_block_point = pathanalizer.ref_points[this.last_reserved_next_block_point];
 				if (this.enabled){
@@ -375,41 +300,9 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 		}
 	}
 
-	public bool CheckTrainIsInBlock(int test_block){
-		if (points_block[points_passed[points_passed_cur]] == test_block){
-			return true;
-		}
-		int count_points = points_passed_cur;
-		while (count_points != sec_point){
-			count_points = count_points > 0 ? count_points - 1 : points_passed_count + 1;
-			if (points_block[points_passed[count_points]] == test_block){
-				return true;
-			}
-		}
-		return false;
-	}
-
-	public void reinit_passed_points(){
-		points_passed_cur = points_passed_count + 1;
-		int temp_p = cur;
-		int temp_i = -increment;
-		for (int i = this.points_passed.Length - 1; i >= 0; i--) {
-			pathanalizer.get_next_point(temp_p, temp_i, out temp_p, out temp_i);
-			this.points_passed[i] = temp_p;
-			this.points_passed_increment[i] = -temp_i;
-		}
-	}
-
 	public void reinit_block_points(){
 		dereserve();
 		set_next_block_point();
-	}
-
-	public void dereserve(){
-		if (reserved){
-			pathanalizer.dereserve(last_reserved_next_block_point, train_id);
-			reserved = false;
-		}
 	}
 
 	//ближайший семафор впереди, стрелки за ним и точка следующего блока
@@ -473,10 +366,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 	//расстояние до точки, где надо остановиться; пока следующий блок свободен, он зарезервирован этим поездом
 	float dist_to_stop(){
 		if (!(station && station_stop_state >= 0) && station_border[next_semaphore] != -10){
-			if (!pathanalizer.checkoccupation_and_reservation(next_block_point, train_id)){
-				pathanalizer.reserve(next_block_point, train_id);
-				last_reserved_next_block_point = next_block_point;
-				reserved = true;
+			if (reserve_next_block()){
 				return float.MaxValue;
 			}
 			dereserve();
@@ -541,22 +431,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 		calc_speed = speed * Time.fixedDeltaTime;
 		pos = first_axis();
 		place_wagons();
-
-		if (speed_sign == 1){
-			if (lastblock != points_block[points_passed[sec_point]] && points_block[points_passed[sec_point]] != -1) {
-				pathanalizer.deoccupy_and_switch(lastpoint, train_id);
-				lastpoint = points_passed[sec_point];
-				lastblock = points_block[points_passed[sec_point]];
-			}
-		} else {
-			pathanalizer.occupy(points_passed[sec_point], train_id);
-			if (lastblock != points_block[cur] && points_block[cur] != -1){
-				pathanalizer.deoccupy_and_switch(lastpoint, train_id);
-				lastpoint = cur;
-				lastblock = points_block[cur];
-			}
-			dereserve();
-		}
+		leave_passed_blocks();
 
 		if (speed < 0.01f && !train_collided && !brakedown_train_running && speed_sign == 1){
 			if (station && station_stop_state >= 0 && !station_loading && dist < 5f){
@@ -598,7 +473,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 		if (dist < calc_speed){
 			float control_dist = 0f;
 			while (dist < calc_speed){
-				points_passed_cur = points_passed_cur > points_passed_count ? 0 : points_passed_cur + 1;
+				points_passed_cur = points_passed_cur > own_points_passed_count ? 0 : points_passed_cur + 1;
 				points_passed[points_passed_cur] = cur;
 				points_passed_increment[points_passed_cur] = increment;
 				pathanalizer.get_next_point(cur, increment, out cur, out increment);
@@ -619,54 +494,15 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 		return pos;
 	}
 
-	Vector3 first_axis_pos_backward(){
+	protected override Vector3 first_axis_pos_backward(){
 		float dist = Vector3.Magnitude(points[points_passed[points_passed_cur]] - pos);
 		if (dist < calc_speed){
-			float control_dist = 0f;
-			int prev_point = points_passed_cur == 0 ? points_passed_count + 1 : points_passed_cur - 1;
-			while (dist < calc_speed){
-				cur = points_passed[points_passed_cur];
-				increment = points_passed_increment[points_passed_cur];
-				int temp_point = points_passed_cur > points_passed_count ? 0 : points_passed_cur + 1;
-				pathanalizer.get_next_point(points_passed[temp_point], -points_passed_increment[temp_point], out points_passed[points_passed_cur], out points_passed_increment[points_passed_cur]);
-				points_passed_increment[points_passed_cur] = -points_passed_increment[points_passed_cur];
-				points_passed_cur = prev_point;
-				prev_point = points_passed_cur == 0 ? points_passed_count + 1 : points_passed_cur - 1;
-				control_dist = calc_speed - dist;
-				dist += Vector3.Magnitude(points[cur] - points[points_passed[points_passed_cur]]);
-			}
-			return points[cur] - Vector3.Normalize(points[cur] - points[points_passed[points_passed_cur]]) * control_dist;
+			return step_back_over_points(dist);
 		}
 		if (calc_speed < 0.001f){
 			return pos;
 		}
 		return pos + Vector3.Normalize(points[points_passed[points_passed_cur]] - pos) * calc_speed;
-	}
-
-	Vector3 axis_pos(float use_dist, in Vector3 pos){
-		sec_point = -1;
-		float use_dist_pow2 = use_dist * use_dist;
-		int count_points = points_passed_wagon_cur;
-		int count_point_num = 0;
-		while (Vector3.SqrMagnitude(pos - points[points_passed[count_points]]) < use_dist_pow2){
-			count_points = count_points > 0 ? count_points - 1 : points_passed_count + 1;
-			count_point_num++;
-		}
-		sec_point = count_points;
-
-		pathanalizer.occupy(points_passed[sec_point], train_id);
-		if (count_point_num == 0){
-			ret_pos = pos - Vector3.ClampMagnitude(pos - points[points_passed[sec_point]], use_dist);
-			return ret_pos;
-		} else {
-			sec_point_next = sec_point > points_passed_count ? 0 : sec_point + 1;
-			float dist_last = Vector3.Magnitude(points[points_passed[sec_point]] - pos);
-			float dist_first = Vector3.Magnitude(points[points_passed[sec_point_next]] - pos);
-			float k = (use_dist - dist_first) / (dist_last - dist_first);
-			ret_pos = points[points_passed[sec_point_next]] + k * (points[points_passed[sec_point]] - points[points_passed[sec_point_next]]);
-			points_passed_wagon_cur = sec_point;
-			return ret_pos;
-		}
 	}
 
 	void set_axis_distances(){
@@ -684,29 +520,12 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 	}
 
 	void reverse_wagon(int index){
-		wagon_tc[index].reversed_int = -wagon_tc[index].reversed_int;
 		if (wagon_tc[index].Bad_colliders != null && wagon_tc[index].Bad_colliders.Length != 0) {
 			for (int j = 0; j < wagon_tc[index].Bad_colliders.Length; j++) {
 				wagon_tc[index].Bad_colliders[j].enabled = false;
 			}
 		}
-		float temp_axis;
-		temp_axis = wagon_tc[index].first_axis;
-		wagon_tc[index].first_axis = wagon_tc[index].third_axis;
-		wagon_tc[index].third_axis = temp_axis;
-		if (wagon[index].transform.GetChild(0).localPosition.z != 0f) {
-			wagon[index].transform.GetChild(0).localRotation = Quaternion.Euler(0f, 0f, 0f);
-			wagon[index].transform.GetChild(0).localPosition = new Vector3(0f, 0f, 0f);
-		} else {
-			wagon[index].transform.GetChild(0).localRotation = Quaternion.Euler(0f, 180f, 0f);
-			wagon[index].transform.GetChild(0).localPosition = new Vector3(0f, 0f, wagon_tc[index].second_axis);
-		}
-		reverse_collider.z = 2f * (wagon_tc[index].second_axis * 0.5f - wagon[index].GetComponent<BoxCollider>().center.z);
-		wagon[index].GetComponent<BoxCollider>().center += reverse_collider;
-		if (this.wagon_collided[index]) {
-			wagon[index].transform.position += wagon[index].transform.forward * wagon_tc[index].second_axis;
-			wagon[index].transform.Rotate(0f, 180f, 0f, Space.World);
-		}
+		reverseByWagon(index);
 		if (wagon_tc[index].Bad_colliders != null && wagon_tc[index].Bad_colliders.Length != 0) {
 			for (int j = 0; j < wagon_tc[index].Bad_colliders.Length; j++) {
 				wagon_tc[index].Bad_colliders[j].enabled = true;
@@ -741,41 +560,13 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 	}
 
 	//разворот на месте: голова становится хвостом
-	void reverse_direction(){
+	protected override void reverse_direction(){
 		speed = 0f;
 		calc_speed = 0f;
 		dereserve();
 		reverse_wagons();
 
-		int sec_points = -1;
-		int i2 = points_passed_wagon_cur;
-		lastpoint = this.cur;
-		lastblock = points_block[this.cur];
-
-		int tempcur = points_passed[i2];
-		int tempincrement = -points_passed_increment[i2];
-		int[] temppoints_passed = new int[points_passed_count + 2];
-		int[] temppoints_passed_increment = new int[points_passed_count + 2];
-
-		for (int i = points_passed.Length - 1; i >= 0; i--){
-			if (i2 == points_passed_cur) { sec_points = points_passed_cur; }
-			if (sec_points == -1) {
-				i2 = i2 > points_passed_count ? 0 : i2 + 1;
-				temppoints_passed[i] = points_passed[i2];
-				temppoints_passed_increment[i] = -points_passed_increment[i2];
-			} else {
-				temppoints_passed[i] = this.cur;
-				temppoints_passed_increment[i] = -this.increment;
-				pathanalizer.get_next_point(this.cur, this.increment, out this.cur, out this.increment);
-			}
-		}
-		for (int i = points_passed.Length - 1; i >= 0; i--) {
-			points_passed[i] = temppoints_passed[i];
-			points_passed_increment[i] = temppoints_passed_increment[i];
-		}
-		this.cur = tempcur;
-		this.increment = tempincrement;
-		points_passed_cur = points_passed_count + 1;
+		reverse_passed_points();
 
 		pos = pos_for_reverse;
 		place_wagons();
@@ -1019,7 +810,7 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 	}
 
 	//столкновения (TrainCollisionMain, TrainCollision, rotation_switch)
-	public void crash_wagon(int index){
+	public override void crash_wagon(int index){
 		if (this.wagon_collided[index]) { return; }
 		if (this.near_main_status){
 			this.audiomanager.Play_Positional_Sound(this.audiomanager.hit_hard, this.wagon_pos[index], this.max_sound_distance, Random.Range(0.3f, 0.7f));
@@ -1029,20 +820,6 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 		this.wagon_tc[index].collided = true;
 		this.wagon[index].useGravity = true;
 		this.collision_crash(index);
-	}
-	public void crash_smaller_part(int index){
-		if (index >= Real_wagon_count / 2) {
-			for (int i = index; i < Real_wagon_count; i++) { crash_wagon(i); }
-		} else {
-			for (int i = 0; i <= index; i++) { crash_wagon(i); }
-			float shock_sp = speed;
-			reverse_direction();
-			if (shock_sp > 1f){
-				speed_sign = -1;
-				first_axis = new delegate_first_axis(this.first_axis_pos_backward);
-				speed = shock_sp;
-			}
-		}
 	}
 	public void collision_crash(int index){
 		CrashCollidersManager.CCM.SetCollider(this.pos, this.train_id, this.wagon_tc[index]);
@@ -1088,19 +865,13 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 		wagon_collided = new bool[Real_wagon_count];
 		first_axis_distance = new float[Real_wagon_count];
 		second_axis_distance = new float[Real_wagon_count];
-		points_passed = new int[points_passed_count + 2];
-		points_passed_increment = new int[points_passed_count + 2];
+		points_passed = new int[own_points_passed_count + 2];
+		points_passed_increment = new int[own_points_passed_count + 2];
 		pathanalizer = GameObject.Find("path").GetComponent<PathAnalizer>();
 	}
 
 	public void Start(){
-		this.points = this.pathanalizer.points;
-		this.points_block = this.pathanalizer.points_block;
-		this.semaphore = this.pathanalizer.semaphore;
-		this.station_border = this.pathanalizer.station_border;
-		this.station_type = this.pathanalizer.station_type;
-		this.station_number = this.pathanalizer.station_number;
-		this.station_path_number = this.pathanalizer.station_path_number;
+		this.take_path_arrays();
 		this.speed_limit_in_block = this.pathanalizer.speed_limit_in_block;
 		ctrl = controls.CTRL;
 		audiomanager = GameObject.Find("AudioManager").GetComponent<AudioManager>();
@@ -1156,15 +927,8 @@ public class DummyTrain : MonoBehaviour, IDataPersistence {
 
 		cur = start_cur;
 		increment = start_increment;
-		points_passed_cur = points_passed_count + 1;
 		pos = points[cur];
-		int temp_p = cur;
-		int temp_i = -increment;
-		for (int i = points_passed.Length - 1; i >= 0; i--) {
-			pathanalizer.get_next_point(temp_p, temp_i, out temp_p, out temp_i);
-			points_passed[i] = temp_p;
-			points_passed_increment[i] = -temp_i;
-		}
+		reinit_passed_points();
 		pathanalizer.occupy(cur, train_id);
 		place_wagons();
 		for (int i = 0; i < Real_wagon_count; i++) {
