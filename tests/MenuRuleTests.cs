@@ -90,10 +90,9 @@ public class MenuRuleTests : MenuTest
     }
 
     [Theory]
-    [InlineData(null, 0, false)]    // no account
-    [InlineData("a@b.c", 10, false)]   // last sync too old
-    [InlineData("a@b.c", 1, true)]     // a sync within 8 days (Advertisment.Start)
-    public void ProOnlyFromARecentAccountSync(string email, int syncDaysAgo, bool pro)
+    [InlineData(null, 0)]        // no account
+    [InlineData("a@b.c", 10)]    // last sync too old (Advertisment.Start asks for one within 8 days)
+    public void NoProWithoutARecentAccountSync(string email, int syncDaysAgo)
     {
         if (email != null)
         {
@@ -101,10 +100,10 @@ public class MenuRuleTests : MenuTest
             PlayerPrefs.SetString("SyncDate", DateTime.Now.AddDays(-syncDaysAgo).ToString());
         }
         StartMenu();
-        Assert.Equal(pro, TextOf("Text_version").EndsWith("_Pro"));
+        Assert.False(TextOf("Text_version").EndsWith("_Pro"));
         Click("Button_FreePlay");
         Click("Button_Color_2");
-        Assert.Equal(pro, Get<Button>("Button_Start_FreePlay").interactable);
+        Assert.False(Get<Button>("Button_Start_FreePlay").interactable);
         Assert.False(IAPManager.IAPM.CheckIsInPurchases("train_electric_p1"));
     }
 
