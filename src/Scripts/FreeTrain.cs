@@ -430,6 +430,23 @@ public class FreeTrain : AiTrain, IDataPersistence {
 		enabled = false;
 	}
 
+	//a step shorter than 0.2 m towards the point, summed in double precision over the following small steps (as MainTrain)
+	Vector3 small_step(Vector3 towards){
+		Vector3 new_pos = Vector3.Normalize(towards - pos);
+		if (lastCalculationWasDouble){
+			posXd += new_pos.x * calc_speed;
+			posYd += new_pos.y * calc_speed;
+			posZd += new_pos.z * calc_speed;
+			return new Vector3((float)posXd, (float)posYd, (float)posZd);
+		}
+		lastCalculationWasDouble = true;
+		new_pos = pos + new_pos * calc_speed;
+		posXd = new_pos.x;
+		posYd = new_pos.y;
+		posZd = new_pos.z;
+		return new_pos;
+	}
+
 	protected override Vector3 first_axis_pos_backward(){
 		float dist = Vector3.Magnitude(points[points_passed[points_passed_cur]] - pos);
 		if (dist < calc_speed){
@@ -441,22 +458,7 @@ public class FreeTrain : AiTrain, IDataPersistence {
 			return pos;
 		}
 		if (calc_speed < 0.2f){
-			Vector3 new_pos = Vector3.Normalize(points[points_passed[points_passed_cur]] - pos);
-			if (lastCalculationWasDouble){
-				posXd += new_pos.x * calc_speed;
-				posYd += new_pos.y * calc_speed;
-				posZd += new_pos.z * calc_speed;
-				new_pos.x = (float)posXd;
-				new_pos.y = (float)posYd;
-				new_pos.z = (float)posZd;
-			} else {
-				lastCalculationWasDouble = true;
-				new_pos = pos + new_pos * calc_speed;
-				posXd = new_pos.x;
-				posYd = new_pos.y;
-				posZd = new_pos.z;
-			}
-			return new_pos;
+			return small_step(points[points_passed[points_passed_cur]]);
 		}
 		lastCalculationWasDouble = false;
 		return pos + Vector3.Normalize(points[points_passed[points_passed_cur]] - pos) * calc_speed;
@@ -531,22 +533,7 @@ public class FreeTrain : AiTrain, IDataPersistence {
 			return pos;
 		}
 		if (calc_speed < 0.2f){
-			Vector3 new_pos = Vector3.Normalize(points[cur] - pos);
-			if (lastCalculationWasDouble){
-				posXd += new_pos.x * calc_speed;
-				posYd += new_pos.y * calc_speed;
-				posZd += new_pos.z * calc_speed;
-				new_pos.x = (float)posXd;
-				new_pos.y = (float)posYd;
-				new_pos.z = (float)posZd;
-			} else {
-				lastCalculationWasDouble = true;
-				new_pos = pos + new_pos * calc_speed;
-				posXd = new_pos.x;
-				posYd = new_pos.y;
-				posZd = new_pos.z;
-			}
-			return new_pos;
+			return small_step(points[cur]);
 		}
 		lastCalculationWasDouble = false;
 		if (dist > 0.000001f){

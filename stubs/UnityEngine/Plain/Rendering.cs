@@ -155,7 +155,6 @@ namespace UnityEngine
             disabledPasses = new HashSet<string>(source.disabledPasses);
         }
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
         public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
 
@@ -167,24 +166,16 @@ namespace UnityEngine
         public void SetFloat(int nameID, float value) => SetFloat(Props.Name(nameID), value);
         public float GetFloat(string name) => Props.Get<float>(values, name);
         public float GetFloat(int nameID) => GetFloat(Props.Name(nameID));
-        public void SetInt(string name, int value) => values[name] = (float)value;
-        public void SetInt(int nameID, int value) => SetInt(Props.Name(nameID), value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => GetInt(Props.Name(nameID));
         public void SetVector(string name, Vector4 value) => values[name] = value;
         public void SetVector(int nameID, Vector4 value) => SetVector(Props.Name(nameID), value);
         public Vector4 GetVector(string name) => Props.Get<Vector4>(values, name);
         public Vector4 GetVector(int nameID) => GetVector(Props.Name(nameID));
         public void SetTexture(string name, Texture value) => values[name] = value;
-        public void SetTexture(int nameID, Texture value) => SetTexture(Props.Name(nameID), value);
         public Texture GetTexture(string name) => Props.Get<Texture>(values, name);
-        public Texture GetTexture(int nameID) => GetTexture(Props.Name(nameID));
         public void SetTextureOffset(string name, Vector2 value) => values[name + "_ST.offset"] = value;
         public Vector2 GetTextureOffset(string name) => Props.Get<Vector2>(values, name + "_ST.offset");
         public void SetTextureScale(string name, Vector2 value) => values[name + "_ST.scale"] = value;
-        public void SetTextureScale(int nameID, Vector2 value) => SetTextureScale(Props.Name(nameID), value);
         public Vector2 GetTextureScale(string name) => values.TryGetValue(name + "_ST.scale", out var v) ? (Vector2)v : Vector2.one;
-        public Vector2 GetTextureScale(int nameID) => GetTextureScale(Props.Name(nameID));
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
         public void DisableKeyword(string keyword) => keywords.Remove(keyword);
         public void SetShaderPassEnabled(string passName, bool enabled) { if (enabled) disabledPasses.Remove(passName); else disabledPasses.Add(passName); }
@@ -196,27 +187,12 @@ namespace UnityEngine
         Dictionary<string, object> values = new Dictionary<string, object>();
         internal MaterialPropertyBlock Copy() => new MaterialPropertyBlock { values = new Dictionary<string, object>(values) };
         internal void CopyFrom(MaterialPropertyBlock other) => values = other == null ? new Dictionary<string, object>() : new Dictionary<string, object>(other.values);
-        public void Clear() => values.Clear();
         public void SetColor(string name, Color value) => values[name] = value;
         public void SetColor(int nameID, Color value) => SetColor(Props.Name(nameID), value);
         public Color GetColor(string name) => Props.Get<Color>(values, name);
-        public Color GetColor(int nameID) => GetColor(Props.Name(nameID));
         public void SetFloat(string name, float value) => values[name] = value;
-        public void SetFloat(int nameID, float value) => SetFloat(Props.Name(nameID), value);
-        public float GetFloat(string name) => Props.Get<float>(values, name);
-        public float GetFloat(int nameID) => GetFloat(Props.Name(nameID));
-        public void SetInt(string name, int value) => values[name] = (float)value;
-        public void SetInt(int nameID, int value) => SetInt(Props.Name(nameID), value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => GetInt(Props.Name(nameID));
-        public void SetVector(string name, Vector4 value) => values[name] = value;
-        public void SetVector(int nameID, Vector4 value) => SetVector(Props.Name(nameID), value);
-        public Vector4 GetVector(string name) => Props.Get<Vector4>(values, name);
-        public Vector4 GetVector(int nameID) => GetVector(Props.Name(nameID));
         public void SetTexture(string name, Texture value) => values[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Props.Name(nameID), value);
-        public Texture GetTexture(string name) => Props.Get<Texture>(values, name);
-        public Texture GetTexture(int nameID) => GetTexture(Props.Name(nameID));
     }
 
     public class Texture : Object

@@ -8,16 +8,7 @@ public class QuaternionConverter : JsonConverter<Quaternion>
 {
     public override void WriteJson(JsonWriter writer, Quaternion value, JsonSerializer serializer)
     {
-        writer.WriteStartObject();
-        writer.WritePropertyName("x");
-        writer.WriteValue(value.x);
-        writer.WritePropertyName("y");
-        writer.WriteValue(value.y);
-        writer.WritePropertyName("z");
-        writer.WriteValue(value.z);
-        writer.WritePropertyName("w");
-        writer.WriteValue(value.w);
-        writer.WriteEndObject();
+        new JObject { { "x", value.x }, { "y", value.y }, { "z", value.z }, { "w", value.w } }.WriteTo(writer);
     }
 
     public override Quaternion ReadJson(JsonReader reader, Type objectType, Quaternion existingValue, bool hasExistingValue, JsonSerializer serializer)

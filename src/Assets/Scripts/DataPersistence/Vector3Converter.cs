@@ -8,14 +8,7 @@ public class Vector3Converter : JsonConverter<Vector3>
 {
     public override void WriteJson(JsonWriter writer, Vector3 value, JsonSerializer serializer)
     {
-        writer.WriteStartObject();
-        writer.WritePropertyName("x");
-        writer.WriteValue(value.x);
-        writer.WritePropertyName("y");
-        writer.WriteValue(value.y);
-        writer.WritePropertyName("z");
-        writer.WriteValue(value.z);
-        writer.WriteEndObject();
+        new JObject { { "x", value.x }, { "y", value.y }, { "z", value.z } }.WriteTo(writer);
     }
 
     public override Vector3 ReadJson(JsonReader reader, Type objectType, Vector3 existingValue, bool hasExistingValue, JsonSerializer serializer)
