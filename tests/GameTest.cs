@@ -6,6 +6,7 @@ global using UnityEngine;
 global using UnityEngine.SceneManagement;
 global using UnityEngine.UI;
 global using Xunit;
+global using static LevelScene;
 using System.IO;
 using System.Runtime.CompilerServices;
 

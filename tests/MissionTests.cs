@@ -127,7 +127,7 @@ public class MissionTests : MissionTest
             foreach (var w in wagons.Where(w => w.transform.position.x > retarder.transform.position.x).ToArray())
             {
                 wagons.Remove(w);
-                Call(retarder, "OnTriggerEnter", w.GetComponent<Collider>());
+                Host.Trigger("OnTriggerEnter", retarder.gameObject, w.gameObject);
             }
         }
         Input.SetAxis("Vertical", 1f);                                 // push at 8 m/s and uncouple before the hump

@@ -59,6 +59,7 @@ public class SaveTests : TrafficTest
         LoadLevel("fp_level_1");
         SaveAs("slot");
         var first = System.IO.File.ReadAllText(File("slot"));
+        Press("Pause");
         Drive(1f, 300);
         Stop();
 

@@ -18,19 +18,18 @@ public abstract class TrafficTest : LevelTest
     protected static PathAnalizer PA => PathAnalizer.PA;
 
     // what the physics step sends when a locomotive (the player's collider) hits a wagon of the free train: the wagon's Rigidbody
-    // leaves with the velocity of the hit, and TrainCollisionMain.OnCollisionEnter gets the contact (the stand-in runs no physics)
+    // leaves with the velocity of the hit, and the two get the contact
     protected static void Hit(FreeTrain ft, int wagon, float velocity, float impulse)
     {
-        var dir = ft.wagon_dir[wagon].normalized;
-        ft.wagon[wagon].velocity = dir * velocity;
-        Collide(ft.wagon_tc[wagon], Train.wagon_tc[0], ft.wagon[wagon].position, dir, impulse);
+        ft.wagon[wagon].velocity = ft.wagon_dir[wagon].normalized * velocity;
+        Touch(ft.wagon_tc[wagon], Train.wagon_tc[0], impulse);
     }
 
-    // Image_SAVE is hit by the raycast of controls.Update, which calls controls.Save (no Input button saves): the test calls
-    // that handler; then the name is typed and the panel's save button clicked
+    // Image_SAVE on the pause overlay (the game stays paused), then the name typed and the panel's save button clicked
     protected static void SaveAs(string name)
     {
-        if (GameObject.Find("Panel_Save") == null) { Call(Ctrl, "Save"); Frames(2); }
+        if (Time.timeScale > 0f) Press("Pause");
+        if (GameObject.Find("Panel_Save") == null) Tap("Image_SAVE");
         GameObject.Find("File_Edit_name_InputField").GetComponent<InputField>().text = name;
         Click("File_Edit_Button_1");
         Frames(8);

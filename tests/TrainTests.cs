@@ -106,7 +106,7 @@ public class TrainTests : LevelTest
         Until(() => loco.position.x > spark.transform.position.x);
         Assert.True(Red(spark));
         float speed = Train.speed;
-        Call(spark, "OnTriggerEnter", pantograph);
+        Host.Trigger("OnTriggerEnter", spark.gameObject, pantograph.gameObject);
         Frames(30);
         Assert.True(Train.speed < speed, speed + " -> " + Train.speed);  // slowed down, full throttle on
         Assert.Equal(1f, InUi("Slider_Speed_Shock_Time").GetComponent<Slider>().value, 1);

@@ -145,7 +145,7 @@ public class WorldTests : LevelTest
             Frames(1);
             foreach (var c in touching())
                 foreach (var d in UnityEngine.Object.FindObjectsOfType<Snowdrift>().Where(d => Vector3.Distance(d.transform.position, c.transform.position) < 3f))
-                    Call(d, "OnTriggerStay", c);
+                    Host.Trigger("OnTriggerStay", d.gameObject, c.gameObject);
         }
         Input.SetAxis("Vertical", 0f);
     }
@@ -244,7 +244,7 @@ public class WorldTests : LevelTest
         {
             Frames(1);
             foreach (var w in Train.wagon.Take(Train.Real_wagon_count))
-                if (Mathf.Abs(w.position.x - 600f) < 300f) Call(box, inside.Add(w) ? "OnTriggerEnter" : "OnTriggerStay", w.GetComponent<Collider>());
+                if (Mathf.Abs(w.position.x - 600f) < 300f) Host.Trigger(inside.Add(w) ? "OnTriggerEnter" : "OnTriggerStay", box.gameObject, w.gameObject);
                 else inside.Remove(w);
         }
     }
@@ -372,16 +372,17 @@ public class WorldTests : LevelTest
         Assert.Equal(1f, engine.volume);
         Assert.Equal(Train.wagon[0].position, GameObject.Find("Main_train_sound").transform.position);
 
-        // the Image_FXSOUND and Image_MUSIC buttons, which controls.Update reaches only by a raycast on the screen
-        Call(Ctrl, "FXSound");
+        // the Image_FXSOUND and Image_MUSIC buttons on the pause overlay
+        Press("Pause");
+        Tap("Image_FXSOUND");
         Assert.Equal(0f, AudioListener.volume);
         Assert.Equal(0f, PlayerPrefs.GetFloat("FXVolume"));
-        Call(Ctrl, "FXSound");
+        Tap("Image_FXSOUND");
         Assert.Equal(1f, AudioListener.volume);   // back to full, as the saved volume was off
-        Call(Ctrl, "Music");
+        Tap("Image_MUSIC");
         Assert.False(music.isPlaying);
         Assert.Equal(0f, PlayerPrefs.GetFloat("MusicVolume"));
-        Call(Ctrl, "Music");
+        Tap("Image_MUSIC");
         Assert.True(music.isPlaying);
         Assert.Equal(1f, PlayerPrefs.GetFloat("MusicVolume"));
         AssertNoErrors();
@@ -410,7 +411,8 @@ public class WorldTests : LevelTest
         Assert.Equal(17, Train.cur);
         Assert.True(Vector3.Distance(PathAnalizer.PA.points[17], Train.pos) < 0.01f);
 
-        Call(Ctrl, "Menu");   // Image_MENU on the pause overlay: reached only by the raycast on the screen
+        Press("Pause");
+        Tap("Image_MENU");   // on the pause overlay
         Assert.Equal(Word("to_menu_question"), TextOf("Text_Message"));
         Click("Button_1");
         Frames(2);

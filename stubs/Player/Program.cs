@@ -46,6 +46,10 @@ static class Program
     static T Active<T>(string name) where T : Component =>
         UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.name == name) ?? throw new Exception("no active " + typeof(T).Name + " " + name);
 
+    // an active object by name or path (train/wagon_0), as GameObject.Find takes it
+    static GameObject Find(string name) => GameObject.Find(name) ?? throw new Exception("no active object " + name);
+    static float Number(string text) => float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+
     static bool Command(string line)
     {
         var parts = line.Split(' ', 3);
@@ -55,19 +59,36 @@ static class Program
         {
             case "click": Active<Button>(name).onClick.Invoke(); break;
             case "toggle": var t = Active<Toggle>(name); t.isOn = !t.isOn; break;
-            case "slider": Active<Slider>(name).value = float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture); break;
+            case "slider": Active<Slider>(name).value = Number(rest); break;
             case "type": Active<InputField>(name).text = rest; break;
             case "key": Input.Press(name); break;
+            case "axis": Input.SetAxis(name, Number(rest)); break;
+            case "tap":
+                var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToList();
+                int hold = words.Count > 0 && int.TryParse(words[^1], out int n) ? n : 1;
+                if (words.Count > 0 && int.TryParse(words[^1], out _)) words.RemoveAt(words.Count - 1);
+                Host.Tap(hold, new[] { name }.Concat(words).Select(Find).ToArray());
+                break;
+            case "touch":
+                var pair = rest.Split(' ');
+                Host.Touch(Find(name), Find(pair[0]), pair.Length > 1 ? Number(pair[1]) : 50f);
+                break;
+            case "enter": case "stay": case "exit":
+                Host.Trigger("OnTrigger" + char.ToUpper(parts[0][0]) + parts[0].Substring(1), Find(name), Find(rest));
+                break;
             case "frames": RunFrames(int.Parse(name)); return true;
             case "show":
-                var g = GameObject.Find(name) ?? throw new Exception("no active object " + name);
+                var g = Find(name);
                 foreach (var text in g.GetComponentsInChildren<Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
                 foreach (var text in g.GetComponentsInChildren<TMPro.TMP_Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
                 foreach (var slider in g.GetComponentsInChildren<Slider>()) Console.WriteLine(slider.gameObject.name + ": " + slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 foreach (var toggle in g.GetComponentsInChildren<Toggle>()) Console.WriteLine(toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
                 return true;
             case "quit": return false;
-            default: Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, key NAME, frames N, show NAME, quit"); return true;
+            default:
+                Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, key NAME, axis NAME VALUE, tap NAME [BEHIND] [FRAMES], " +
+                    "touch A B [IMPULSE], enter A B, stay A B, exit A B, frames N, show NAME, quit");
+                return true;
         }
         RunFrames(5);
         return true;

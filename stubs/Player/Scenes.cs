@@ -29,5 +29,6 @@ public static class Scenes
         Host.SetScenes(names.ToArray());
         Host.RegisterScene(Boot, () => new GameObject("start_scene").AddComponent<start_scene>());
         Host.RegisterScene("main_menu", MainMenuScene.Build);
+        LevelScene.Register();
     }
 }

@@ -65,6 +65,50 @@ namespace UnityEngine
             Input.EndFrame();
         }
 
+        /// <summary>A touch of the screen: mouse button 0 held for <paramref name="frames"/> frames, then let go, over what lies
+        /// under the pointer, the nearest first. A ray that a camera casts through Input.mousePosition meanwhile hits the first of
+        /// them whose layer its mask takes (an object of the interface on the "UI" layer, then the world behind it).</summary>
+        public static void Tap(int frames, params GameObject[] under)
+        {
+            Physics.underPointer.AddRange(under);
+            try
+            {
+                for (int i = 0; i < frames; i++) { Input.Press("Mouse0"); RunFrame(); }
+                RunFrame();
+            }
+            finally { Physics.underPointer.Clear(); }
+        }
+
+        /// <summary>The contact that the physics engine sends when the colliders of a and b meet: OnCollisionEnter to each, with the
+        /// other's collider, the contact point between them, the normal towards the receiver and the impulse.</summary>
+        public static void Touch(GameObject a, GameObject b, float impulse = 50f)
+        {
+            var point = (a.transform.position + b.transform.position) / 2;
+            foreach (var (to, other) in new[] { (a, b), (b, a) })
+            {
+                var normal = (to.transform.position - other.transform.position).normalized;
+                var contact = new ContactPoint { point = point, normal = normal };
+                Send(to, "OnCollisionEnter", new Collision { collider = other.GetComponent<Collider>(), impulse = normal * impulse, contacts = new[] { contact } });
+            }
+        }
+
+        /// <summary>A trigger message ("OnTriggerEnter", "OnTriggerStay", "OnTriggerExit") to each of a and b with the other's collider.</summary>
+        public static void Trigger(string message, GameObject a, GameObject b)
+        {
+            Send(a, message, b.GetComponent<Collider>());
+            Send(b, message, a.GetComponent<Collider>());
+        }
+
+        static void Send(GameObject to, string message, object argument)
+        {
+            foreach (var c in to.GetComponents<MonoBehaviour>())
+            {
+                var m = Engine.FindMethod(c.GetType(), message);
+                try { m?.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { argument }); }
+                catch (System.Reflection.TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            }
+        }
+
         /// <summary>Destroys every object and sets time and scenes back to the start (between tests).</summary>
         public static void Reset()
         {
@@ -73,6 +117,7 @@ namespace UnityEngine
             SceneManager.Reset();
             Time.Reset();
             Input.Reset();
+            Physics.underPointer.Clear();
             QuitRequested = false;
         }
     }

@@ -8,6 +8,8 @@ namespace UnityEngine
     {
         private Vector3 m_Origin;
         private Vector3 m_Direction;
+        // stand-in only: cast by a camera through the pointer (Physics.Raycast answers it with what lies under the pointer)
+        internal bool throughPointer;
 
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
 

@@ -60,7 +60,7 @@ namespace UnityEngine
         public Ray ScreenPointToRay(Vector3 position)
         {
             var near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            return new Ray(near, orthographic ? transform.forward : near - transform.position);
+            return new Ray(near, orthographic ? transform.forward : near - transform.position) { throughPointer = position == Input.mousePosition };
         }
 
         // half the height of the view at a distance along the view axis (signed, so that points behind the camera mirror, as in Unity)

@@ -1,7 +1,9 @@
 // Stand-in of Unity's physics: Rigidbody, Collider, BoxCollider, SphereCollider, Collision, ContactPoint, RaycastHit,
 // Physics and LayerMask. They keep what is set on them and return it when read; nothing is simulated: bodies don't
-// move by themselves, no collision or trigger message is sent, and every cast hits nothing.
+// move by themselves, and no collision or trigger message is sent unless the host sends it (Host.Touch, Host.Trigger). A
+// cast hits nothing, except a ray that a camera casts through the pointer: it hits what the host says lies under the pointer.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -95,10 +97,21 @@ namespace UnityEngine
         static readonly HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
         public static void IgnoreCollision(Collider collider1, Collider collider2) { ignored.Add((collider1, collider2)); ignored.Add((collider2, collider1)); }
 
-        // casts hit nothing: there is no physics scene
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default; return false; }
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
+        // what lies under the pointer, the nearest first (Host.Tap)
+        internal static readonly List<GameObject> underPointer = new List<GameObject>();
+
+        // there is no physics scene: only a ray through the pointer hits, the first object under it whose layer the mask takes
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo) => Raycast(ray, out hitInfo, float.PositiveInfinity, ~(1 << 2));
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => Raycast(ray, out hitInfo, maxDistance, ~(1 << 2));
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            hitInfo = default;
+            var collider = !ray.throughPointer ? null : underPointer.Select(g => g != null && g.activeInHierarchy && (layerMask & 1 << g.layer) != 0 ? g.GetComponent<Collider>() : null)
+                .FirstOrDefault(c => c != null && c.enabled);
+            if (collider == null) return false;
+            hitInfo = new RaycastHit { collider = collider, point = collider.transform.position, distance = Vector3.Distance(ray.origin, collider.transform.position) };
+            return true;
+        }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }
     }
 }
