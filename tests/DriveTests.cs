@@ -41,7 +41,7 @@ public class DriveTests : LevelTest
     {
         LoadLevel();
         var pa = PathAnalizer.PA;
-        var turn = SwitchArrows();
+        var turn = InUi("turn").transform;                            // the arrows over the switch ahead (switch_detect)
         Frames(1);
         Assert.Equal(0, pa.switch_num);
 
@@ -106,7 +106,11 @@ public class DriveTests : LevelTest
     [Fact]   // G2 fuel
     public void DieselBurnsFuelShowsItAndPullsNoMoreWhenEmpty()
     {
-        LoadLevel("fp_level_1", freeplay: link => Diesel(link, 1f));   // one litre of 300 in the tank
+        LoadLevel("fp_level_1", freeplay: link =>
+        {
+            link.train = "train_diesel";
+            Resources.Load<GameObject>("train_diesel").GetComponent<MainTrain>().fuel_set_at_start = 1f;   // one litre of 300 in the tank
+        });
         var bar = GameObject.Find("Slider_FUEL").GetComponent<Slider>();
         Assert.False(Train.is_electric);
         Assert.Equal(new Color(1, 0, 0, 1), bar.transform.Find("Fill Area").Find("Fill").GetComponent<Image>().color);   // below 20 %
@@ -244,28 +248,5 @@ public class DriveTests : LevelTest
 
     // The switch arrows of the interface prefab: switch_detect with arrows/forward and arrows/turn, each with its renderer, and the
     // "no_electricity" sign. Level.cs holds the object without them; returns the arrow of the diverging track.
-    static Transform SwitchArrows()
-    {
-        var detect = GameObject.Find("switch_detect");
-        var arrows = detect.transform.GetChild(0);
-        Child(arrows, "forward", typeof(MeshRenderer));
-        Child(arrows, "turn", typeof(MeshRenderer));
-        Child(detect.transform, "no_electricity");
-        detect.AddComponent<switch_detect>();
-        return arrows.GetChild(1);
-    }
 
-    // The diesel of configurations.txt line 2 ("train_diesel" in FreePlay.json; the project holds no prefab of it): the electric
-    // prefab's cars with the diesel's MainTrain values; fuelAtStart is MainTrain.fuel_set_at_start.
-    static void Diesel(Freeplay_link link, float fuelAtStart)
-    {
-        var prefab = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("train_electric"));
-        prefab.name = "train_diesel";
-        var mt = prefab.GetComponent<MainTrain>();
-        mt.is_electric = false; mt.electricity_type = 0; mt.max_speed = 33f; mt.engine_force = 12000f; mt.brake_force = 60000f;
-        mt.koef_air_resistance = 0.5f; mt.fuel_start = 300f; mt.fuel_set_at_start = fuelAtStart;
-        mt.engine_sound = "engine_diesel"; mt.svistok_sound = "svistok"; mt.tifon_sound = "tifon"; mt.enginePitchMin = 0.8f; mt.enginePitchMax = 1.6f;
-        Host.AddResource("train_diesel", prefab);
-        link.train = "train_diesel";
-    }
 }

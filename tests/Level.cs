@@ -59,7 +59,7 @@ public abstract class LevelTest : GameTest, IDisposable
     }
 
     // ---- what the main menu leaves: Advertisment.AD (controls.LoadUserPrefs reads AD.noadv), IAPManager and AddressablesManager
-    // (Advertisment.Start), the dictionary (controls.Start), and in free play Freeplay_link and DataPersistenceManager (controls.Awake, G21)
+    // (Advertisment.Start), DataSettings, the dictionary (controls.Start), and in free play Freeplay_link and DataPersistenceManager (controls.Awake, G21)
     static void MenuLeftovers(bool freeplay, Action<Freeplay_link> set)
     {
         var canvas = new GameObject("Canvas", typeof(RectTransform));   // menu canvas: LocalizeMain; Advertisment.Start hides the settings buttons
@@ -71,6 +71,7 @@ public abstract class LevelTest : GameTest, IDisposable
         adv.AddComponent<IAPManager>();
         adv.AddComponent<AddressablesManager>();
         adv.AddComponent<Advertisment>();
+        adv.AddComponent<DataSettings>();                              // DataSettings.DS, kept for the level (MainMenuScene)
         if (!freeplay) return;
         var link = new GameObject("Freeplay_link").AddComponent<Freeplay_link>();   // Main_menu keeps it (DontDestroyOnLoad)
         link.task = "task_passenger_1";
@@ -116,39 +117,8 @@ public abstract class LevelTest : GameTest, IDisposable
     /// <summary>Level data that level_1's files do not hold, in the form the game reads it (a Resources text).</summary>
     protected static void LevelData(string resource, string text) => Host.AddResource(resource, new TextAsset(text));
 
-    /// <summary>Free play's free hunt (Freeplay/fp_level_1_task_free_hunt, not among level_1's files): the start point, then <paramref name="slots"/>.</summary>
-    protected static void FreeHunt(Freeplay_link link, string slots)
-    {
-        link.task = "task_free_hunt";
-        LevelData("Freeplay/fp_level_1_task_free_hunt", "17:1\n" + slots);
-    }
-
     /// <summary>What the level's scene holds beyond the fixture: built with it each time it loads (also from a save), before the first Start.</summary>
     protected static void InScene(Action build) => SceneManager.sceneLoaded += (s, m) => { if (s.name != "main_menu") Host.Build(build); };
-
-    protected static readonly Action<TrainCollisionMain> Flat = tc => { };
-
-    /// <summary>A train prefab as the generators get it ("prefab/<paramref name="name"/>", where saves reload it): tagged "train", the
-    /// train class on the root, one wagon per <paramref name="wagons"/> entry (a flat wagon: Rigidbody, BoxCollider, TrainCollisionMain,
-    /// the body "parent" as child 0), which that entry then sets.</summary>
-    protected static GameObject TrainPrefab<T>(string name, params Action<TrainCollisionMain>[] wagons) where T : Component => Prefab("prefab/" + name, root =>
-    {
-        root.tag = "train";                                            // controls.Start: the trains whose wagons get ids
-        root.AddComponent<T>();
-        foreach (var set in wagons)
-        {
-            var tc = Child(root.transform, "vagon_platforma", typeof(Rigidbody), typeof(BoxCollider)).AddComponent<TrainCollisionMain>();
-            tc.first_axis = 3f; tc.second_axis = 12f; tc.third_axis = 3f;
-            Child(tc.transform, "parent", typeof(MeshRenderer));
-            set(tc);
-        }
-    });
-
-    /// <summary>The scene's FreeTrainGenerator: trains "FreeTrain_1".. (ids 11001..), each with its head at point <c>cur</c>
-    /// (direction +1) moved by <c>shift</c> metres.</summary>
-    protected static void FreeTrains(params (GameObject prefab, int cur, float shift)[] trains) =>
-        new GameObject("FreeTrainGenerator").AddComponent<FreeTrainGenerator>().freevrera =
-            trains.Select((t, n) => new FreevreRaToGenerate("FreeTrain_" + (n + 1), t.prefab, 11001 + n, t.cur, 1, t.shift, 0)).ToArray();
 
     protected static FreeTrain Free(int n = 1) => GameObject.Find("FreeTrain_" + n).GetComponent<FreeTrain>();
 

@@ -70,7 +70,7 @@ public class MissionTests : MissionTest
     [Fact]
     public void FreeHuntLogOffersARandomTaskAndReportsTheDraw()
     {
-        LoadLevel("fp_level_1", freeplay: link => FreeHunt(link, "0:-1:-1:none"));   // one passenger target
+        LoadLevel("fp_level_1", freeplay: link => link.task = "task_free_hunt");   // one passenger target
         Press("Messages");
         Assert.True(GameObject.Find("Panel_Messages").activeSelf);
         Assert.Equal(0f, Time.timeScale);
@@ -96,29 +96,21 @@ public class MissionTests : MissionTest
     [Fact]
     public void SortingHillSendsACutToTheTrackOfItsTypeAndBrakesIt()
     {
-        // terrain/level_1_brakers as braker.Awake reads it: one braker, by point 19, working switch 0, speed limit no. 0;
-        // per sort type the switch state (2: not routed here, so it also brakes); wagon types to sort types (a cistern, 2,
-        // is sort type 1: track 2); station 1 and its tracks by sort type; the speed limits
-        LevelData("terrain/level_1_brakers", "1\n19:0:0:0:1:2:2:2:2:2:2\n0:0:1:0:0:0:0:0\n1:1:2\n3");
-        Action<TrainCollisionMain> cistern = tc => tc.name = "vagon_cisterna";   // TrainCollisionMain gives the type by name
-        var cut = TrainPrefab<FreeTrain>("cut", cistern, cistern);
-        braker retarder = null;
-        InScene(() =>                                                  // after controls.Awake, which loads the brakers
-        {
-            FreeTrains((cut, 18, -10f));                               // standing ahead of the train
-            var b = new GameObject("braker");
-            b.transform.position = PathAnalizer.PA.points[19];
-            b.AddComponent<BoxCollider>().isTrigger = true;
-            Child(b.transform, "retarder", typeof(MeshRenderer));
-            retarder = b.AddComponent<braker>();
-            retarder.nearpoint = 19;
-        });
+        // fp_level_1: two cisterns on track 2, the braker by point 19 working switch 0 (terrain/level_1_brakers: a cistern
+        // is sort type 1, track 2); the player fetches the cut from track 2 and pushes it back over the hump
         LoadLevel("fp_level_1");
-        var ft = Free();
-
+        var ft = Free(1);
+        var retarder = GameObject.Find("braker").GetComponent<braker>();
+        Press("SwitchTrack");
+        DriveTo(() => Train.pos.x > -100f);
         CreepTo(ft);                                                   // the buffers touch and couple
         Press("Couple");
         Assert.Equal(6, Train.Real_wagon_count);
+        Frames(100);
+        Press("Reverse");                                              // pulled out west of the hump
+        DriveTo(() => ft.wagon[1].position.x < -260f);
+        Press("Reverse");
+        Assert.Equal(21, PathAnalizer.PA.get_next_point(20, 1));       // the switch, run through from track 2, lies for track 1
 
         var wagons = Train.wagon_tc.Take(6).ToList();
         void Step()                                                    // a frame, then what the physics step reports: a wagon

@@ -34,10 +34,8 @@ public class SaveTests : TrafficTest
     [Fact]
     public void AWreckComesBackWhereItLay()
     {
-        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", Flat);
-        InScene(() => FreeTrains((flat, 18, 0f)));
-        LoadLevel("fp_level_1", 100);
-        Hit(Free(), 0, 10f, 5000f);                                // far above TrainCollisionMain's hi_imp: the wagon crashes
+        LoadLevel("fp_level_2", 100);
+        Hit(Free(), 0, 10f, 5000f);                                // the diesel ahead                                // far above TrainCollisionMain's hi_imp: the wagon crashes
         Assert.True(Free().wagon_collided[0]);
         var wreck = Free().wagon[0].transform;                     // the stand-in runs no physics: the test lays the wreck down
         wreck.position = new Vector3(-251.25f, -1.5f, 3.75f);

@@ -1,19 +1,9 @@
-// G15 AI rail traffic on level_1: a free train (FreeTrainGenerator) and a bot (DummyTrainGenerator) run along PathAnalizer's
+// G15 AI rail traffic on fp_level_2: a free train (FreeTrainGenerator) and a bot (DummyTrainGenerator) run along PathAnalizer's
 // points, follow the switches, stop behind occupied blocks and at stations; TrainChecker breaks a bot down; both come back from a save.
 
-// what the traffic and save tests add to level_1's scene: the bots' generator, a hit, a save
+// what the traffic and save tests share: the bot, a hit, a save
 public abstract class TrafficTest : LevelTest
 {
-    // quantitys {2} over 36 points: bots 1 and 2 at points 0 and 18; the black list leaves one of them
-    protected static void DummyTrains(GameObject prefab, int leaveOut)
-    {
-        var g = new GameObject("DummyTrainGenerator").AddComponent<DummyTrainGenerator>();
-        g.objs = new[] { prefab };
-        g.quantitys = new[] { 2 };
-        g.points_in_main_line = 36;
-        g.ids_black_list = new[] { leaveOut };
-    }
-
     protected static DummyTrain Bot => UnityEngine.Object.FindObjectsOfType<DummyTrain>().Single();
     protected static PathAnalizer PA => PathAnalizer.PA;
 
@@ -43,17 +33,13 @@ public class TrafficTests : TrafficTest
     [Fact]
     public void FreeTrainFollowsTheSwitchStopsBehindOccupiedBlocksAndReverses()
     {
-        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", Flat);
-        InScene(() => FreeTrains((flat, 18, 0f)));
-        LoadLevel("fp_level_1", 100);
-        var ft = Free();
-        Assert.True(Near(PA.points[18], ft.pos));
+        LoadLevel("fp_level_2", 100);
+        var ft = Free();                                           // the diesel ahead; the cut on track 2 (block 3) holds it
         Input.Press("SwitchTrack");                                // the player sets switch 0 (point 20, ahead) to the siding 163
         Frames(1);
-        PA.occupy(165, 999);                                       // a train stands on track 2 (block 3)
 
         Hit(ft, 0, 10f, 5f);
-        Frames(1500);
+        Frames(2000);
         Assert.Equal(164, ft.cur);                                 // through 163: the switch as set
         Assert.Equal(0f, ft.speed);
         Assert.InRange(Vector3.Distance(PA.points[164], ft.pos), 1.9f, 2.1f);   // stop_gap before semaphore 4
@@ -69,35 +55,29 @@ public class TrafficTests : TrafficTest
         AssertNoErrors();
     }
 
+    // fp_level_2's AI train comes from the east (point 41, direction -1) to its station (type 1), loads there, then waits before
+    // block 0, which the player's train and the diesel hold
     [Fact]
-    public void BotWaitsBehindAnOccupiedBlockThenStopsAtItsStation()
+    public void BotStopsAtItsStationThenWaitsBehindAnOccupiedBlock()
     {
-        var bot = TrainPrefab<DummyTrain>("D_test", Flat, Flat);
-        bot.GetComponent<DummyTrain>().station_type_to_use = 1;
-        InScene(() => DummyTrains(bot, 1));
-        LoadLevel("fp_level_1", 20, l => l.difficulty = 2);        // hard: every bot of the generator is made
-        PA.occupy(20, 999);                                        // a train in the west throat (block 1)
+        LoadLevel("fp_level_2", 20, l => l.difficulty = 2);        // hard: every bot of the generator is made
         var dt = Bot;
+        Until(() => dt.station_loading, 2500);
+        Assert.True(dt.station_loading);                           // station 1, track 1, at its exit signal westwards
+        Assert.Equal(0f, dt.speed);
+        Assert.InRange(Vector3.Distance(PA.points[22], dt.pos), 4f, 5f);
 
-        Frames(600);
+        Frames(1400);
+        Assert.False(dt.station);
         Assert.Equal(0f, dt.speed);
         Assert.InRange(Vector3.Distance(PA.points[19], dt.pos), 4f, 5f);   // dist_to_semaphore before semaphore 0
-        Assert.False(dt.station);
-
-        PA.deoccupy(20, 999);
-        Frames(1200);
-        Assert.True(dt.station_loading);                           // station 1 (type 1), track 1, at its exit signal
-        Assert.Equal(0f, dt.speed);
-        Assert.InRange(Vector3.Distance(PA.points[28], dt.pos), 4f, 5f);
         AssertNoErrors();
     }
 
     [Fact]
     public void ThePlayerTellsABotToStopAndToGoBack()
     {
-        var bot = TrainPrefab<DummyTrain>("D_test", Flat, Flat);
-        InScene(() => DummyTrains(bot, 1));
-        LoadLevel("fp_level_1", 200, l => l.difficulty = 2);
+        LoadLevel("fp_level_2", 200, l => l.difficulty = 2);
         var dt = Bot;
         Assert.True(dt.speed > 10f);
 
@@ -106,13 +86,13 @@ public class TrafficTests : TrafficTest
         Click("Button_1");                                         // stop
         Frames(700);                                               // brakes at brake_accel, stands for emergency_stop_time
         Assert.Equal(0f, dt.speed);
-        Assert.True(dt.cur < 28);                                  // on the station track, short of any signal
+        Assert.True(dt.cur > 31);                                  // on the main line, short of the station's signals
 
         var tail = dt.pos_for_reverse;
         Tap(dt.wagon[0]);
         Click("Button_2");                                         // go back
         Frames(5);
-        Assert.Equal(-1, dt.increment);                            // turned round: the tail leads
+        Assert.Equal(1, dt.increment);                             // turned round: the tail leads
         Assert.True(Near(tail, dt.pos));
         Assert.True(dt.going_from_trafic_jam);
         AssertNoErrors();
@@ -121,23 +101,16 @@ public class TrafficTests : TrafficTest
     [Fact]
     public void TrainCheckerBreaksABotDown()
     {
-        var bot = TrainPrefab<DummyTrain>("D_test", Flat, Flat);
-        bot.GetComponent<DummyTrain>().start_increment = -1;       // away from the player's train, round the ring
-        InScene(() =>
-        {
-            DummyTrains(bot, 2);
-            new GameObject("TrainChecker").AddComponent<TrainChecker>();
-        });
-        LoadLevel("fp_level_1", 300, l => l.difficulty = 2);
+        LoadLevel("fp_level_2", 300, l => l.difficulty = 2);
         var dt = Bot;
         Assert.True(dt.speed > 20f && !dt.near_main_status);
 
-        // the free-hunt messages panel switches AI breakdowns on (Messages.toggle_ai_breakdown_mode); level_1 has no free-hunt
+        // the free-hunt messages panel switches AI breakdowns on (Messages.toggle_ai_breakdown_mode); fp_level_2 has no free-hunt
         // task, so the switch is hidden and the test sets what it sets. Then 20 minutes of play pass (TrainChecker.Update :368),
         // with draws that choose the breakdown over the crash (TrainChecker.cs:254)
         Ctrl.AI_trains_breakdown = true;
         Ctrl.timerDouble += 1200;
-        UnityEngine.Random.InitState(1);
+        UnityEngine.Random.InitState(2);
         Frames(200);
 
         Assert.False(dt.train_collided, "the draws chose the crash");
@@ -151,20 +124,12 @@ public class TrafficTests : TrafficTest
     [Fact]
     public void TheAiTrainsComeBackFromASave()
     {
-        var flat = TrainPrefab<FreeTrain>("FreeTrain_flat", Flat);
-        var bot = TrainPrefab<DummyTrain>("D_test", Flat, Flat);
-        bot.GetComponent<DummyTrain>().station_type_to_use = 1;
-        bot.GetComponent<DummyTrain>().station_stop_time = 100;
-        InScene(() =>
-        {
-            FreeTrains((flat, 166, 0f));                                 // on track 2
-            DummyTrains(bot, 1);
-        });
-        LoadLevel("fp_level_1", 20, l => l.difficulty = 2);
-        Hit(Free(), 0, 20f, 5f);
-        Frames(2500);                                              // the free train stops before semaphore 3 (block 0: the player's train), the bot at the station
+        LoadLevel("fp_level_2", 20, l => l.difficulty = 2);
+        Press("SwitchTrack");
+        Hit(Free(1), 0, 10f, 5f);                                  // the diesel rolls into the west throat, up to track 2 (held)
+        Frames(2000);                                              // the bot loads at its station
         var (ftPos, ftCur, dtPos) = (Free().pos, Free().cur, Bot.pos);
-        Assert.Equal(31, ftCur);
+        Assert.Equal(164, ftCur);
         Assert.Equal(0f, Free().speed);
         Assert.True(Bot.station_loading);
 

@@ -4,34 +4,22 @@
 // shock's trigger) or a raycast (a tap on a wagon), the test hands the game's own handler what the engine would.
 public class TrainTests : LevelTest
 {
-    // wagons of the free trains' prefabs (TrainCollisionMain as the prefab sets it)
-    static readonly Action<TrainCollisionMain> Crane = tc =>   // kmp65m, its arm animated
-    {
-        tc.trainType = 10001;
-        tc.repair_wagon = true;
-        tc.transform.GetChild(0).gameObject.AddComponent<Animation>();
-    };
-    static readonly Action<TrainCollisionMain> Diesel = tc => { tc.trainType = 2; tc.wagonType = 3; };         // configurations.txt, type 2
-
-    /// <summary>The scene's FreeTrainGenerator with one train per entry (see <see cref="LevelTest.FreeTrains"/>).</summary>
-    static void Scene(params (int cur, float shift, Action<TrainCollisionMain>[] wagons)[] trains)
-    {
-        var prefabs = trains.Select((t, n) => (TrainPrefab<FreeTrain>("freetrain_" + n, t.wagons), t.cur, t.shift)).ToArray();
-        InScene(() =>
-        {
-            // the wagon count stays the one the menu set before loading (Main_menu Button_Start); the scene's DataSettings.Start
-            // would set 100 after the player's train sized its arrays by it, and MainTrain.switch_train copies them whole
-            DataSettings.DS.enabled = false;
-            FreeTrains(prefabs);
-        });
-    }
-
-    // mission_1 with a cut of two flat wagons standing just ahead of the train
+    // mission_1 with a cut of two flat wagons standing just ahead of the train (the mission's uncoupling limit)
     FreeTrain TwoFlatsAhead()
     {
-        Scene((18, -10f, new[] { Flat, Flat }));
+        TrainPrefab<FreeTrain>("two_flats", Flat, Flat);
+        InScene(() => FreeTrains(("two_flats", 18, -10f)));
         LoadLevel();
         return Free();
+    }
+
+    // fp_level_2 with the missions done that forming a train needs (24; this build, without ads, counts one more); its
+    // FreeTrain_1 is the diesel locomotive just ahead
+    FreeTrain DieselAhead(int missionComplete = 23)
+    {
+        PlayerPrefs.SetInt(Menu.mission_complete, missionComplete);
+        LoadLevel("fp_level_2");
+        return Free(1);
     }
 
     // ---------------------------------------------------------------- G5
@@ -39,9 +27,12 @@ public class TrainTests : LevelTest
     [Fact]
     public void CouplingTakesTheWagonsAlongAndUncouplingLeavesThem()
     {
-        var ft = TwoFlatsAhead();
+        LoadLevel("fp_level_1");
+        var ft = Free(1);                                              // two cisterns on station track 2
         var wagon = ft.wagon_tc[0].transform;
 
+        Press("SwitchTrack");
+        DriveTo(() => Train.pos.x > -100f);
         CreepTo(ft);
         Press("Couple");
         Assert.Equal(6, Train.Real_wagon_count);
@@ -53,7 +44,7 @@ public class TrainTests : LevelTest
         Drive(1f, 100);
         Drive(-1f, 100);
         float pulled = wagon.position.x;
-        Assert.True(pulled < -270f, "the coupled wagons move with the train: " + pulled);
+        Assert.True(pulled < 90f, "the coupled wagons move with the train: " + pulled);
 
         Press("Decouple");
         Assert.Equal(4, Train.Real_wagon_count);
@@ -119,11 +110,8 @@ public class TrainTests : LevelTest
     [Fact]
     public void AFreeLocomotiveBecomesThePlayersTrain()
     {
-        PlayerPrefs.SetInt(Menu.mission_complete, 23);                 // forming a train needs 24 (this build, without ads, counts one more)
-        Scene((18, -10f, new[] { Diesel }));
-        LoadLevel("fp_level_1");
+        var loco = DieselAhead().wagon_tc[0];
         var old = Train;
-        var loco = Free(1).wagon_tc[0];
 
         Tap(loco, held: true);
         var form = InUi("Button_Minimap_2");
@@ -147,17 +135,21 @@ public class TrainTests : LevelTest
     [Fact]
     public void ACutRunningIntoATrainCrashesAndTheCraneLiftsItBack()
     {
-        Scene((18, -10f, new[] { Flat, Crane }), (19, -5f, new[] { Flat }));
-        LoadLevel("fp_level_1");
-        var cut = Free(1);
+        var diesel = DieselAhead(1);
+        var cut = Free(2);                                              // on track 2: a flat and the crane wagon, and a flat beyond
         var flat = cut.wagon_tc[0];
-        var standing = Free(2);
+        var standing = Free(3);
+        CreepTo(diesel);                                                // the diesel ahead goes along
+        Press("Couple");
+        Frames(200);
+        Press("SwitchTrack");
+        DriveTo(() => Train.pos.x > -100f);
         CreepTo(cut);
-        Press("Couple");                                                // the crane wagon and a flat wagon ahead of the loco
+        Press("Couple");                                                // the crane wagon and a flat wagon ahead of the locos
         Frames(200);
         Tap(flat);                                                     // uncouple in front of the crane
         Input.SetAxis("Vertical", 1f);
-        Frames(100);
+        Frames(300);
         Press("Decouple");                                              // in free play the cut runs on
         Input.SetAxis("Vertical", -1f);
         Until(() => standing.pos_for_reverse.x - cut.pos.x <= cut.between_wagon_distance);
@@ -214,8 +206,7 @@ public class TrainTests : LevelTest
     [Fact]
     public void AHardHitWrecksThePlayersTrain()
     {
-        var ft = TwoFlatsAhead();
-        CreepTo(ft, impulse: 5000f);
+        CreepTo(DieselAhead(0), impulse: 5000f);
         Assert.True(Train.train_collided && Train.wagon_collided[0]);
         Assert.NotNull(GameObject.Find("CrashCollider_" + Train.train_id));   // the track is taken
         Press("Couple");
@@ -228,10 +219,7 @@ public class TrainTests : LevelTest
     [Fact]
     public void FormingALocomotiveNeeds24Missions()
     {
-        PlayerPrefs.SetInt(Menu.mission_complete, 22);                 // + 1 without ads: 23
-        Scene((18, -10f, new[] { Diesel }));
-        LoadLevel("fp_level_1");
-        Tap(Free(1).wagon_tc[0], held: true);
+        Tap(DieselAhead(22).wagon_tc[0], held: true);
         Assert.False(InUi("Button_Minimap_2").activeSelf);
         AssertNoErrors();
     }
@@ -239,11 +227,8 @@ public class TrainTests : LevelTest
     [Fact]
     public void NoChangeOfTrainWhileMoving()
     {
-        PlayerPrefs.SetInt(Menu.mission_complete, 23);
-        Scene((25, 0f, new[] { Diesel }));
-        LoadLevel("fp_level_1");
+        var loco = DieselAhead().wagon_tc[0];
         var old = Train;
-        var loco = Free(1).wagon_tc[0];
         Tap(loco, held: true);
         InUi("Button_Minimap_2").GetComponent<Button>().onClick.Invoke();
         Frames(5);
@@ -267,10 +252,7 @@ public class TrainTests : LevelTest
     [Fact]   // G14: the power of every locomotive in the train
     public void ACoupledLocomotivePullsAlongWithAllPower()
     {
-        PlayerPrefs.SetInt(Menu.mission_complete, 23);                 // all power from 16 missions, forming a train from 24
-        Scene((18, -10f, new[] { Diesel }));
-        LoadLevel("fp_level_1");
-        var loco = Free(1).wagon_tc[0];
+        var loco = DieselAhead().wagon_tc[0];                          // all power from 16 missions, forming a train from 24
         Tap(loco, held: true);
         InUi("Button_Minimap_2").GetComponent<Button>().onClick.Invoke();   // a locomotive of its own
         Frames(5);

@@ -1,19 +1,9 @@
 // G12 track repair, G13 snow clearing, G16 road traffic and level crossings, G17 camera and minimap, G18 time of day and
-// weather, G19 audio, G20 pause, restart and quit; then the rules they rest on. What level_1's scene and its prefabs hold
-// beyond the fixture is made here, each where a line of the game looks it up. The stand-in runs no physics: where a job goes
-// through a trigger message, the test hands the game's own handler the collider that would touch it.
+// weather, G19 audio, G20 pause, restart and quit; then the rules they rest on. The stand-in runs no physics: where a job
+// goes through a trigger message, the test sends it through the stand-in with the collider that would touch.
 public class WorldTests : LevelTest
 {
     // ---------------------------------------------------------------- G12
-
-    // the train's last wagon repairs track: its crane arm (Animator) plays a 2 s clip, then a reload clip
-    static void RepairWagon()
-    {
-        var wagon = Resources.Load<GameObject>("train_electric").transform.GetChild(3).gameObject;
-        wagon.GetComponent<TrainCollisionMain>().track_repair_wagon = true;
-        var clips = new[] { new AnimationClip { length = 2f }, new AnimationClip { length = 2f } };
-        wagon.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips };
-    }
 
     // a damage sign on the straight of points 0-39 (y = z = 0) at x, put down by the game's own generator, as mission 21 does
     static void DamageAt(float x)
@@ -27,11 +17,16 @@ public class WorldTests : LevelTest
     static float RepairWagonX => Train.GetTrackRepairWagonPos(out _).x;
     static int SignalLimit => PathAnalizer.PA.speed_limit_in_block[19][0];   // signal 0, ahead of the start
 
-    void LoadRepairTrain(int missionComplete)
+    // free hunt on fp_level_1 (its season and weather set by `set`): a tap on the service train (the snowplough, the
+    // track-repair wagon and a diesel, at x 1100) makes it the player's
+    void TakeTheServiceTrain(int missionComplete, Action<Freeplay_link> set = null)
     {
         PlayerPrefs.SetInt("MissionComplete", missionComplete);
-        LoadLevel("fp_level_1", 200, link => { FreeHunt(link, "-100:-1:-1:none"); RepairWagon(); });
+        LoadLevel("fp_level_1", 200, link => { link.task = "task_free_hunt"; set?.Invoke(link); });
+        Tap(Free(2).wagon_tc[2]);
     }
+
+    void LoadRepairTrain(int missionComplete) => TakeTheServiceTrain(missionComplete);
 
     [Fact]
     public void RepairingTrackDamageLiftsItsSpeedLimit()
@@ -87,53 +82,12 @@ public class WorldTests : LevelTest
 
     // ---------------------------------------------------------------- G13
 
-    // winter free hunt with weather (controls.Start adds Snowdrifts): the drift "sugrob" (a mesh whose upper vertices the
-    // plough clears), its map icon and Sediment's snow
+    // winter free hunt with weather (controls.Start adds Snowdrifts)
     static void Winter(Freeplay_link link)
     {
-        FreeHunt(link, "-100:-1:-1:none");
+        link.task = "task_free_hunt";
         link.season = 2;
         link.sediment = 1;
-        Prefab("snow", g => Child(g.transform, "flakes", typeof(MeshRenderer)));
-        Prefab("Snowdrifts_Icon", g => { });
-        Prefab("sugrob", g =>
-        {
-            g.AddComponent<BoxCollider>();
-            g.AddComponent<MeshRenderer>().sharedMaterial = Mat();
-            g.AddComponent<MeshFilter>().sharedMesh = new Mesh
-            {
-                vertices = Enumerable.Range(0, 12).Select(i => new Vector3(0.5f * Mathf.Cos(i * 0.52f), 0.3f, 0.5f * Mathf.Sin(i * 0.52f))).ToArray()
-            };
-            Child(Child(g.transform, "top").transform, "mesh", typeof(MeshRenderer));
-            g.AddComponent<Snowdrift>();
-        });
-    }
-
-    // the scene's FreeTrainGenerator with a snowplough wagon (sdpm2) ahead of the train at point 18: at each end a plough
-    // (Plug_1, Plug_2) with its two animated blades and its cleaning box
-    static void PloughAhead()
-    {
-        var prefab = TrainPrefab<FreeTrain>("sdpm2", tc =>
-        {
-            tc.name = "vagon_sdpm2";
-            tc.snowplow_wagon = true;
-            foreach (var end in new[] { "Plug_1", "Plug_2" })
-            {
-                var plug = Child(tc.transform.GetChild(0), end).transform;
-                var blade = Child(plug, "sdpm2_plug", typeof(Animator)).transform;
-                Child(blade, "PL_14_low", typeof(BoxCollider));
-                Child(blade, "PL_21_low", typeof(BoxCollider));
-                Child(plug, "sdpm2_plug_niz", typeof(Animator));
-                var system = Child(plug, "Dynamic_System");
-                Child(system.transform, "Spray Particle System", typeof(ParticleSystem));
-                Child(system.transform, "Foggy Particle System", typeof(ParticleSystem));
-                var box = Child(system.transform, "clean_cube", typeof(BoxCollider));
-                box.tag = "snowplow";
-                box.SetActive(false);
-                system.AddComponent<Snowplow>();
-            }
-        });
-        InScene(() => FreeTrains((prefab, 18, -10f)));
     }
 
     // drives on to x; each physics step, every drift near a collider in `touching` gets OnTriggerStay with it
@@ -162,19 +116,19 @@ public class WorldTests : LevelTest
     [Fact]
     public void ThePloughClearsTheDriftsItPasses()
     {
-        PloughAhead();
-        LoadLevel("fp_level_1", 200, Winter);
-        CreepTo(Free());
-        Press("Couple");
+        TakeTheServiceTrain(0, Winter);
         Assert.True(Train.contains_snowplow_wagon);
-        var drifts = DriftsOnTrack1();
+        // ten drifts on the east main line beyond the cut: the second line of level_1_snow_clusters (from point 33, x 300), 900 m on
+        Ctrl.StartCoroutine(Snowdrifts.SD.GenerateSnowdrifts(Snowdrifts.SD.clusters[1].points[0], 1, 0f, 10, 900f));
+        Frames(30);
+        var drifts = UnityEngine.Object.FindObjectsOfType<Snowdrift>();
         Assert.Equal(10, drifts.Length);
         Assert.DoesNotContain(drifts, d => d.IsClear());
 
         Press("Snowplow", 15);   // held: the full width
         Frames(200);
         Assert.Equal(1f, Train.snowplow_mode);
-        DriveThroughDrifts(-50f, () => GameObject.FindGameObjectsWithTag("snowplow").Select(g => g.GetComponent<Collider>()).ToArray());
+        DriveThroughDrifts(1400f, () => GameObject.FindGameObjectsWithTag("snowplow").Select(g => g.GetComponent<Collider>()).ToArray());
         Assert.All(drifts, d => Assert.True(d.IsClear()));
         Assert.Equal(-1, Snowdrifts.SD.GetFirstSnowdriftNotClear());
         AssertNoErrors();
@@ -194,46 +148,6 @@ public class WorldTests : LevelTest
 
     // ---------------------------------------------------------------- G16
 
-    // a road for level_1 as a scene would hold it: terrain/level_1_roadpaths, a loop of two lanes crossing the railway at
-    // x 600 (road block 1 on the northbound lane is the crossing), RoadPaths with a CarGenerator of one car (spawned at point
-    // 0, the only point not black-listed) and the level crossing (Pereezd) guarding road block 1, its arms raised
-    static void Road()
-    {
-        var road = new (float x, float z, int block)[] { (600, -600, 0), (600, -200, 0), (600, -30, -1), (600, -10, 1), (600, 10, 1),
-            (600, 30, -1), (600, 200, 2), (600, 600, 2), (605, 600, 2), (605, 200, 2), (605, 30, -1), (605, 10, 3), (605, -10, 3),
-            (605, -30, -1), (605, -200, 0), (605, -600, 0) };
-        int n = road.Length;
-        string Dist(int a, int b) => Mathf.Sqrt(Mathf.Pow(road[a].x - road[b].x, 2) + Mathf.Pow(road[a].z - road[b].z, 2)).ToString(System.Globalization.CultureInfo.InvariantCulture);
-        var lines = road.Select((p, i) => i + ":" + p.x + ":0:" + p.z + ":" + p.block + ":" + (i + n - 1) % n + ":" + (i + 1) % n + ":" +
-            Dist(i, (i + n - 1) % n) + ":" + Dist(i, (i + 1) % n) + ":" + (i == 0 ? 0 : 1));
-        // then, for each block, its first point going back and going on; then the respawn points
-        LevelData("terrain/level_1_roadpaths", n + "\n" + string.Join("\n", lines) + "\n1:4:9:12\n14:3:6:11\n15");
-        var car = Prefab("vaz", g =>
-        {
-            g.AddComponent<Car>();
-            var body = Child(g.transform, "vaz_body", typeof(Rigidbody), typeof(BoxCollider));
-            Child(body.transform, "parent", typeof(MeshRenderer));
-            body.AddComponent<CarCollision>();
-        });
-        InScene(() =>
-        {
-            var paths = new GameObject("RoadPaths");
-            paths.AddComponent<CarGenerator>().cars = new[] { new CarGenerator.CarToGen { obj = car, quantity = 1 } };
-            paths.AddComponent<RoadPaths>();
-            var crossing = new GameObject("pereezd");
-            crossing.transform.position = new Vector3(600f, 0f, 0f);
-            foreach (var side in new[] { "1", "2" })
-            {
-                Child(Child(crossing.transform, "pereezd_shlagbaum_" + side).transform, "arm").transform.localRotation = new Quaternion(0f, 0f, 0.65f, 0.76f);
-                var lights = Child(crossing.transform, "pereezd_svetofor_" + side).transform;
-                Child(lights, "post");
-                Child(lights, "lamp_1", typeof(MeshRenderer));
-                Child(lights, "lamp_2", typeof(MeshRenderer));
-            }
-            crossing.AddComponent<Pereezd>().controlled_block = 1;
-        });
-    }
-
     // runs frames (until `until`); each physics step, the crossing's 600 m trigger box gets OnTriggerEnter, then
     // OnTriggerStay, with each wagon inside it
     static void Crossing(int frames, Func<bool> until = null)
@@ -252,8 +166,7 @@ public class WorldTests : LevelTest
     [Fact]
     public void TheCrossingClosesForTheTrainAndTheCarWaits()
     {
-        Road();
-        LoadLevel("fp_level_1");
+        LoadLevel("fp_level_1");                                        // the road crosses the railway at x 600
         var car = UnityEngine.Object.FindObjectOfType<Car>();
         var arm = GameObject.Find("pereezd").transform.Find("pereezd_shlagbaum_1").GetChild(0);
         float z = car.pos.z;
@@ -321,7 +234,6 @@ public class WorldTests : LevelTest
         {
             link.time_of_day = 3;   // changing
             link.sediment = 1;
-            Prefab("rain", g => Child(g.transform, "drops", typeof(MeshRenderer)));   // Sediment.Start: the rain cells
         });
         var light = GameObject.Find("Directional Light").GetComponent<Light>();
         float intensity = light.intensity;

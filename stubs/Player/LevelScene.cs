@@ -17,9 +17,52 @@ public static class LevelScene
     /// <summary>Registers the builder of level_1's scenes and gives Resources the level's prefabs.</summary>
     public static void Register()
     {
-        foreach (var scene in SceneNames) Host.RegisterScene(scene, BuildScene);
+        Host.RegisterScene("mission_1", BuildScene);
+        Host.RegisterScene("fp_level_1", () => { BuildScene(); FreePlay1(); });
+        Host.RegisterScene("fp_level_2", () => { BuildScene(); FreePlay2(); });
         AddPrefabs();
     }
+
+    // ---- what the free-play maps hold beyond the level
+    // fp_level_1: a cut of two cisterns on station track 2 for the sorting hill (G5, G8); the service train with the snowplough
+    // and the track-repair wagon on the east main line at x 1100 (G12, G13); the road with its level crossing at x 600 (G16)
+    static void FreePlay1()
+    {
+        FreeTrains(("cisterns", 169, 0f), ("service", 41, 0f));
+        var paths = new GameObject("RoadPaths");                       // terrain/level_1_roadpaths: a loop of two lanes over the railway at x 600
+        paths.AddComponent<CarGenerator>().cars = new[] { new CarGenerator.CarToGen { obj = Resources.Load<GameObject>("vaz"), quantity = 1 } };
+        paths.AddComponent<RoadPaths>();
+        var crossing = new GameObject("pereezd");                      // guards road block 1, its arms raised
+        crossing.transform.position = new Vector3(600f, 0f, 0f);
+        foreach (var side in new[] { "1", "2" })
+        {
+            Child(Child(crossing.transform, "pereezd_shlagbaum_" + side).transform, "arm").transform.localRotation = new Quaternion(0f, 0f, 0.65f, 0.76f);
+            var lights = Child(crossing.transform, "pereezd_svetofor_" + side).transform;
+            Child(lights, "post");
+            Child(lights, "lamp_1", typeof(MeshRenderer));
+            Child(lights, "lamp_2", typeof(MeshRenderer));
+        }
+        crossing.AddComponent<Pereezd>().controlled_block = 1;
+    }
+
+    // fp_level_2: a diesel locomotive just ahead (G10); on station track 2 a cut of a flat and the crane wagon, and a flat
+    // beyond it (G11); an AI train that comes from the east to its station, TrainChecker (G15)
+    static void FreePlay2()
+    {
+        FreeTrains(("diesel", 18, -10f), ("crane", 168, 0f), ("flat", 170, 0f));
+        var bots = new GameObject("DummyTrainGenerator").AddComponent<DummyTrainGenerator>();
+        bots.objs = new[] { Resources.Load<GameObject>("prefab/bot") };
+        bots.quantitys = new[] { 2 };                                  // places at points 0 and 41; the first is left out
+        bots.points_in_main_line = 82;
+        bots.ids_black_list = new[] { 1 };
+        new GameObject("TrainChecker").AddComponent<TrainChecker>();
+    }
+
+    /// <summary>The scene's FreeTrainGenerator: trains "FreeTrain_1".. (ids 11001..) of the prefabs "prefab/NAME", each with its head
+    /// at point <c>cur</c> (direction +1) moved by <c>shift</c> metres.</summary>
+    public static void FreeTrains(params (string prefab, int cur, float shift)[] trains) =>
+        new GameObject("FreeTrainGenerator").AddComponent<FreeTrainGenerator>().freevrera = trains.Select((t, n) =>
+            new FreevreRaToGenerate("FreeTrain_" + (n + 1), Resources.Load<GameObject>("prefab/" + t.prefab), 11001 + n, t.cur, 1, t.shift, 0)).ToArray();
 
     // ---- the scene: DataSettings -> PathAnalizer -> (interface: controls) -> ObjectsGenerator
     static void BuildScene()
@@ -52,6 +95,13 @@ public static class LevelScene
         for (int i = 0; i < 4; i++) Child(fx.transform, "smoke_" + i, typeof(ParticleSystem), typeof(Smoke_Crash));   // its pool
         fx.AddComponent<Crash_FX>();
         new GameObject("ElectricShockGenerator").AddComponent<ElectricShockGenerator>();   // controls.quick_restart; quantity 0: no sparks
+        // the sorting hill: controls.Awake loads terrain/level_1_brakers (braker 0 by point 19, working switch 0), so the level's
+        // scenes hold its braker (controls.quick_restart restarts it)
+        var b = new GameObject("braker");
+        b.transform.position = new Vector3(-200, 0, 0);
+        b.AddComponent<BoxCollider>().isTrigger = true;
+        Child(b.transform, "retarder", typeof(MeshRenderer));
+        b.AddComponent<braker>().nearpoint = 19;
     }
 
     // ---- prefabs from Resources
@@ -59,6 +109,14 @@ public static class LevelScene
     {
         Prefab("interface", Interface);
         Prefab("train_electric", TrainElectric);
+        Prefab("train_diesel", g =>                                    // FreePlay.json's diesel: the electric's cars, configurations.txt line 2's values
+        {
+            TrainElectric(g);
+            var mt = g.GetComponent<MainTrain>();
+            mt.is_electric = false; mt.electricity_type = 0; mt.max_speed = 33f; mt.engine_force = 12000f; mt.brake_force = 60000f;
+            mt.koef_air_resistance = 0.5f; mt.engine_sound = "engine_diesel"; mt.svistok_sound = "svistok"; mt.tifon_sound = "tifon";
+            mt.enginePitchMin = 0.8f; mt.enginePitchMax = 1.6f;
+        });
         Prefab("level_1_scheme", g => Rend(g));                        // controls.Awake (minimap), CameraMinimap.Start
         var range = Resources.Load<TextAsset>("terrain/level_1_terrain").text.Split(':').Select(int.Parse).ToArray();   // xmin:xmax:zmin:zmax
         for (int x = range[0]; x <= range[1]; x++)                      // the ground tiles: CreateObjs, DisableFarObjects.Start
@@ -80,7 +138,104 @@ public static class LevelScene
             Child(g.transform, "Minimap_Icon");
             g.AddComponent<TrackRoughnessObj>();
         });
+        // the trains of the free-play maps (FreeTrainGenerator, DummyTrainGenerator; a save reloads them by these names)
+        Action<TrainCollisionMain> cistern = tc => tc.name = "vagon_cisterna";   // TrainCollisionMain gives the type by name
+        TrainPrefab<FreeTrain>("cisterns", cistern, cistern);
+        // the service train: a diesel (configurations.txt, line 2) pushing the snowplough sdpm2 and the track-repair wagon, a
+        // train of its own (MainTrain) that the player takes over with a tap (MainTrain.switch_train)
+        var service = TrainPrefab<MainTrain>("service", Plough, RepairTrack, Diesel).GetComponent<MainTrain>();
+        service.max_speed = 33f; service.min_derail_accel = 3000000f; service.max_derail_accel = 250000000f; service.engine_force = 12000f;
+        service.friction_force_at_max_speed = 20000f; service.brake_force = 60000f; service.koef_air_resistance = 0.5f; service.koef_friction = 12f;
+        service.fuel_start = 300f; service.engine_sound = "engine_diesel"; service.svistok_sound = "svistok"; service.tifon_sound = "tifon";
+        service.enginePitchMin = 0.8f; service.enginePitchMax = 1.6f;
+        service.is_locomotive = service.allow_connection = true;
+        service.gameObject.AddComponent<FreeTrain>();
+        TrainPrefab<FreeTrain>("crane", Flat, Crane);
+        TrainPrefab<FreeTrain>("flat", Flat);
+        TrainPrefab<FreeTrain>("diesel", Diesel);
+        var bot = TrainPrefab<DummyTrain>("bot", Flat, Flat).GetComponent<DummyTrain>();
+        bot.station_type_to_use = 1;
+        bot.start_increment = -1;
+        // weather: Sediment.Start's rain and snow cells; Snowdrifts' drift (a mesh whose upper vertices the plough clears) and its map icon
+        Prefab("rain", g => Child(g.transform, "drops", typeof(MeshRenderer)));
+        Prefab("snow", g => Child(g.transform, "flakes", typeof(MeshRenderer)));
+        Prefab("Snowdrifts_Icon", g => { });
+        Prefab("sugrob", g =>
+        {
+            g.AddComponent<BoxCollider>();
+            g.AddComponent<MeshRenderer>().sharedMaterial = Mat();
+            g.AddComponent<MeshFilter>().sharedMesh = new Mesh
+            {
+                vertices = Enumerable.Range(0, 12).Select(i => new Vector3(0.5f * Mathf.Cos(i * 0.52f), 0.3f, 0.5f * Mathf.Sin(i * 0.52f))).ToArray()
+            };
+            Child(Child(g.transform, "top").transform, "mesh", typeof(MeshRenderer));
+            g.AddComponent<Snowdrift>();
+        });
+        Prefab("vaz", g =>                                             // CarGenerator's car
+        {
+            g.AddComponent<Car>();
+            var body = Child(g.transform, "vaz_body", typeof(Rigidbody), typeof(BoxCollider));
+            Child(body.transform, "parent", typeof(MeshRenderer));
+            body.AddComponent<CarCollision>();
+        });
     }
+
+    public static readonly Action<TrainCollisionMain> Flat = tc => { };
+    static void Diesel(TrainCollisionMain tc) { tc.trainType = 2; tc.wagonType = 3; }   // configurations.txt, type 2
+
+    // the crane wagon kmp65m, its arm animated
+    static void Crane(TrainCollisionMain tc)
+    {
+        tc.trainType = 10001;
+        tc.repair_wagon = true;
+        tc.transform.GetChild(0).gameObject.AddComponent<Animation>();
+    }
+
+    // the track-repair wagon: its crane arm (Animator) plays a 2 s clip, then a reload clip
+    static void RepairTrack(TrainCollisionMain tc)
+    {
+        tc.track_repair_wagon = true;
+        var clips = new[] { new AnimationClip { length = 2f }, new AnimationClip { length = 2f } };
+        tc.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips };
+    }
+
+    // the snowplough wagon sdpm2: at each end a plough (Plug_1, Plug_2) with its two animated blades and its cleaning box
+    static void Plough(TrainCollisionMain tc)
+    {
+        tc.name = "vagon_sdpm2";
+        tc.snowplow_wagon = true;
+        foreach (var end in new[] { "Plug_1", "Plug_2" })
+        {
+            var plug = Child(tc.transform.GetChild(0), end).transform;
+            var blade = Child(plug, "sdpm2_plug", typeof(Animator)).transform;
+            Child(blade, "PL_14_low", typeof(BoxCollider));
+            Child(blade, "PL_21_low", typeof(BoxCollider));
+            Child(plug, "sdpm2_plug_niz", typeof(Animator));
+            var system = Child(plug, "Dynamic_System");
+            Child(system.transform, "Spray Particle System", typeof(ParticleSystem));
+            Child(system.transform, "Foggy Particle System", typeof(ParticleSystem));
+            var box = Child(system.transform, "clean_cube", typeof(BoxCollider));
+            box.tag = "snowplow";
+            box.SetActive(false);
+            system.AddComponent<Snowplow>();
+        }
+    }
+
+    /// <summary>A train prefab as the generators get it ("prefab/<paramref name="name"/>", where saves reload it): tagged "train", the
+    /// train class on the root, one wagon per <paramref name="wagons"/> entry (a flat wagon: Rigidbody, BoxCollider, TrainCollisionMain,
+    /// the body "parent" as child 0), which that entry then sets.</summary>
+    public static GameObject TrainPrefab<T>(string name, params Action<TrainCollisionMain>[] wagons) where T : Component => Prefab("prefab/" + name, root =>
+    {
+        root.tag = "train";                                            // controls.Start: the trains whose wagons get ids
+        root.AddComponent<T>();
+        foreach (var set in wagons)
+        {
+            var tc = Child(root.transform, "vagon_platforma", typeof(Rigidbody), typeof(BoxCollider)).AddComponent<TrainCollisionMain>();
+            tc.first_axis = 3f; tc.second_axis = 12f; tc.third_axis = 3f;
+            Child(tc.transform, "parent", typeof(MeshRenderer));
+            set(tc);
+        }
+    });
 
     /// <summary>A prefab in Resources at <paramref name="resource"/> (named as its last part): an inactive root that
     /// <paramref name="fill"/> builds, an asset outside the scene.</summary>
@@ -227,7 +382,12 @@ public static class LevelScene
         Rend(Child(root.transform, "display_target_direction"));
         var arrow = Child(Child(root.transform, "display_target_arrow").transform, "arrow");
         Rend(arrow).gameObject.AddComponent<Signal_Arrow>();
-        Names(Child(root.transform, "switch_detect").transform, "arrows");
+        var detect = Child(root.transform, "switch_detect");           // the arrows over the switch ahead
+        var arrows = Child(detect.transform, "arrows").transform;
+        Child(arrows, "forward", typeof(MeshRenderer));
+        Child(arrows, "turn", typeof(MeshRenderer));
+        Child(detect.transform, "no_electricity");
+        detect.AddComponent<switch_detect>();
         Shock(root.transform, "ElectricShockAtSwitchTurn");
         Shock(root.transform, "ElectricShockAtSwitchTurn_2");
         var hill = Child(root.transform, "sorting_hill_arrow");

@@ -15,8 +15,10 @@ public static class MainMenuScene
         adv.AddComponent<AddressablesManager>();
         adv.AddComponent<WebSyncManager>();
         adv.AddComponent<Advertisment>();
+        // DataSettings.DS: Main_menu sets the wagon count on it before it loads a level, whose own DataSettings takes over only
+        // where none lives on (DataSettings.Awake), so it sits on the object that Advertisment keeps alive
+        adv.AddComponent<DataSettings>();
         new GameObject("DataPersistenceManager").AddComponent<DataPersistenceManager>();   // Main_menu Button_Start_FreePlay
-        new GameObject("DataSettings").AddComponent<DataSettings>();                       // DataSettings.DS in Main_menu
         new GameObject("Freeplay_link").AddComponent<Freeplay_link>();                     // Main_menu, DataPersistenceManager.NewGame
         var audio = new GameObject("AudioManager").AddComponent<AudioManagerMenu>();       // Main_menu.Awake, LoadPanel.Start
         audio.sounds = System.Array.FindAll(JsonHelper.FromJson<Sound>(Resources.Load<TextAsset>("Sounds").text), s => s.name.StartsWith("menu_"));
