@@ -67,8 +67,8 @@ public class DriveTests : LevelTest
     public void SignalsFollowTheBlocksAndTheTargetIsShown()
     {
         LoadLevel();
-        var entry = Signal(19, 1, 1);       // before the west throat
-        var home = Signal(22, 2, 3);        // at the entry of track 1
+        var entry = Signal(19);             // before the west throat
+        var home = Signal(22);              // at the entry of track 1
         var station = GameObject.Find("display_target_station").transform.position;
         Assert.Equal("0.3", TextOf("Text_TARGET"));   // km to the first target, station 1 track 1
         Assert.InRange(station.x, -150f, 150f);
@@ -158,7 +158,6 @@ public class DriveTests : LevelTest
     {
         LoadLevel();
         var pa = PathAnalizer.PA;
-        SetSignalSprites();
         pa.reserve(25, 7);                         // another train's reservation: closed to us, open to itself
         Assert.True(pa.checkoccupation_and_reservation(25, 0));
         Assert.False(pa.checkoccupation_and_reservation(25, 7));
@@ -203,28 +202,11 @@ public class DriveTests : LevelTest
         Assert.Equal(163, pa.get_next_point(20, 1));   // but never the player's switch
     }
 
-    // ---- objects the scene would hold
-
-    // A light signal as ObjectsGenerator.CreateSemaphores makes it from a line of <level>_coords_semaphores.txt (prefab
-    // "semaphore_lights": the semaphore and its lamp; block, path, point and increment from the line). Level_1's file lists none,
-    // and the ground tiles do not reach x < 0, so it goes under "objects". Its lamp starts when the camera first sees it:
-    // the test delivers OnBecameVisible as the renderer would.
-    static semaphore Signal(int point, int block, int path)
+    // the light signal by a point (level_1_coords_semaphores): its lamp starts when the camera first sees it; the test delivers
+    // OnBecameVisible as the renderer would
+    static semaphore Signal(int point)
     {
-        var obj = new GameObject("semaphore_lights");
-        obj.transform.SetParent(ObjectsGenerator.OG.transform);
-        obj.transform.position = PathAnalizer.PA.points[point];
-        var light = Child(obj.transform, "light", typeof(MeshRenderer));
-        var s = obj.AddComponent<semaphore>();
-        s.light = light;
-        s.color_red_on = new Color(1, 0, 0, 1);
-        s.color_green_on = new Color(0, 1, 0, 1);
-        s.color_yellow_on = new Color(1, 1, 0, 1);
-        s.block = block;
-        s.path = path;
-        s.point = point;
-        s.increment = 1;
-        Frames(1);
+        var s = UnityEngine.Object.FindObjectsOfType<semaphore>().Single(x => x.point == point);
         s.SendMessage("OnBecameVisible");
         Frames(20);
         return s;
@@ -237,16 +219,4 @@ public class DriveTests : LevelTest
         var c = block.GetColor("_Color");
         return new Vector3(c.r, c.g, c.b);
     }
-
-    // controls' inspector sprites of the signal in the cab (Image_SIGNAL)
-    static void SetSignalSprites()
-    {
-        Ctrl.red_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-        Ctrl.yellow_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-        Ctrl.green_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
-    }
-
-    // The switch arrows of the interface prefab: switch_detect with arrows/forward and arrows/turn, each with its renderer, and the
-    // "no_electricity" sign. Level.cs holds the object without them; returns the arrow of the diverging track.
-
 }

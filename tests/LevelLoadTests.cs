@@ -14,7 +14,7 @@ public class LevelLoadTests : LevelTest
         Assert.Same(GameObject.Find("Interface Camera").GetComponent<controls>(), Ctrl);
         Assert.Equal(17, Train.cur);
         Assert.True(Vector3.Distance(PathAnalizer.PA.points[17], Train.pos) < 0.01f);
-        Assert.Equal(4, GameObject.Find("objects").GetComponentsInChildren<TileEnable>(true).Length);
+        Assert.Equal(20, GameObject.Find("objects").GetComponentsInChildren<TileEnable>(true).Length);
         Assert.Null(GameObject.Find("Panel_Progress"));
         Assert.Equal(1f, Time.timeScale);
         Assert.True(Ctrl.keyboard_input_enabled);

@@ -124,6 +124,14 @@ public static class LevelScene
                 Prefab("terrain/level_1/terrain" + x + "x" + z, g => Rend(g));
         Host.AddResource("material/MobileTerrainNoZWrite", Mat());   // ObjectsGenerator.CreateObjs; not among the data files yet
         Prefab("minimap_cube", g => Rend(g));                          // TrainCollisionMain.Awake
+        Prefab("semaphore_lights", g =>                                // ObjectsGenerator.CreateSemaphores: a signal and its lamp
+        {
+            var s = g.AddComponent<semaphore>();
+            s.light = Child(g.transform, "light", typeof(MeshRenderer));
+            s.color_red_on = new Color(1, 0, 0, 1);
+            s.color_green_on = new Color(0, 1, 0, 1);
+            s.color_yellow_on = new Color(1, 1, 0, 1);
+        });
         Host.AddResource("textures/trains/emission/doors_emission", new Texture2D(1, 1));   // TrainCollisionMain.SetEmissionTex (night): "doors" + _emission
         // free hunt: controls.Start adds TrackDamage and TrackRoughness, whose Awake fill their pools with these
         Prefab("TrackDamageSign", g =>
@@ -222,18 +230,19 @@ public static class LevelScene
     }
 
     /// <summary>A train prefab as the generators get it ("prefab/<paramref name="name"/>", where saves reload it): tagged "train", the
-    /// train class on the root, one wagon per <paramref name="wagons"/> entry (a flat wagon: Rigidbody, BoxCollider, TrainCollisionMain,
-    /// the body "parent" as child 0), which that entry then sets.</summary>
+    /// train class on the root, one wagon per <paramref name="wagons"/> entry (a flat wagon "vagon_platforma_N": Rigidbody, BoxCollider,
+    /// TrainCollisionMain, the body "parent" as child 0), which that entry then sets.</summary>
     public static GameObject TrainPrefab<T>(string name, params Action<TrainCollisionMain>[] wagons) where T : Component => Prefab("prefab/" + name, root =>
     {
         root.tag = "train";                                            // controls.Start: the trains whose wagons get ids
         root.AddComponent<T>();
-        foreach (var set in wagons)
+        for (int i = 0; i < wagons.Length; i++)
         {
             var tc = Child(root.transform, "vagon_platforma", typeof(Rigidbody), typeof(BoxCollider)).AddComponent<TrainCollisionMain>();
             tc.first_axis = 3f; tc.second_axis = 12f; tc.third_axis = 3f;
             Child(tc.transform, "parent", typeof(MeshRenderer));
-            set(tc);
+            wagons[i](tc);
+            tc.name += "_" + i;                                        // the kind (TrainCollisionMain reads it) and the place in the train
         }
     });
 
@@ -372,7 +381,11 @@ public static class LevelScene
 
         var ic = Child(root.transform, "Interface Camera");            // PathAnalizer.Awake and everyone: controls
         ic.AddComponent<Camera>();
-        ic.AddComponent<controls>().freetrainpool = new FreeTrain[100];   // inspector: the pool that controls.Start fills
+        var ctrl = ic.AddComponent<controls>();
+        ctrl.freetrainpool = new FreeTrain[100];                       // inspector: the pool that controls.Start fills
+        ctrl.red_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);      // inspector: the signal in the cab (Image_SIGNAL),
+        ctrl.yellow_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);   // blank placeholders
+        ctrl.green_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
 
         // 3-D helpers: PathAnalizer.Awake/Start, controls.Awake/Start
         var station = Child(root.transform, "display_target_station");

@@ -78,7 +78,8 @@ static class Program
                 break;
             case "frames": RunFrames(int.Parse(name)); return true;
             case "show":
-                var g = Find(name);
+                var g = Find(line.Substring(5));                        // a name may hold spaces here
+                Console.WriteLine(g.name + " at " + g.transform.position + " turned " + g.transform.eulerAngles);
                 foreach (var text in g.GetComponentsInChildren<Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
                 foreach (var text in g.GetComponentsInChildren<TMPro.TMP_Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
                 foreach (var slider in g.GetComponentsInChildren<Slider>()) Console.WriteLine(slider.gameObject.name + ": " + slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
