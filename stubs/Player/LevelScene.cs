@@ -19,6 +19,7 @@ public static class LevelScene
     {
         foreach (var scene in SceneNames) Host.RegisterScene(scene, BuildScene);
         AddPrefabs();
+        LevelParts.AddPrefabs();
     }
 
     // ---- the scene: DataSettings -> PathAnalizer -> (interface: controls) -> ObjectsGenerator
@@ -52,6 +53,7 @@ public static class LevelScene
         for (int i = 0; i < 4; i++) Child(fx.transform, "smoke_" + i, typeof(ParticleSystem), typeof(Smoke_Crash));   // its pool
         fx.AddComponent<Crash_FX>();
         new GameObject("ElectricShockGenerator").AddComponent<ElectricShockGenerator>();   // controls.quick_restart; quantity 0: no sparks
+        LevelParts.Build(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
     // ---- prefabs from Resources
