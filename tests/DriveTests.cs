@@ -191,10 +191,10 @@ public class DriveTests : LevelTest
         // the per-frame reset to default passes over a block with a train in it
         pa.switch_switch_to_state(1, 1, -1);
         pa.occupy(29, 7);
-        for (int i = 0; i < 5; i++) pa.switch_switches_to_default();
+        for (int i = 0; i < pa.blocks.Length; i++) pa.switch_switches_to_default();
         Assert.Equal(171, pa.get_next_point(30, -1));
         pa.deoccupy(29);
-        for (int i = 0; i < 5; i++) pa.switch_switches_to_default();
+        for (int i = 0; i < pa.blocks.Length; i++) pa.switch_switches_to_default();
         Assert.Equal(29, pa.get_next_point(30, -1));
         Assert.Equal(163, pa.get_next_point(20, 1));   // but never the player's switch
     }

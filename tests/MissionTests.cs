@@ -84,9 +84,9 @@ public class MissionTests : MissionTest
         Click("Button_1_v2");
         Frames(250);
 
-        // level_1 has one station: two stops at different stations cannot be drawn, and the toast says so
-        Assert.True(Logged("task_is_not_generated"));
-        Assert.Contains(Word("task_is_not_generated"), new[] { TextOf("Text_SCREEN_MESSAGE_1"), TextOf("Text_SCREEN_MESSAGE_2") });
+        // two stops at different stations of level_1 are drawn, and the toast says so
+        Assert.True(Logged("task_is_generated"));
+        Assert.Contains(Word("task_is_generated"), new[] { TextOf("Text_SCREEN_MESSAGE_1"), TextOf("Text_SCREEN_MESSAGE_2") });
         Assert.False(InUi("Panel_Messages").activeSelf);
         AssertNoErrors();
     }
