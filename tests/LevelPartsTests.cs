@@ -73,4 +73,20 @@ public class LevelPartsTests : MissionTest
         Assert.True(PathAnalizer.PA.station_usage[3] == 1);
         AssertNoErrors();
     }
+
+    // G3: the loop's switch at point 106 sits in a simple block of two switches (block 5), the kind whose route
+    // PathAnalizer.highlight_path draws: when the marker moves to it, path_highlight_helper shows the way to the next signal
+    [Fact]
+    public void TheRouteOverTheLoopSwitchIsHighlighted()
+    {
+        LoadLevel("fp_level_1");
+        Input.SetAxis("Vertical", 1f);
+        for (int f = 0; f < 3000 && PathAnalizer.PA.cur_switch != 106; f++) Step();
+        Stop();
+        var line = GameObject.Find("path_highlight_helper").GetComponent<LineRenderer>();
+        Assert.Equal(56 + 20, line.positionCount);             // straight on: points 106-161 and 0-19, to signal 0
+        Press("SwitchTrack");
+        Assert.Equal(3, line.positionCount);                   // into the loop: 106, 174 and signal 6 at 175
+        AssertNoErrors();
+    }
 }
