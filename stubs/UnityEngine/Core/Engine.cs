@@ -108,13 +108,17 @@ namespace UnityEngine
         // ---- frame ----
         internal static void RunStarts()
         {
+            var started = new List<Component>();
             foreach (var g in Live.ToArray())
                 foreach (var c in g.components.ToArray())
                     if (c is Behaviour b && b.awoken && !b.started && b.enabled && !c.destroyed && !c.doomed && !g.doomed && g.activeInHierarchy)
                     {
                         b.started = true;
                         Call(c, "Start");
+                        started.Add(c);
                     }
+            // as in Unity (MonoBehaviour.Invoke): an Invoke of time 0 made before the first frame update runs before Update
+            if (started.Count > 0) RunInvokes(inv => started.Contains(inv.owner));
         }
 
         internal static void Broadcast(string message)
@@ -124,11 +128,11 @@ namespace UnityEngine
                     if (c is Behaviour b && b.started && b.enabled && !c.destroyed && !c.doomed && !g.doomed && g.activeInHierarchy) Call(c, message);
         }
 
-        internal static void RunInvokes()
+        internal static void RunInvokes(Func<(MonoBehaviour owner, string method, float at, float repeat), bool> only = null)
         {
             foreach (var inv in invokes.ToArray())
             {
-                if (!invokes.Contains(inv) || inv.at > Time.time) continue;
+                if (!invokes.Contains(inv) || inv.at > Time.time || (only != null && !only(inv))) continue;
                 invokes.Remove(inv);
                 if (inv.owner.destroyed) continue;
                 if (inv.repeat >= 0) invokes.Add((inv.owner, inv.method, inv.at + Math.Max(inv.repeat, 0.0001f), inv.repeat));
