@@ -89,4 +89,72 @@ public class LevelPartsTests : MissionTest
         Assert.Equal(3, line.positionCount);                   // into the loop: 106, 174 and signal 6 at 175
         AssertNoErrors();
     }
+
+    // free hunt with the service train of free play (FreePlay.json, opened at 22 missions), for a player with these missions done
+    void LoadServiceTrain(int missionComplete)
+    {
+        PlayerPrefs.SetInt("MissionComplete", missionComplete);
+        LoadLevel("fp_level_1", freeplay: link => { link.task = "task_free_hunt"; link.train = "train_service"; });
+    }
+
+    // G12: rough track on station track 1 (laid by the game's own generator at the first line of level_1_snow_clusters, as
+    // mission 23 lays it); the TrackMeasure key switches the measuring car on, and running over the rough track finds it;
+    // backing over it at a crawl with the grinding cars lowered (the RepairTrack key) grinds it away
+    [Fact]
+    public void TheServiceTrainMeasuresAndGrindsRoughTrack()
+    {
+        LoadServiceTrain(23);
+        TrackRoughness.TR.SetTrackRoughness(0, 0, 0, 20f, false, 1);
+        Frames(150);
+        var rough = TrackRoughness.TR.trackRoughnessPool[0];   // points 22-34
+        Assert.True(rough.gameObject.activeSelf);
+        Assert.Equal(-1, TrackRoughness.TR.CheckIfSomeRougnessObjIsFound());
+
+        Press("TrackMeasure");
+        Assert.True(Train.GetTrackMeasureWagonStatus());
+        DriveTo(() => Train.pos.x > 450);
+        Frames(400);                                           // found 5 s after the last rough spot
+        Assert.Equal(0, TrackRoughness.TR.CheckIfSomeRougnessObjIsFound());
+
+        Press("Reverse");
+        Press("RepairTrack");
+        Assert.True(Train.GetGrinderStatus());
+        for (int f = 0; f < 20000 && Train.pos.x > -250; f++)   // a crawl, 2-4 m/s (the grinder works below 8)
+        {
+            Input.SetAxis("Vertical", Train.speed > 4 ? 0f : Train.speed < 2 ? 0.2f : Input.GetAxis("Vertical"));
+            Frames(1);
+        }
+        Stop();
+        Frames(400);
+        Assert.False(rough.gameObject.activeSelf);             // ground away
+        AssertNoErrors();
+    }
+
+    // G13: rail dirt on station track 1 (ten spots from point 22 on, laid by the game's own generator as free hunt lays it);
+    // the RepairTrack key starts the washing car, fed from the cistern behind it, and crawling over the dirt washes it off
+    // (the physics engine's OnTriggerStay of each spot with the washing box, sent here)
+    [Fact]
+    public void TheServiceTrainWashesRailDirtOff()
+    {
+        LoadServiceTrain(28);
+        Frames(200);                                           // the random generator has cleared the pool
+        Ctrl.StartCoroutine(RailDirtGenerator.RDG.GenerateRaildirt(22, 1, 0f, 10, 0f));
+        Frames(30);
+        var dirt = UnityEngine.Object.FindObjectsOfType<RailDirt>();
+        Assert.Equal(10, dirt.Length);
+        Assert.Equal(0, RailDirtGenerator.RDG.GetFirstRailDirtNotClear());
+
+        Press("RepairTrack");
+        Assert.True(Train.GetRailCleanStatus());
+        var box = GameObject.Find("clean_cube");
+        for (int f = 0; f < 20000 && !dirt.All(d => d.IsClear()) && Train.pos.x < 200; f++)
+        {
+            Input.SetAxis("Vertical", Train.speed > 1.5f ? 0f : Train.speed < 0.5f ? 0.2f : Input.GetAxis("Vertical"));
+            Frames(1);
+            foreach (var d in dirt.Where(d => d.gameObject.activeSelf && Vector3.Distance(d.transform.position, box.transform.position) < 3f))
+                Host.Trigger("OnTriggerStay", d.gameObject, box);
+        }
+        Assert.All(dirt, d => Assert.True(d.IsClear()));
+        AssertNoErrors();
+    }
 }

@@ -1,5 +1,7 @@
 // What level_1's scenes and prefabs hold for the parts of jobs of issue 14, beside LevelScene (which calls AddPrefabs and Build
-// once each): the switch marker that the first wagon runs into (G3). Each object is here because a line of the game looks it up.
+// once each): the switch marker that the first wagon runs into (G3); the service train "train_service" of free play, whose wagons
+// measure and grind the track (G12) and wash rail dirt off (G13), and the rail dirt's prefabs. Each object is here because a line
+// of the game looks it up.
 using UnityEngine;
 using static LevelScene;
 
@@ -20,6 +22,66 @@ public static class LevelParts
         detect.gameObject.AddComponent<BoxCollider>().isTrigger = true;
         detect.gameObject.AddComponent<switch_detect>();
         Host.AddResource("interface", ui);
+
+        Prefab("train_service", ServiceTrain);
+        // RailDirtGenerator.Start: the dirt (BoxCollider, its renderer, child 0 the map mark) and its map icon
+        Prefab("RailDirt", g =>
+        {
+            g.AddComponent<BoxCollider>().isTrigger = true;
+            g.AddComponent<MeshRenderer>().sharedMaterial = Mat();
+            Child(Child(g.transform, "minimap").transform, "mark", typeof(MeshRenderer));
+            g.AddComponent<RailDirt>();
+        });
+        Prefab("RailDirt_Icon", g => { });
+    }
+
+    // the service train of FreePlay.json (configurations.txt line 1, as train_electric): the locomotive, whose measuring
+    // car (TrackRoughnessFinder) finds rough track; two grinding cars (rshp48: TrackRoughnessGrinder on the train reads their
+    // grinding bogies); the rail-washing car (RailDirtCleaner) and the water cistern behind it (cargo type 1)
+    static void ServiceTrain(GameObject root)
+    {
+        root.tag = "train";
+        var mt = root.AddComponent<MainTrain>();
+        mt.is_electric = true; mt.electricity_type = 1; mt.max_speed = 56f; mt.min_derail_accel = 3000000f; mt.max_derail_accel = 250000000f;
+        mt.engine_force = 10000f; mt.friction_force_at_max_speed = 20000f; mt.brake_force = 50000f; mt.koef_air_resistance = 0.4f;
+        mt.koef_friction = 12f; mt.fuel_start = 300f; mt.engine_sound = "engine"; mt.svistok_sound = "svistok_er2"; mt.tifon_sound = "tifon_er2";
+        mt.enginePitchMin = 1f; mt.enginePitchMax = 1f;
+        mt.is_locomotive = mt.allow_connection = true;
+        mt.grinding_train = mt.raildirtclean_train = true;             // MainTrain.Awake takes the grinder and the cleaner
+        root.AddComponent<FreeTrain>();
+        var tcs = new TrainCollisionMain[5];
+        for (int i = 0; i < tcs.Length; i++)
+        {
+            var wagon = Child(root.transform, "wagon_" + i, typeof(Rigidbody), typeof(BoxCollider));
+            var tc = tcs[i] = wagon.AddComponent<TrainCollisionMain>();
+            tc.trainType = 1;
+            tc.wagonType = i == 0 ? 1 : 2;
+            tc.first_axis = 4f; tc.second_axis = 15f; tc.third_axis = 4f;
+            Child(wagon.transform, "parent", typeof(MeshRenderer));   // GetChild(0): the body
+        }
+        Child(tcs[0].transform.GetChild(0), "pantograf", typeof(BoxCollider));
+        Child(tcs[0].transform, "measuring").AddComponent<TrackRoughnessFinder>().enabled = false;   // its Awake marks the wagon a measuring one; the key switches it on
+        // TrackRoughnessGrinder.LateStart: under each wagon's body, a bogie "rshp48_telejka_shlifovalka" (children 1, 2: its sparks)
+        // and the dust; over rough track it grinds between the transf of the first and the last of its wagons (wagon_tc) there
+        var grinder = root.AddComponent<TrackRoughnessGrinder>();
+        grinder.wagon_tc = new[] { tcs[1], tcs[2] };
+        grinder.transf = new[] { tcs[1].transform, tcs[2].transform };
+        foreach (var tc in grinder.wagon_tc)
+        {
+            var b = Child(tc.transform.GetChild(0), "rshp48_telejka_shlifovalka").transform;
+            Child(b, "frame");
+            Child(b, "sparks_left", typeof(ParticleSystem));
+            Child(b, "sparks_right", typeof(ParticleSystem));
+            Child(tc.transform.GetChild(0), "Sparkles Dust Particle System", typeof(ParticleSystem));
+        }
+        // RailDirtCleaner.Awake: its sprays, and the washing box (tag "raildirt"), which RailDirt.OnTriggerStay meets
+        var cleaner = Child(tcs[3].transform, "cleaner").transform;
+        foreach (var ps in new[] { "Spray Particle System 1", "Spray Particle System 2", "Foggy Particle System" }) Child(cleaner, ps, typeof(ParticleSystem));
+        Child(cleaner, "clean_cube", typeof(BoxCollider), typeof(Rigidbody)).tag = "raildirt";
+        var rdc = cleaner.gameObject.AddComponent<RailDirtCleaner>();
+        rdc.mt = mt;
+        rdc.tc = tcs[3];
+        tcs[4].cargoType = 1;                                          // water for the cleaner (cargoLoaded 1: full)
     }
 
     /// <summary>Adds to the scene <paramref name="scene"/> (after LevelScene's own objects).</summary>
