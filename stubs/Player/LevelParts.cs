@@ -66,6 +66,9 @@ public static class LevelParts
         var grinder = root.AddComponent<TrackRoughnessGrinder>();
         grinder.wagon_tc = new[] { tcs[1], tcs[2] };
         grinder.transf = new[] { tcs[1].transform, tcs[2].transform };
+        // as if derailed until MainTrain.Start sets them on the track: so the menu's copy of the train (no MainTrain, FreePlay_Menu
+        // .set_train_model) switches its grinder off instead of reading a train it has not
+        tcs[1].collided = tcs[2].collided = true;
         foreach (var tc in grinder.wagon_tc)
         {
             var b = Child(tc.transform.GetChild(0), "rshp48_telejka_shlifovalka").transform;
