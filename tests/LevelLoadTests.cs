@@ -10,7 +10,7 @@ public class LevelLoadTests : LevelTest
 
         AssertNoErrors();
         Assert.Equal("mission_1", SceneManager.GetActiveScene().name);
-        Assert.Equal(191, PathAnalizer.PA.points.Length);
+        Assert.Equal(211, PathAnalizer.PA.points.Length);
         Assert.Same(GameObject.Find("Interface Camera").GetComponent<controls>(), Ctrl);
         Assert.Equal(17, Train.cur);
         Assert.True(Vector3.Distance(PathAnalizer.PA.points[17], Train.pos) < 0.01f);

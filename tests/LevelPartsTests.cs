@@ -157,4 +157,42 @@ public class LevelPartsTests : MissionTest
         Assert.All(dirt, d => Assert.True(d.IsClear()));
         AssertNoErrors();
     }
+
+    // G3: the turntable at the end of the spur off the loop (switch 9 at point 179; terrain/level_1_rotation_switch): its
+    // bridge (points 196-199) joins the spur (end point 195) and the north stall (200) at angle 0; the Horizontal key, within
+    // 70 m, turns it a quarter to the east stall (203), which leaves the spur's end a dead end (the turntable's point 208)
+    [Fact]
+    public void TheTurntableTurnsItsBridgeToAnotherStall()
+    {
+        LoadLevel("fp_level_1");
+        var table = rotation_switch.RS;
+        var pa = PathAnalizer.PA;
+        Assert.Equal(197, pa.next_point[195]);                 // spur -> bridge -> north stall
+        Assert.Equal(201, pa.next_point[199]);
+        Input.SetAxis("Vertical", 1f);
+        for (int f = 0; f < 20000 && Train.cur != 194; f++)    // on, over the loop switch and the spur's, to the spur
+        {
+            Step();
+            if ((pa.cur_switch == 106 && pa.next_point[106] != 174) || (pa.cur_switch == 179 && pa.next_point[179] != 192)) Press("SwitchTrack");
+            if (Train.cur > 173) Input.SetAxis("Vertical", Train.speed > 5 ? -1f : 0.3f);   // slow on the loop
+        }
+        Stop();
+        Assert.InRange(Vector3.Distance(Train.pos, table.transform.position), 30f, 70f);
+
+        Input.SetAxis("Horizontal", 1f);
+        Press("Horizontal");
+        Input.SetAxis("Horizontal", 0f);
+        Frames(2000);                                          // 3 degrees a second
+        Assert.Equal(90f, table.curAngle, 1);
+        Assert.Equal(208, pa.next_point[195]);                 // the spur ends at the turntable's pit
+        Assert.Equal(204, pa.prev_point[196]);                 // the bridge (turned end for end past 55 degrees) leads into the east stall
+
+        Input.SetAxis("Horizontal", -1f);
+        Press("Horizontal");
+        Input.SetAxis("Horizontal", 0f);
+        Frames(2000);
+        Assert.Equal(197, pa.next_point[195]);                 // back: spur -> bridge -> north stall
+        Assert.Equal(201, pa.next_point[199]);
+        AssertNoErrors();
+    }
 }

@@ -1,5 +1,5 @@
 // What level_1's scenes and prefabs hold for the parts of jobs of issue 14, beside LevelScene (which calls AddPrefabs and Build
-// once each): the switch marker that the first wagon runs into (G3); the service train "train_service" of free play, whose wagons
+// once each): the switch marker that the first wagon runs into and the turntable (G3); the service train "train_service" of free play, whose wagons
 // measure and grind the track (G12) and wash rail dirt off (G13), and the rail dirt's prefabs. Each object is here because a line
 // of the game looks it up.
 using UnityEngine;
@@ -90,5 +90,13 @@ public static class LevelParts
     /// <summary>Adds to the scene <paramref name="scene"/> (after LevelScene's own objects).</summary>
     public static void Build(string scene)
     {
+        if (scene != "fp_level_1") return;
+        // the turntable at the end of the spur off the loop (terrain/level_1_rotation_switch): rotation_switch.Start reads the
+        // file, its trigger collider (the wagons on it) and its map quad
+        var table = new GameObject("turntable");
+        table.transform.position = new Vector3(-400, 0, 690);
+        table.AddComponent<BoxCollider>().isTrigger = true;
+        Child(table.transform, "depo_v2_Quad_minimap", typeof(MeshRenderer));
+        table.AddComponent<rotation_switch>();
     }
 }
