@@ -90,9 +90,8 @@ public static class LevelParts
     /// <summary>Adds to the scene <paramref name="scene"/> (after LevelScene's own objects).</summary>
     public static void Build(string scene)
     {
-        if (scene != "fp_level_1") return;
-        // the turntable at the end of the spur off the loop (terrain/level_1_rotation_switch): rotation_switch.Start reads the
-        // file, its trigger collider (the wagons on it) and its map quad
+        // the turntable at the end of the spur off the loop (terrain/level_1_rotation_switch; the path is the level's, so each of
+        // its scenes has it): rotation_switch.Start reads the file, its trigger collider (the wagons on it) and its map quad
         var table = new GameObject("turntable");
         table.transform.position = new Vector3(-400, 0, 690);
         table.AddComponent<BoxCollider>().isTrigger = true;
