@@ -1,5 +1,6 @@
-// The parts of jobs that level_1's own files and the player's LevelParts give (issue 14): more stations and a depot on a
-// loop off the north line (points 173-190), played as the player plays them.
+// The parts of jobs that level_1's own files and the player's LevelParts give (issue 14), played as the player plays them:
+// stations 2 and 3 and a depot on a loop off the north line (points 173-190), a turntable at the end of a spur off the loop
+// (points 191-210), and free play's service train, which measures, grinds and washes the track.
 public class LevelPartsTests : MissionTest
 {
     // what the physics engine sends when the first wagon runs into the switch marker (switch_detect, at the next switch)
@@ -13,7 +14,7 @@ public class LevelPartsTests : MissionTest
     }
     static bool touching;
 
-    // on through the ring to the middle of station `station`'s track (1: station 1 track 1; 2, 3: the loop, whose switch at
+    // on through the ring to the middle of station `station`'s track (1: station 1 track 1; 2-4: the loop, whose switch at
     // point 106 the driver sets when it is the next), stopped there
     static void DriveToStation(int station)
     {
@@ -70,7 +71,7 @@ public class LevelPartsTests : MissionTest
         Frames(1800);                                          // 30 s of repair
         Assert.False(Train.contains_broken_wheels_wagon);
         Assert.Equal(1f, Train.resource);
-        Assert.True(PathAnalizer.PA.station_usage[3] == 1);
+        Assert.Equal(1, PathAnalizer.PA.station_usage[3]);    // a depot, as check_target_in_depot reads it
         AssertNoErrors();
     }
 
