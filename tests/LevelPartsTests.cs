@@ -14,18 +14,27 @@ public class LevelPartsTests : MissionTest
     }
     static bool touching;
 
-    // on through the ring to the middle of station `station`'s track (1: station 1 track 1; 2-4: the loop, whose switch at
-    // point 106 the driver sets when it is the next), stopped there
-    static void DriveToStation(int station)
+    // The runs keep off the ring's east side (another issue's cut stands there in fp_level_1): the line from station 1 west,
+    // round the west curve and the north line to the loop's far switch (point 118), then back along the loop: station 1 (0),
+    // the depot (1), station 3 (2), station 2 (3). The train starts west of station 1, facing it.
+    float at = 0.5f;
+    bool down;
+
+    // to the middle of the track of station `station`, reversing first if it lies behind; the driver throws the loop's far
+    // switch when it is the next; stopped there
+    void DriveToStation(int station)
     {
-        var middle = new[] { 0, 26, 177, 182, 187 }[station];
+        float to = new[] { 0f, 0f, 3f, 2f, 1f }[station];
+        if ((to > at) != down) { Press("Reverse"); down = !down; }
+        int middle = new[] { 0, 26, 176, down ? 181 : 182, down ? 186 : 187 }[station];   // the whole train in by the stop
         Input.SetAxis("Vertical", 1f);
         for (int f = 0; f < 20000 && Train.cur != middle; f++)
         {
             Step();
-            if (PathAnalizer.PA.cur_switch == 106 && (PathAnalizer.PA.next_point[106] == 174) != (station > 1)) Press("SwitchTrack");
+            if (down && PathAnalizer.PA.cur_switch == 118 && PathAnalizer.PA.prev_point[118] != 189) Press("SwitchTrack");
         }
         Stop();
+        at = to;
     }
 
     // G7: free hunt's passenger task is drawn among stations 1-3 (never the last one, the depot), two stops at different
@@ -75,19 +84,19 @@ public class LevelPartsTests : MissionTest
         AssertNoErrors();
     }
 
-    // G3: the loop's switch at point 106 sits in a simple block of two switches (block 5), the kind whose route
-    // PathAnalizer.highlight_path draws: when the marker moves to it, path_highlight_helper shows the way to the next signal
+    // G3: the loop's far switch at point 118 sits in a simple block of two switches (block 11), the kind whose route
+    // PathAnalizer.highlight_path draws: backing off west from the start, the marker goes to it and path_highlight_helper
+    // shows the way to the next signal
     [Fact]
     public void TheRouteOverTheLoopSwitchIsHighlighted()
     {
         LoadLevel("fp_level_1");
-        Input.SetAxis("Vertical", 1f);
-        for (int f = 0; f < 3000 && PathAnalizer.PA.cur_switch != 106; f++) Step();
-        Stop();
+        Press("Reverse");
+        Assert.Equal(118, PathAnalizer.PA.cur_switch);
         var line = GameObject.Find("path_highlight_helper").GetComponent<LineRenderer>();
-        Assert.Equal(56 + 20, line.positionCount);             // straight on: points 106-161 and 0-19, to signal 0
+        Assert.Equal(118 - 31 + 1, line.positionCount);        // straight on: points 118 down to signal 3 at 31
         Press("SwitchTrack");
-        Assert.Equal(3, line.positionCount);                   // into the loop: 106, 174 and signal 6 at 175
+        Assert.Equal(3, line.positionCount);                   // into the loop: 118, 189 and signal 11 at 188
         AssertNoErrors();
     }
 
@@ -98,29 +107,30 @@ public class LevelPartsTests : MissionTest
         LoadLevel("fp_level_1", freeplay: link => { link.task = "task_free_hunt"; link.train = "train_service"; });
     }
 
-    // G12: rough track on station track 1 (laid by the game's own generator at the first line of level_1_snow_clusters, as
-    // mission 23 lays it); the TrackMeasure key switches the measuring car on, and running over the rough track finds it;
-    // backing over it at a crawl with the grinding cars lowered (the RepairTrack key) grinds it away
+    // G12: rough track on the north line west of the loop (x -1300 to -1800: laid by the game's own generator on the third
+    // line of level_1_snow_clusters, as mission 23 lays it); the TrackMeasure key switches the measuring car on, and running
+    // over the rough track finds it; back over it at a crawl with the grinding cars lowered (the RepairTrack key) grinds it away
     [Fact]
     public void TheServiceTrainMeasuresAndGrindsRoughTrack()
     {
         LoadServiceTrain(23);
-        TrackRoughness.TR.SetTrackRoughness(0, 0, 0, 20f, false, 1);
+        TrackRoughness.TR.SetTrackRoughness(0, 2, 0, 2800f, false, 1);
         Frames(150);
-        var rough = TrackRoughness.TR.trackRoughnessPool[0];   // points 22-34
+        var rough = TrackRoughness.TR.trackRoughnessPool[0];
         Assert.True(rough.gameObject.activeSelf);
         Assert.Equal(-1, TrackRoughness.TR.CheckIfSomeRougnessObjIsFound());
 
         Press("TrackMeasure");
         Assert.True(Train.GetTrackMeasureWagonStatus());
-        DriveTo(() => Train.pos.x > 450);
+        Press("Reverse");                                      // west, round the curve, east along the north line
+        DriveTo(() => Train.wagon.Take(Train.Real_wagon_count).All(w => w.transform.position.z > 599 && w.transform.position.x > -1250));
         Frames(400);                                           // found 5 s after the last rough spot
         Assert.Equal(0, TrackRoughness.TR.CheckIfSomeRougnessObjIsFound());
 
         Press("Reverse");
         Press("RepairTrack");
         Assert.True(Train.GetGrinderStatus());
-        for (int f = 0; f < 20000 && Train.pos.x > -250; f++)   // a crawl, 2-4 m/s (the grinder works below 8)
+        for (int f = 0; f < 20000 && Train.wagon.Take(Train.Real_wagon_count).Any(w => w.transform.position.x > -1850); f++)   // a crawl, 2-4 m/s (the grinder works below 8)
         {
             Input.SetAxis("Vertical", Train.speed > 4 ? 0f : Train.speed < 2 ? 0.2f : Input.GetAxis("Vertical"));
             Frames(1);
@@ -170,12 +180,14 @@ public class LevelPartsTests : MissionTest
         var pa = PathAnalizer.PA;
         Assert.Equal(197, pa.next_point[195]);                 // spur -> bridge -> north stall
         Assert.Equal(201, pa.next_point[199]);
-        Input.SetAxis("Vertical", 1f);
-        for (int f = 0; f < 20000 && Train.cur != 194; f++)    // on, over the loop switch and the spur's, to the spur
+        DriveToStation(2);                                     // back into the loop, past the spur's switch
+        Press("Reverse");                                      // the marker goes to the spur's switch, which the driver throws
+        Assert.Equal(179, pa.cur_switch);
+        Press("SwitchTrack");
+        for (int f = 0; f < 20000 && Train.cur != 194; f++)    // up the spur, slowing to a crawl
         {
+            Input.SetAxis("Vertical", Train.speed > 3 ? -1f : Train.speed < 1 ? 0.2f : 0f);
             Step();
-            if ((pa.cur_switch == 106 && pa.next_point[106] != 174) || (pa.cur_switch == 179 && pa.next_point[179] != 192)) Press("SwitchTrack");
-            if (Train.cur > 173) Input.SetAxis("Vertical", Train.speed > 5 ? -1f : 0.3f);   // slow on the loop
         }
         Stop();
         Assert.InRange(Vector3.Distance(Train.pos, table.transform.position), 30f, 70f);
