@@ -17,16 +17,16 @@ public class WorldTests : LevelTest
     static float RepairWagonX => Train.GetTrackRepairWagonPos(out _).x;
     static int SignalLimit => PathAnalizer.PA.speed_limit_in_block[19][0];   // signal 0, ahead of the start
 
-    // free hunt on fp_level_1 (its season and weather set by `set`): a tap on the service train (the snowplough, the
+    // free hunt on fp_level_1 (its season and weather set by `set`): a tap on the repair train (the snowplough, the
     // track-repair wagon and a diesel, at x 1100) makes it the player's
-    void TakeTheServiceTrain(int missionComplete, Action<Freeplay_link> set = null)
+    void TakeTheRepairTrain(int missionComplete, Action<Freeplay_link> set = null)
     {
         PlayerPrefs.SetInt("MissionComplete", missionComplete);
         LoadLevel("fp_level_1", 200, link => { link.task = "task_free_hunt"; set?.Invoke(link); });
         Tap(Free(2).wagon_tc[2]);
     }
 
-    void LoadRepairTrain(int missionComplete) => TakeTheServiceTrain(missionComplete);
+    void LoadRepairTrain(int missionComplete) => TakeTheRepairTrain(missionComplete);
 
     [Fact]
     public void RepairingTrackDamageLiftsItsSpeedLimit()
@@ -116,7 +116,7 @@ public class WorldTests : LevelTest
     [Fact]
     public void ThePloughClearsTheDriftsItPasses()
     {
-        TakeTheServiceTrain(0, Winter);
+        TakeTheRepairTrain(0, Winter);
         Assert.True(Train.contains_snowplow_wagon);
         // ten drifts on the east main line beyond the cut: the second line of level_1_snow_clusters (from point 33, x 300), 900 m on
         Ctrl.StartCoroutine(Snowdrifts.SD.GenerateSnowdrifts(Snowdrifts.SD.clusters[1].points[0], 1, 0f, 10, 900f));

@@ -21,14 +21,15 @@ public static class LevelScene
         Host.RegisterScene("fp_level_1", () => { BuildScene(); FreePlay1(); });
         Host.RegisterScene("fp_level_2", () => { BuildScene(); FreePlay2(); });
         AddPrefabs();
+        LevelParts.AddPrefabs();
     }
 
     // ---- what the free-play maps hold beyond the level
-    // fp_level_1: a cut of two cisterns on station track 2 for the sorting hill (G5, G8); the service train with the snowplough
+    // fp_level_1: a cut of two cisterns on station track 2 for the sorting hill (G5, G8); the repair train with the snowplough
     // and the track-repair wagon on the east main line at x 1100 (G12, G13); the road with its level crossing at x 600 (G16)
     static void FreePlay1()
     {
-        FreeTrains(("cisterns", 169, 0f), ("service", 41, 0f));
+        FreeTrains(("cisterns", 169, 0f), ("repair_train", 41, 0f));
         var paths = new GameObject("RoadPaths");                       // terrain/level_1_roadpaths: a loop of two lanes over the railway at x 600
         paths.AddComponent<CarGenerator>().cars = new[] { new CarGenerator.CarToGen { obj = Resources.Load<GameObject>("vaz"), quantity = 1 } };
         paths.AddComponent<RoadPaths>();
@@ -102,6 +103,7 @@ public static class LevelScene
         b.AddComponent<BoxCollider>().isTrigger = true;
         Child(b.transform, "retarder", typeof(MeshRenderer));
         b.AddComponent<braker>().nearpoint = 19;
+        LevelParts.Build(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
     // ---- prefabs from Resources
@@ -149,15 +151,15 @@ public static class LevelScene
         // the trains of the free-play maps (FreeTrainGenerator, DummyTrainGenerator; a save reloads them by these names)
         Action<TrainCollisionMain> cistern = tc => tc.name = "vagon_cisterna";   // TrainCollisionMain gives the type by name
         TrainPrefab<FreeTrain>("cisterns", cistern, cistern);
-        // the service train: a diesel (configurations.txt, line 2) pushing the snowplough sdpm2 and the track-repair wagon, a
+        // the repair train: a diesel (configurations.txt, line 2) pushing the snowplough sdpm2 and the track-repair wagon, a
         // train of its own (MainTrain) that the player takes over with a tap (MainTrain.switch_train)
-        var service = TrainPrefab<MainTrain>("service", Plough, RepairTrack, Diesel).GetComponent<MainTrain>();
-        service.max_speed = 33f; service.min_derail_accel = 3000000f; service.max_derail_accel = 250000000f; service.engine_force = 12000f;
-        service.friction_force_at_max_speed = 20000f; service.brake_force = 60000f; service.koef_air_resistance = 0.5f; service.koef_friction = 12f;
-        service.fuel_start = 300f; service.engine_sound = "engine_diesel"; service.svistok_sound = "svistok"; service.tifon_sound = "tifon";
-        service.enginePitchMin = 0.8f; service.enginePitchMax = 1.6f;
-        service.is_locomotive = service.allow_connection = true;
-        service.gameObject.AddComponent<FreeTrain>();
+        var repair = TrainPrefab<MainTrain>("repair_train", Plough, RepairTrack, Diesel).GetComponent<MainTrain>();
+        repair.max_speed = 33f; repair.min_derail_accel = 3000000f; repair.max_derail_accel = 250000000f; repair.engine_force = 12000f;
+        repair.friction_force_at_max_speed = 20000f; repair.brake_force = 60000f; repair.koef_air_resistance = 0.5f; repair.koef_friction = 12f;
+        repair.fuel_start = 300f; repair.engine_sound = "engine_diesel"; repair.svistok_sound = "svistok"; repair.tifon_sound = "tifon";
+        repair.enginePitchMin = 0.8f; repair.enginePitchMax = 1.6f;
+        repair.is_locomotive = repair.allow_connection = true;
+        repair.gameObject.AddComponent<FreeTrain>();
         TrainPrefab<FreeTrain>("crane", Flat, Crane);
         TrainPrefab<FreeTrain>("flat", Flat);
         TrainPrefab<FreeTrain>("diesel", Diesel);
@@ -395,11 +397,14 @@ public static class LevelScene
         Rend(Child(root.transform, "display_target_direction"));
         var arrow = Child(Child(root.transform, "display_target_arrow").transform, "arrow");
         Rend(arrow).gameObject.AddComponent<Signal_Arrow>();
-        var detect = Child(root.transform, "switch_detect");           // the arrows over the switch ahead
+        // the switch marker: the arrows over the switch ahead and "no_electricity" (switch_detect.Start); its OnTriggerEnter with the
+        // first wagon moves it to the next switch (PathAnalizer.switch_detect_shift)
+        var detect = Child(root.transform, "switch_detect");
         var arrows = Child(detect.transform, "arrows").transform;
         Child(arrows, "forward", typeof(MeshRenderer));
         Child(arrows, "turn", typeof(MeshRenderer));
         Child(detect.transform, "no_electricity");
+        detect.AddComponent<BoxCollider>().isTrigger = true;
         detect.AddComponent<switch_detect>();
         Shock(root.transform, "ElectricShockAtSwitchTurn");
         Shock(root.transform, "ElectricShockAtSwitchTurn_2");
