@@ -96,39 +96,11 @@ public class MissionTests : MissionTest
     [Fact]
     public void SortingHillSendsACutToTheTrackOfItsTypeAndBrakesIt()
     {
-        // fp_level_1: two cisterns on track 2, the braker by point 19 working switch 0 (terrain/level_1_brakers: a cistern
-        // is sort type 1, track 2); the player fetches the cut from track 2 and pushes it back over the hump
+        // terrain/level_1_brakers: a cistern is sort type 1, track 2
         LoadLevel("fp_level_1");
-        var ft = Free(1);
-        var retarder = GameObject.Find("braker").GetComponent<braker>();
-        Press("SwitchTrack");
-        DriveTo(() => Train.pos.x > -100f);
-        CreepTo(ft);                                                   // the buffers touch and couple
-        Press("Couple");
-        Assert.Equal(6, Train.Real_wagon_count);
-        Frames(100);
-        Press("Reverse");                                              // pulled out west of the hump
-        DriveTo(() => ft.wagon[1].position.x < -260f);
-        Press("Reverse");
+        var ft = FetchTheCisterns();
         Assert.Equal(21, PathAnalizer.PA.get_next_point(20, 1));       // the switch, run through from track 2, lies for track 1
-
-        var wagons = Train.wagon_tc.Take(6).ToList();
-        void Step()                                                    // a frame, then what the physics step reports: a wagon
-        {                                                              // that reaches the braker's trigger enters it
-            Frames(1);
-            foreach (var w in wagons.Where(w => w.transform.position.x > retarder.transform.position.x).ToArray())
-            {
-                wagons.Remove(w);
-                Host.Trigger("OnTriggerEnter", retarder.gameObject, w.gameObject);
-            }
-        }
-        Input.SetAxis("Vertical", 1f);                                 // push at 8 m/s and uncouple before the hump
-        while (Train.speed < 8f) Step();
-        Input.SetAxis("Vertical", 0f);
-        while (Train.pos.x < -230f) Step();
-        Input.Press("Decouple");
-        Input.SetAxis("Vertical", -1f);
-        for (int f = 0; f < 1500; f++) Step();
+        PushOverTheHump();
 
         Assert.True(ft.enabled);
         Assert.InRange(ft.cur, 164, 170);                              // in track 2
@@ -136,6 +108,69 @@ public class MissionTests : MissionTest
         Assert.InRange(ft.speed, 0.5f, 3f);                            // slowed from 6 m/s by the retarder, still rolling
         Assert.True(Train.pos.x < -250f);                              // the engine stayed behind
         AssertNoErrors();
+    }
+
+    // G8 by destination: a tap on the post by the hump chooses it; the track of the cut at the uncoupling point is then the
+    // player's (PathDecrement/PathIncrement, shown over it in TYPE_SET)
+    [Fact]
+    public void SortingByDestinationSendsTheCutToTheChosenTrack()
+    {
+        LoadLevel("fp_level_1");
+        Host.Tap(1, InUi("Panel_transparent_interface"), GameObject.Find("post"));
+        Frames(2);
+        Assert.Equal(Word("sorttypesel"), TextOf("Text_Message"));
+        Click("Button_2");
+        var ft = FetchTheCisterns();
+        Tap(ft.wagon_tc[0]);                                           // the first cistern alone is uncoupled
+        Assert.True(InUi("TYPE_SET").activeSelf);
+        while (TextOf("Text_PATH_NUMBER") != "1") Press("PathDecrement");
+        PushOverTheHump();
+
+        Assert.Equal(1, ft.Real_wagon_count);
+        Assert.InRange(ft.cur, 22, 28);                                // in track 1, not the cisterns' track 2
+        Assert.Equal(0f, ft.pos.z, 2);
+        AssertNoErrors();
+    }
+
+    // fp_level_1: the two cisterns on track 2 fetched (the switch thrown, the buffers touch, coupled) and pulled out west of
+    // the hump, the braker by point 19 working switch 0
+    FreeTrain FetchTheCisterns()
+    {
+        var ft = Free(1);
+        Press("SwitchTrack");
+        DriveTo(() => Train.pos.x > -100f);
+        CreepTo(ft);
+        Press("Couple");
+        Assert.Equal(6, Train.Real_wagon_count);
+        Frames(100);
+        Press("Reverse");
+        DriveTo(() => ft.wagon[1].position.x < -260f);
+        Press("Reverse");
+        return ft;
+    }
+
+    // pushed at 8 m/s and uncoupled before the hump; each frame, what the physics step reports: a wagon that reaches the
+    // braker's trigger enters it
+    static void PushOverTheHump()
+    {
+        var retarder = GameObject.Find("braker");
+        var wagons = Train.wagon_tc.Take(6).ToList();
+        void Step()
+        {
+            Frames(1);
+            foreach (var w in wagons.Where(w => w.transform.position.x > retarder.transform.position.x).ToArray())
+            {
+                wagons.Remove(w);
+                Host.Trigger("OnTriggerEnter", retarder, w.gameObject);
+            }
+        }
+        Input.SetAxis("Vertical", 1f);
+        while (Train.speed < 8f) Step();
+        Input.SetAxis("Vertical", 0f);
+        while (Train.pos.x < -230f) Step();
+        Input.Press("Decouple");
+        Input.SetAxis("Vertical", -1f);
+        for (int f = 0; f < 1500; f++) Step();
     }
 
     // G9: in free play, after 20 missions, stopped at a cargo station: the AddTrain key opens the panel, Add asks the price,

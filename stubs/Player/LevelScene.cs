@@ -103,6 +103,10 @@ public static class LevelScene
         b.AddComponent<BoxCollider>().isTrigger = true;
         Child(b.transform, "retarder", typeof(MeshRenderer));
         b.AddComponent<braker>().nearpoint = 19;
+        // beside it the post whose tap chooses how cuts are sorted (controls.click_train: a collider "post" without a body) and
+        // SortTypeControl, which shows the chosen track over the uncoupling point (TYPE_SET) while a cut is coupled
+        new GameObject("post", typeof(BoxCollider)).transform.position = new Vector3(-200, 0, 10);
+        new GameObject("SortTypeControl").AddComponent<SortTypeControl>().transform.position = new Vector3(-200, 0, 0);
         LevelParts.Build(UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
