@@ -84,6 +84,31 @@ public class LevelPartsTests : MissionTest
         AssertNoErrors();
     }
 
+    // G9: in free play, after 20 missions, stopped at a cargo station (the depot, type 3): the AddTrain key opens the panel,
+    // Add asks the price, and the train appears ahead of the player's, paid with points
+    [Fact]
+    public void AddTrainAtTheDepotSpawnsItAheadForPoints()
+    {
+        PlayerPrefs.SetInt("MissionComplete", 19);             // + 1 for the forced no-ads build (controls.LoadUserPrefs): 20 missions
+        PlayerPrefs.SetInt("Available_Points", 5000);
+        LoadLevel("fp_level_1");
+        DriveToStation(4);
+        Press("AddTrain");
+        Assert.True(GameObject.Find("Panel_Add_Train").activeSelf);
+        Click("Button_Add_Train");
+        Assert.Equal(Word("add_train_points_needed").Replace("3000", "100"), TextOf("Text_Message"));
+        Click("Button_1");
+
+        var added = GameObject.Find("train_electric_custom_000").GetComponent<FreeTrain>();
+        Assert.Equal(12000, added.train_id);
+        Assert.Equal(4, added.Real_wagon_count);
+        Assert.InRange(Vector3.Distance(added.pos_for_reverse, Train.pos), 0f, 1f);   // its last wagon begins at the player's front
+        Assert.Equal(4900, PlayerPrefs.GetInt("Available_Points"));
+        Assert.Null(GameObject.Find("Panel_Add_Train"));
+        Assert.Equal(1f, Time.timeScale);
+        AssertNoErrors();
+    }
+
     // G3: the loop's far switch at point 118 sits in a simple block of two switches (block 11), the kind whose route
     // PathAnalizer.highlight_path draws: backing off west from the start, the marker goes to it and path_highlight_helper
     // shows the way to the next signal

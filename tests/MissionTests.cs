@@ -1,5 +1,5 @@
-// In-game jobs G6-G9 (shared/gaps/jobs.md §2) on level_1, driven as a player drives: missions and their score, the free-hunt
-// message log, the sorting hill and adding a train in free play. The gates and branches they rest on are in MissionRuleTests.cs.
+// In-game jobs G6-G8 (shared/gaps/jobs.md §2) on level_1, driven as a player drives: missions and their score, the free-hunt
+// message log and the sorting hill (G9, adding a train at the depot, is in LevelPartsTests). The gates and branches they rest on are in MissionRuleTests.cs.
 
 // the driver's eyes on missions, shared with the rule tests
 public abstract class MissionTest : LevelTest
@@ -171,27 +171,5 @@ public class MissionTests : MissionTest
         Input.Press("Decouple");
         Input.SetAxis("Vertical", -1f);
         for (int f = 0; f < 1500; f++) Step();
-    }
-
-    // G9: in free play, after 20 missions, stopped at a cargo station: the AddTrain key opens the panel, Add asks the price,
-    // and the train appears ahead of the player's, paid with points
-    [Fact]
-    public void AddTrainAtACargoStationSpawnsItAheadForPoints()
-    {
-        CargoStation();
-        AddTrainInTrack1(19, 5000);                // + 1 for the forced no-ads build (controls.LoadUserPrefs): 20 missions
-        Assert.True(GameObject.Find("Panel_Add_Train").activeSelf);
-        Click("Button_Add_Train");
-        Assert.Equal(Word("add_train_points_needed").Replace("3000", "100"), TextOf("Text_Message"));
-        Click("Button_1");
-
-        var added = GameObject.Find("train_electric_custom_000").GetComponent<FreeTrain>();
-        Assert.Equal(12000, added.train_id);
-        Assert.Equal(4, added.Real_wagon_count);
-        Assert.InRange(added.pos_for_reverse.x - Train.pos.x, 0f, 1f);   // its last wagon begins at the player's front
-        Assert.Equal(4900, PlayerPrefs.GetInt("Available_Points"));
-        Assert.Null(GameObject.Find("Panel_Add_Train"));
-        Assert.Equal(1f, Time.timeScale);
-        AssertNoErrors();
     }
 }
