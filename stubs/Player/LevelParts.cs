@@ -29,11 +29,7 @@ public static class LevelParts
     {
         root.tag = "train";
         var mt = root.AddComponent<MainTrain>();
-        mt.is_electric = true; mt.electricity_type = 1; mt.max_speed = 56f; mt.min_derail_accel = 3000000f; mt.max_derail_accel = 250000000f;
-        mt.engine_force = 10000f; mt.friction_force_at_max_speed = 20000f; mt.brake_force = 50000f; mt.koef_air_resistance = 0.4f;
-        mt.koef_friction = 12f; mt.fuel_start = 300f; mt.engine_sound = "engine"; mt.svistok_sound = "svistok_er2"; mt.tifon_sound = "tifon_er2";
-        mt.enginePitchMin = 1f; mt.enginePitchMax = 1f;
-        mt.is_locomotive = mt.allow_connection = true;
+        Locomotive(mt, true);
         mt.grinding_train = mt.raildirtclean_train = true;             // MainTrain.Awake takes the grinder and the cleaner
         root.AddComponent<FreeTrain>();
         var tcs = new TrainCollisionMain[5];

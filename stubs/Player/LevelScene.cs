@@ -11,9 +11,6 @@ using UnityEngine.UI;
 
 public static class LevelScene
 {
-    /// <summary>The scenes of the build that run on level_1's files.</summary>
-    public static readonly string[] SceneNames = { "mission_1", "fp_level_1", "fp_level_2" };
-
     /// <summary>Registers the builder of level_1's scenes and gives Resources the level's prefabs.</summary>
     public static void Register()
     {
@@ -118,10 +115,7 @@ public static class LevelScene
         Prefab("train_diesel", g =>                                    // FreePlay.json's diesel: the electric's cars, configurations.txt line 2's values
         {
             TrainElectric(g);
-            var mt = g.GetComponent<MainTrain>();
-            mt.is_electric = false; mt.electricity_type = 0; mt.max_speed = 33f; mt.engine_force = 12000f; mt.brake_force = 60000f;
-            mt.koef_air_resistance = 0.5f; mt.engine_sound = "engine_diesel"; mt.svistok_sound = "svistok"; mt.tifon_sound = "tifon";
-            mt.enginePitchMin = 0.8f; mt.enginePitchMax = 1.6f;
+            Locomotive(g.GetComponent<MainTrain>(), false);
         });
         Prefab("level_1_scheme", g => Rend(g));                        // controls.Awake (minimap), CameraMinimap.Start
         var range = Resources.Load<TextAsset>("terrain/level_1_terrain").text.Split(':').Select(int.Parse).ToArray();   // xmin:xmax:zmin:zmax
@@ -158,11 +152,7 @@ public static class LevelScene
         // the repair train: a diesel (configurations.txt, line 2) pushing the snowplough sdpm2 and the track-repair wagon, a
         // train of its own (MainTrain) that the player takes over with a tap (MainTrain.switch_train)
         var repair = TrainPrefab<MainTrain>("repair_train", Plough, RepairTrack, Diesel).GetComponent<MainTrain>();
-        repair.max_speed = 33f; repair.min_derail_accel = 3000000f; repair.max_derail_accel = 250000000f; repair.engine_force = 12000f;
-        repair.friction_force_at_max_speed = 20000f; repair.brake_force = 60000f; repair.koef_air_resistance = 0.5f; repair.koef_friction = 12f;
-        repair.fuel_start = 300f; repair.engine_sound = "engine_diesel"; repair.svistok_sound = "svistok"; repair.tifon_sound = "tifon";
-        repair.enginePitchMin = 0.8f; repair.enginePitchMax = 1.6f;
-        repair.is_locomotive = repair.allow_connection = true;
+        Locomotive(repair, false);
         repair.gameObject.AddComponent<FreeTrain>();
         TrainPrefab<FreeTrain>("crane", Flat, Crane);
         TrainPrefab<FreeTrain>("flat", Flat);
@@ -267,12 +257,8 @@ public static class LevelScene
     static void TrainElectric(GameObject root)
     {
         root.tag = "train";                                            // controls.Start: the trains whose wagons get ids (saves)
-        var mt = root.AddComponent<MainTrain>();                      // the values of configurations.txt, line 1
-        mt.is_electric = true; mt.electricity_type = 1; mt.max_speed = 56f; mt.min_derail_accel = 3000000f; mt.max_derail_accel = 250000000f;
-        mt.engine_force = 10000f; mt.friction_force_at_max_speed = 20000f; mt.brake_force = 50000f; mt.koef_air_resistance = 0.4f;
-        mt.koef_friction = 12f; mt.fuel_start = 300f; mt.engine_sound = "engine"; mt.svistok_sound = "svistok_er2"; mt.tifon_sound = "tifon_er2";
-        mt.enginePitchMin = 1f; mt.enginePitchMax = 1f;
-        mt.is_locomotive = mt.allow_connection = true;                 // as TrainConfigurationManager.SetMainTrainParams for a type below 100
+        var mt = root.AddComponent<MainTrain>();
+        Locomotive(mt, true);
         mt.allow_door_open = true;                                     // a passenger train: MainTrain.Awake inits the doors of each wagon
         root.AddComponent<FreeTrain>();                                // ObjectsGenerator.Awake, MainTrain.Awake
         int[] types = { 1, 2, 2, -1 };
@@ -294,6 +280,19 @@ public static class LevelScene
             if (i == 0) Child(body.transform, "pantograf", typeof(BoxCollider));   // ElectricShock.OnTriggerEnter: what meets a spark
             if (types[i] < 0) wagon.transform.GetChild(0).localPosition = new Vector3(0, 0, 15f);   // turned round (MainTrain.Start)
         }
+    }
+
+    /// <summary>A locomotive's MainTrain with the values of configurations.txt, line 1 (electric) or line 2 (diesel), as
+    /// TrainConfigurationManager.SetMainTrainParams sets them for a type below 100.</summary>
+    public static void Locomotive(MainTrain mt, bool electric)
+    {
+        mt.is_electric = electric; mt.electricity_type = (byte)(electric ? 1 : 0); mt.max_speed = electric ? 56f : 33f;
+        mt.min_derail_accel = 3000000f; mt.max_derail_accel = 250000000f; mt.engine_force = electric ? 10000f : 12000f;
+        mt.friction_force_at_max_speed = 20000f; mt.brake_force = electric ? 50000f : 60000f; mt.koef_air_resistance = electric ? 0.4f : 0.5f;
+        mt.koef_friction = 12f; mt.fuel_start = 300f;
+        mt.engine_sound = electric ? "engine" : "engine_diesel"; mt.svistok_sound = electric ? "svistok_er2" : "svistok"; mt.tifon_sound = electric ? "tifon_er2" : "tifon";
+        mt.enginePitchMin = electric ? 1f : 0.8f; mt.enginePitchMax = electric ? 1f : 1.6f;
+        mt.is_locomotive = mt.allow_connection = true;
     }
 
     // ---- the "interface" prefab
