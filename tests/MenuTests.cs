@@ -167,10 +167,16 @@ public class MenuTests : MenuTest
     [Fact]
     public void LoadListsTheSavesAndLoadsOne()
     {
-        LoadFromPanel("my_game", "{\"version\":0.915,\"level\":\"fp_level_1\",\"task\":\"task_passenger_2\",\"train\":\"train_diesel\",\"season\":2,\"Max_wagon_count\":100}");
+        foreach (var name in new[] { "my_game", "other_game" })
+            WriteSave(name, "{\"version\":0.915,\"level\":\"fp_level_1\",\"task\":\"task_passenger_2\",\"train\":\"train_diesel\",\"season\":2,\"Max_wagon_count\":100}");
+        OpenLoadPanel();
+        var rows = GameObject.Find("Content").transform;   // LoadPanel.GenerateFileSlots: a row each, the second "File_1"
+        Assert.Equal(new[] { "my_game", "other_game" }, rows.GetComponentsInChildren<Text>().Where(t => t.name == "Text_Name").Select(t => t.text).OrderBy(n => n));
+        string second = rows.Find("File_1/Text_Name").GetComponent<Text>().text;
+        Click(rows.Find("File_1/Button_Load_File").GetComponent<Button>());
         Assert.Equal("fp_level_1", Scene);
         var link = Object.FindObjectOfType<Freeplay_link>();
-        Assert.Equal(("my_game.ets", "train_diesel", 2), (link.loadFromFile, link.train, link.season));
+        Assert.Equal((second + ".ets", "train_diesel", 2), (link.loadFromFile, link.train, link.season));
         Assert.True(DataPersistenceManager.DPM.CheckIfLoadedFromFile());
     }
 

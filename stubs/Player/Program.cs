@@ -43,8 +43,19 @@ static class Program
         }
     }
 
+    // an active control by name, or by a path that ends in it (File_1/Button_Load_File): its parents' names tell rows apart
     static T Active<T>(string name) where T : Component =>
-        UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => c.gameObject.name == name) ?? throw new Exception("no active " + typeof(T).Name + " " + name);
+        UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(c => EndsIn(c.transform, name)) ?? throw new Exception("no active " + typeof(T).Name + " " + name);
+
+    static bool EndsIn(Transform t, string path)
+    {
+        foreach (var part in path.Split('/').Reverse())
+        {
+            if (t == null || t.gameObject.name != part) return false;
+            t = t.parent;
+        }
+        return true;
+    }
 
     // an active object by name or path (train/wagon_0), as GameObject.Find takes it
     static GameObject Find(string name) => GameObject.Find(name) ?? throw new Exception("no active object " + name);

@@ -344,6 +344,7 @@ namespace UnityEngine
                 {
                     if (f.IsInitOnly && !engineType) continue;
                     if (!engineType && (!Serialized(f) || !UnitySerializable(f.FieldType))) continue;
+                    if (t == typeof(Transform) && f.Name == "parentOwn") continue;   // CopyTree made the hierarchy: the clone's root has no parent, as in Unity
                     f.SetValue(to, CopyValue(f.GetValue(from), map, engineType));
                 }
             if (from is Behaviour fb) ((Behaviour)to).enabled = fb.enabled;
