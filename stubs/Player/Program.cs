@@ -72,6 +72,7 @@ static class Program
             case "toggle": var t = Active<Toggle>(name); t.isOn = !t.isOn; break;
             case "slider": Active<Slider>(name).value = Number(rest); break;
             case "type": Active<InputField>(name).text = rest; break;
+            case "choose": Active<Dropdown>(name).value = int.Parse(rest); break;   // a pick from the list fires onValueChanged
             case "key": Input.Press(name); break;
             case "axis": Input.SetAxis(name, Number(rest)); break;
             case "tap":
@@ -95,10 +96,11 @@ static class Program
                 foreach (var text in g.GetComponentsInChildren<TMPro.TMP_Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
                 foreach (var slider in g.GetComponentsInChildren<Slider>()) Console.WriteLine(slider.gameObject.name + ": " + slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 foreach (var toggle in g.GetComponentsInChildren<Toggle>()) Console.WriteLine(toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
+                foreach (var list in g.GetComponentsInChildren<Dropdown>()) Console.WriteLine(list.gameObject.name + ": " + list.value + " " + list.options[list.value].text);
                 return true;
             case "quit": return false;
             default:
-                Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, key NAME, axis NAME VALUE, tap NAME [BEHIND] [FRAMES], " +
+                Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, choose NAME INDEX, key NAME, axis NAME VALUE, tap NAME [BEHIND] [FRAMES], " +
                     "touch A B [IMPULSE], enter A B, stay A B, exit A B, frames N, show NAME, quit");
                 return true;
         }
