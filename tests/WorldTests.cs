@@ -208,6 +208,10 @@ public class WorldTests : LevelTest
         Press("CameraView");
         Assert.Equal(0, Ctrl.cameracur);   // three views, then the first again
         Assert.Equal(600f, cam.GetComponent<Camera>().farClipPlane);
+        float view = cam.GetComponent<Camera>().fieldOfView;
+        Input.mouseScrollDelta = new Vector2(0f, 1f);   // the wheel, for one frame
+        Frames(1);
+        Assert.True(cam.GetComponent<Camera>().fieldOfView < view, "the wheel zooms in: " + view + " -> " + cam.GetComponent<Camera>().fieldOfView);
 
         Press("Map");
         var map = GameObject.Find("Camera_minimap").GetComponent<Camera>();
@@ -216,8 +220,10 @@ public class WorldTests : LevelTest
         float size = map.orthographicSize;
         Input.mouseScrollDelta = new Vector2(0f, 1f);
         Frames(1);
-        Input.mouseScrollDelta = Vector2.zero;
         Assert.True(map.orthographicSize < size, "zoomed in: " + size + " -> " + map.orthographicSize);
+        var at = map.transform.position;
+        Host.Drag(InUi("Panel_Minimap"), new Vector2(-192f, 0f), 10);   // a tenth of the screen's width to the left
+        Assert.True(map.transform.position.x < at.x - 100f, "the map's camera follows the drag: " + at + " -> " + map.transform.position);
 
         Press("Map");
         Assert.Null(GameObject.Find("Camera_minimap"));

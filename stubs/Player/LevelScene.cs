@@ -117,8 +117,15 @@ public static class LevelScene
             TrainElectric(g);
             Locomotive(g.GetComponent<MainTrain>(), false);
         });
-        Prefab("level_1_scheme", g => Rend(g));                        // controls.Awake (minimap), CameraMinimap.Start
         var range = Resources.Load<TextAsset>("terrain/level_1_terrain").text.Split(':').Select(int.Parse).ToArray();   // xmin:xmax:zmin:zmax
+        Prefab("level_1_scheme", g =>                                  // controls.Awake (minimap); CameraMinimap.Start frames its bounds, move keeps to them
+        {
+            Rend(g);
+            g.AddComponent<MeshFilter>().sharedMesh = new Mesh   // the map over the ground tiles, 500 m each (DisableFarObjects.unit)
+            {
+                vertices = new[] { new Vector3(range[0] * 500, 0, range[2] * 500), new Vector3((range[1] + 1) * 500, 0, (range[3] + 1) * 500) }
+            };
+        });
         for (int x = range[0]; x <= range[1]; x++)                      // the ground tiles: CreateObjs, DisableFarObjects.Start
             for (int z = range[2]; z <= range[3]; z++)
                 Prefab("terrain/level_1/terrain" + x + "x" + z, g => Rend(g));

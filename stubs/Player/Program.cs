@@ -73,6 +73,11 @@ static class Program
             case "slider": Active<Slider>(name).value = Number(rest); break;
             case "type": Active<InputField>(name).text = rest; break;
             case "choose": Active<Dropdown>(name).value = int.Parse(rest); break;   // a pick from the list fires onValueChanged
+            case "scroll": Input.mouseScrollDelta = new Vector2(0f, Number(name)); break;   // the wheel, for one frame
+            case "drag":
+                var by = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Host.Drag(Find(name), new Vector2(Number(by[0]), Number(by[1])), by.Length > 2 ? int.Parse(by[2]) : 10, by.Length > 3 ? int.Parse(by[3]) : 0);
+                break;
             case "key": Input.Press(name); break;
             case "axis": Input.SetAxis(name, Number(rest)); break;
             case "tap":
@@ -96,12 +101,13 @@ static class Program
                 foreach (var text in g.GetComponentsInChildren<TMPro.TMP_Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
                 foreach (var slider in g.GetComponentsInChildren<Slider>()) Console.WriteLine(slider.gameObject.name + ": " + slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 foreach (var toggle in g.GetComponentsInChildren<Toggle>()) Console.WriteLine(toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
+                foreach (var cam in g.GetComponentsInChildren<Camera>()) Console.WriteLine(cam.gameObject.name + ": field of view " + cam.fieldOfView.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", size " + cam.orthographicSize.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 foreach (var list in g.GetComponentsInChildren<Dropdown>()) Console.WriteLine(list.gameObject.name + ": " + list.value + " " + list.options[list.value].text);
                 return true;
             case "quit": return false;
             default:
-                Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, choose NAME INDEX, key NAME, axis NAME VALUE, tap NAME [BEHIND] [FRAMES], " +
-                    "touch A B [IMPULSE], enter A B, stay A B, exit A B, frames N, show NAME, quit");
+                Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, choose NAME INDEX, key NAME, axis NAME VALUE, " +
+                    "tap NAME [BEHIND] [FRAMES], scroll VALUE, drag NAME DX DY [FRAMES] [BUTTON], touch A B [IMPULSE], enter A B, stay A B, exit A B, frames N, show NAME, quit");
                 return true;
         }
         RunFrames(5);

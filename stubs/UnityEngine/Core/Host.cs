@@ -79,6 +79,25 @@ namespace UnityEngine
             finally { Physics.underPointer.Clear(); }
         }
 
+        /// <summary>A drag of the mouse: <paramref name="button"/> (0 the left, 1 the right) held over <paramref name="under"/> while the
+        /// pointer moves by <paramref name="by"/> pixels in <paramref name="frames"/> equal steps, then let go where it ends.</summary>
+        public static void Drag(GameObject under, Vector2 by, int frames, int button = 0)
+        {
+            Physics.underPointer.Add(under);
+            var start = Input.mousePosition;
+            try
+            {
+                for (int i = 0; i <= frames; i++)
+                {
+                    Input.mousePosition = start + (Vector3)(by * ((float)i / frames));
+                    Input.Press("Mouse" + button);
+                    RunFrame();
+                }
+                RunFrame();
+            }
+            finally { Physics.underPointer.Clear(); }
+        }
+
         /// <summary>The contact that the physics engine sends when the colliders of a and b meet: OnCollisionEnter to each, with the
         /// other's collider, the contact point between them, the normal towards the receiver and the impulse.</summary>
         public static void Touch(GameObject a, GameObject b, float impulse = 50f)

@@ -109,7 +109,9 @@ namespace UnityEngine
             var collider = !ray.throughPointer ? null : underPointer.Select(g => g != null && g.activeInHierarchy && (layerMask & 1 << g.layer) != 0 ? g.GetComponent<Collider>() : null)
                 .FirstOrDefault(c => c != null && c.enabled);
             if (collider == null) return false;
-            hitInfo = new RaycastHit { collider = collider, point = collider.transform.position, distance = Vector3.Distance(ray.origin, collider.transform.position) };
+            // the hit lies on the ray as far out as the collider: it follows the pointer (controls.Update's drags)
+            float distance = Vector3.Distance(ray.origin, collider.transform.position);
+            hitInfo = new RaycastHit { collider = collider, point = ray.origin + ray.direction * distance, distance = distance };
             return true;
         }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) { hitInfo = default; return false; }

@@ -29,9 +29,10 @@ namespace UnityEngine
             last.Clear();
             last.UnionWith(held);
             held.Clear();
+            mouseScrollDelta = Vector2.zero;   // the wheel turns for one frame
         }
 
-        internal static void Reset() { EndFrame(); last.Clear(); axes.Clear(); touchList.Clear(); mousePosition = Vector3.zero; mouseScrollDelta = Vector2.zero; }
+        internal static void Reset() { EndFrame(); last.Clear(); axes.Clear(); touchList.Clear(); mousePosition = Vector3.zero; }
 
         public static bool GetButton(string buttonName) => held.Contains(buttonName);
         public static bool GetButtonDown(string buttonName) => held.Contains(buttonName) && !last.Contains(buttonName);
