@@ -202,15 +202,8 @@ public class DriveTests : LevelTest
         Assert.Equal(163, pa.get_next_point(20, 1));   // but never the player's switch
     }
 
-    // the light signal by a point (level_1_coords_semaphores): its lamp starts when the camera first sees it; the test delivers
-    // OnBecameVisible as the renderer would
-    static semaphore Signal(int point)
-    {
-        var s = UnityEngine.Object.FindObjectsOfType<semaphore>().Single(x => x.point == point);
-        s.SendMessage("OnBecameVisible");
-        Frames(20);
-        return s;
-    }
+    // the light signal by a point (level_1_coords_semaphores): its lamp runs while the camera sees it
+    static semaphore Signal(int point) => UnityEngine.Object.FindObjectsOfType<semaphore>().Single(x => x.point == point);
 
     static Vector3 Lamp(semaphore s)
     {

@@ -126,6 +126,7 @@ public static class LevelScene
         Prefab("minimap_cube", g => Rend(g));                          // TrainCollisionMain.Awake
         Prefab("semaphore_lights", g =>                                // ObjectsGenerator.CreateSemaphores: a signal and its lamp
         {
+            Rend(g);                                                   // the mast, whose coming into sight starts the lamp (semaphore.OnBecameVisible)
             var s = g.AddComponent<semaphore>();
             s.light = Child(g.transform, "light", typeof(MeshRenderer));
             s.color_red_on = new Color(1, 0, 0, 1);

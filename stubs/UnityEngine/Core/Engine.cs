@@ -1,4 +1,5 @@
-// The engine stand-in's own machinery (not a Unity API): live objects, the script lifecycle, coroutines, Invoke, Instantiate and Destroy.
+// The engine stand-in's own machinery (not a Unity API): live objects, the script lifecycle, the renderers seen, coroutines, Invoke,
+// Instantiate and Destroy.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -102,6 +103,7 @@ namespace UnityEngine
                         if (c is MonoBehaviour mb) StopCoroutines(mb, _ => true);
                     }
                 }
+                if (!nowActive) foreach (var r in x.components.OfType<Renderer>().ToArray()) Unsee(r);
             }
         }
 
@@ -119,6 +121,32 @@ namespace UnityEngine
                     }
             // as in Unity (MonoBehaviour.Invoke): an Invoke of time 0 made before the first frame update runs before Update
             if (started.Count > 0) RunInvokes(inv => started.Contains(inv.owner));
+        }
+
+        // ---- rendering: nothing is drawn, so a renderer in the scene, active and enabled counts as seen by the camera
+        static readonly HashSet<Renderer> seen = new HashSet<Renderer>();
+        internal static bool Seen(Renderer r) => seen.Contains(r);
+
+        // as the camera's culling after LateUpdate: OnBecameVisible to the scripts of an object whose renderer has come into
+        // sight (once its scripts have started), OnBecameInvisible when the renderer was disabled
+        internal static void RunVisibility()
+        {
+            seen.RemoveWhere(r => r.destroyed || r.go.doomed);
+            foreach (var g in Live.ToArray())
+                foreach (var c in g.components.ToArray())
+                {
+                    if (!(c is Renderer r) || r.destroyed || r.doomed || g.doomed) continue;
+                    if (!r.enabled || !g.activeInHierarchy) { Unsee(r); continue; }
+                    if (seen.Contains(r) || g.components.Any(x => x is Behaviour b && b.enabled && !b.started)) continue;
+                    seen.Add(r);
+                    foreach (var s in g.components.ToArray()) Call(s, "OnBecameVisible");
+                }
+        }
+
+        // at once when its object goes inactive, so that it is seen again at the next frame's end
+        static void Unsee(Renderer r)
+        {
+            if (seen.Remove(r)) foreach (var s in r.go.components.ToArray()) Call(s, "OnBecameInvisible");
         }
 
         internal static void Broadcast(string message)
@@ -401,7 +429,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             foreach (var g in Live.ToArray()) if (g.transform.parent == null) DestroyNow(g);
-            Live.Clear(); Kept.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
+            Live.Clear(); Kept.Clear(); seen.Clear(); coroutines.Clear(); invokes.Clear(); toDestroy.Clear();
         }
     }
 }

@@ -59,6 +59,7 @@ namespace UnityEngine
             Engine.RunInvokes();
             Engine.RunCoroutines(Engine.Phase.Update);
             Engine.Broadcast("LateUpdate");
+            Engine.RunVisibility();
             Engine.RunCoroutines(Engine.Phase.EndOfFrame);
             Engine.RunDestroys(false);
             Time.frameCount++;

@@ -15,8 +15,8 @@ namespace UnityEngine
         MaterialPropertyBlock block;
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        // nothing is rendered, so no camera ever sees it
-        public bool isVisible => false;
+        // nothing is drawn: seen while in the scene, active and enabled (from the frame that sent OnBecameVisible)
+        public bool isVisible => Engine.Seen(this);
 
         public Material sharedMaterial
         {
