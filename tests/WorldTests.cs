@@ -284,18 +284,23 @@ public class WorldTests : LevelTest
         Assert.Equal(1f, engine.volume);
         Assert.Equal(Train.wagon[0].position, GameObject.Find("Main_train_sound").transform.position);
 
-        // the Image_FXSOUND and Image_MUSIC buttons on the pause overlay
+        // the Image_FXSOUND and Image_MUSIC buttons on the pause overlay, their icons (blank, named after controls' fields)
+        string Icon(string name) => GameObject.Find(name).GetComponent<Image>().sprite.name;
         Press("Pause");
         Tap("Image_FXSOUND");
         Assert.Equal(0f, AudioListener.volume);
         Assert.Equal(0f, PlayerPrefs.GetFloat("FXVolume"));
+        Assert.Equal("fxsound_sprite_disabled", Icon("Image_FXSOUND"));
         Tap("Image_FXSOUND");
         Assert.Equal(1f, AudioListener.volume);   // back to full, as the saved volume was off
+        Assert.Equal("fxsound_sprite", Icon("Image_FXSOUND"));
         Tap("Image_MUSIC");
         Assert.False(music.isPlaying);
         Assert.Equal(0f, PlayerPrefs.GetFloat("MusicVolume"));
+        Assert.Equal("music_sprite_disabled", Icon("Image_MUSIC"));
         Tap("Image_MUSIC");
         Assert.True(music.isPlaying);
+        Assert.Equal("music_sprite", Icon("Image_MUSIC"));
         Assert.Equal(1f, PlayerPrefs.GetFloat("MusicVolume"));
         AssertNoErrors();
     }

@@ -389,9 +389,18 @@ public static class LevelScene
         ic.AddComponent<Camera>();
         var ctrl = ic.AddComponent<controls>();
         ctrl.freetrainpool = new FreeTrain[100];                       // inspector: the pool that controls.Start fills
-        ctrl.red_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);      // inspector: the signal in the cab (Image_SIGNAL),
-        ctrl.yellow_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);   // blank placeholders
-        ctrl.green_sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+        // inspector: the icons that controls puts on the Images of the signal in the cab (Image_SIGNAL), pause, sound, music and
+        // crane mode; blank placeholders named after their fields. The scene's Image_PAUSE, _FXSOUND and _MUSIC show the first
+        foreach (var field in ("red_sprite yellow_sprite green_sprite pause_sprite unpause_sprite fxsound_sprite fxsound_sprite_disabled " +
+            "music_sprite music_sprite_disabled crane_mode_sprite crane_mode_sprite_disabled").Split(' '))
+        {
+            var sprite = Sprite.Create(null, new Rect(0, 0, 1, 1), Vector2.zero);
+            sprite.name = field;
+            typeof(controls).GetField(field).SetValue(ctrl, sprite);
+        }
+        c.Find("Image_PAUSE").GetComponent<Image>().sprite = ctrl.pause_sprite;
+        c.Find("Image_FXSOUND").GetComponent<Image>().sprite = ctrl.fxsound_sprite;
+        c.Find("Image_MUSIC").GetComponent<Image>().sprite = ctrl.music_sprite;
 
         // 3-D helpers: PathAnalizer.Awake/Start, controls.Awake/Start
         var station = Child(root.transform, "display_target_station");
