@@ -84,6 +84,15 @@ static class Program
                 foreach (var text in g.GetComponentsInChildren<TMPro.TMP_Text>()) Console.WriteLine(text.gameObject.name + ": " + text.text);
                 foreach (var slider in g.GetComponentsInChildren<Slider>()) Console.WriteLine(slider.gameObject.name + ": " + slider.value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 foreach (var toggle in g.GetComponentsInChildren<Toggle>()) Console.WriteLine(toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
+                var block = new MaterialPropertyBlock();                 // what a job shows in colour or picture: the lamps, the icons
+                foreach (var r in g.GetComponentsInChildren<Renderer>())
+                {
+                    r.GetPropertyBlock(block);
+                    foreach (var colour in new[] { "_Color", "_TintColor" })
+                        if (block.HasColor(colour)) Console.WriteLine(r.gameObject.name + ": " + colour + " " + block.GetColor(colour));
+                }
+                foreach (var image in g.GetComponentsInChildren<Image>())
+                    if (image.sprite != null) Console.WriteLine(image.gameObject.name + ": sprite " + image.sprite.name);
                 return true;
             case "quit": return false;
             default:

@@ -190,6 +190,7 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => values[name] = value;
         public void SetColor(int nameID, Color value) => SetColor(Props.Name(nameID), value);
         public Color GetColor(string name) => Props.Get<Color>(values, name);
+        public bool HasColor(string name) => values.TryGetValue(name, out var v) && v is Color;
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetTexture(string name, Texture value) => values[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Props.Name(nameID), value);
