@@ -103,6 +103,15 @@ static class Program
                 foreach (var toggle in g.GetComponentsInChildren<Toggle>()) Console.WriteLine(toggle.gameObject.name + ": " + (toggle.isOn ? "on" : "off"));
                 foreach (var cam in g.GetComponentsInChildren<Camera>()) Console.WriteLine(cam.gameObject.name + ": field of view " + cam.fieldOfView.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", size " + cam.orthographicSize.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 foreach (var list in g.GetComponentsInChildren<Dropdown>()) Console.WriteLine(list.gameObject.name + ": " + list.value + " " + list.options[list.value].text);
+                var block = new MaterialPropertyBlock();                 // what a job shows in colour or picture: the lamps, the icons
+                foreach (var r in g.GetComponentsInChildren<Renderer>())
+                {
+                    r.GetPropertyBlock(block);
+                    foreach (var colour in new[] { "_Color", "_TintColor" })
+                        if (block.HasColor(colour)) Console.WriteLine(r.gameObject.name + ": " + colour + " " + block.GetColor(colour));
+                }
+                foreach (var image in g.GetComponentsInChildren<Image>())
+                    if (image.sprite != null) Console.WriteLine(image.gameObject.name + ": sprite " + image.sprite.name);
                 return true;
             case "quit": return false;
             default:

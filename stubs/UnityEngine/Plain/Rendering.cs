@@ -15,8 +15,8 @@ namespace UnityEngine
         MaterialPropertyBlock block;
         public bool enabled { get; set; } = true;
         public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        // nothing is rendered, so no camera ever sees it
-        public bool isVisible => false;
+        // nothing is drawn: seen while in the scene, active and enabled (from the frame that sent OnBecameVisible)
+        public bool isVisible => Engine.Seen(this);
 
         public Material sharedMaterial
         {
@@ -190,6 +190,7 @@ namespace UnityEngine
         public void SetColor(string name, Color value) => values[name] = value;
         public void SetColor(int nameID, Color value) => SetColor(Props.Name(nameID), value);
         public Color GetColor(string name) => Props.Get<Color>(values, name);
+        public bool HasColor(string name) => values.TryGetValue(name, out var v) && v is Color;
         public void SetFloat(string name, float value) => values[name] = value;
         public void SetTexture(string name, Texture value) => values[name] = value;
         public void SetTexture(int nameID, Texture value) => SetTexture(Props.Name(nameID), value);
