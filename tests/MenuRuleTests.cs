@@ -38,19 +38,6 @@ public class MenuRuleTests : MenuTest
     }
 
     [Fact]
-    public void ReturnFromACompletedMissionOpensTheNext()
-    {
-        Returning(2, 0);
-        var link = new GameObject("return_in_menu_link");   // what the mission's complete dialog leaves (Assets/Scripts/controls.cs:267)
-        link.AddComponent<return_in_menu>().scene_name = "mission_2";
-        Object.DontDestroyOnLoad(link);
-        StartMenu("mission_2", "mission_3");
-        Assert.True(Shown("Panel_Mission_Menu"));
-        Assert.Equal("3", TextOf("Text_Mission_Number"));
-        Assert.False(Shown("return_in_menu_link"));
-    }
-
-    [Fact]
     public void ColourUnlockIsRefusedWithoutEnoughPoints()
     {
         Returning(0, 2999);

@@ -36,6 +36,7 @@ public class MissionTests : MissionTest
     [Fact]
     public void Mission1CompletesAfterBothStopsAndSavesItsScore()
     {
+        PlayerPrefs.SetFloat("Version", 0.915f);                // the menu has run before (MenuPlayerPrefs keeps the progress only then)
         LoadLevel();
         var progress = GameObject.Find("Image_MISSION_PROGRESS").GetComponent<Image>();
         DriveTo(() => Train.pos.x > 60);           // into track 1 (points 22-28)
@@ -63,6 +64,18 @@ public class MissionTests : MissionTest
         Assert.InRange(best, 1000, 1100);          // 500 a stop, and a little for speed
         Assert.Equal(best.ToString("00000"), TextOf("Text_BEST_SCORES"));
         Assert.InRange(PlayerPrefs.GetInt("Available_Points"), best - 1, best);   // the same score, cut (best: rounded)
+
+        // the dialog's "Next mission": the scene's return_in_menu_link goes along to the menu, whose mission list opens at the
+        // next mission (in a build with a mission 2)
+        Host.RegisterScene("main_menu", MainMenuScene.Build);
+        Host.SetScenes("boot", "main_menu", "mission_1", "mission_2");
+        Click("Button_2");
+        Frames(3);
+        Assert.Equal("main_menu", SceneManager.GetActiveScene().name);
+        Assert.Equal("2", TextOf("Text_Mission_Number"));
+        Assert.Null(GameObject.Find("Panel_Menu"));
+        Assert.Null(GameObject.Find("return_in_menu_link"));
+        AssertNoErrors();
     }
 
     // G7: free hunt starts with a random-task message in the log; the Messages key opens the log, its button offers the task

@@ -88,6 +88,8 @@ public static class LevelScene
         new GameObject("Terrain");                                     // controls.Awake sets its layer
         new GameObject("Directional Light").AddComponent<Light>();     // controls.Awake
         new GameObject("tupiki");                                      // controls.Awake: the Blockers under it
+        // controls.Awake; the mission-complete dialog's "Next mission" names the scene on it and keeps it for Main_menu.Awake
+        new GameObject("return_in_menu_link").AddComponent<return_in_menu>();
         new GameObject("tupik").transform.position = new Vector3(-180, 0, 0);   // mission_1_help: the dead end by switch 0 (point 20)
         var fx = new GameObject("Crash_FX");                           // Crash_FX.FX: a crash's smoke (TrainCollisionMain), controls.quick_restart
         for (int i = 0; i < 4; i++) Child(fx.transform, "smoke_" + i, typeof(ParticleSystem), typeof(Smoke_Crash));   // its pool
