@@ -77,6 +77,9 @@ public class TrainTests : LevelTest
         Press("Insidelights");
         Assert.True(Train.headlight_status && Train.insidelight_status);
         Assert.True(InUi("Image_HEADLIGHT_lamp").activeSelf && InUi("Image_INSIDELIGHT_lamp").activeSelf);
+        var body = Train.wagon_tc[0].transform.GetChild(0);             // the locomotive's headlight ahead is on, the one behind off
+        Assert.True(body.Find("Light").gameObject.activeSelf);
+        Assert.False(body.Find("Light_2").gameObject.activeSelf);
         var door = Train.wagon_tc[1].GetComponentsInChildren<MeshRenderer>().First(r => r.name.StartsWith("dver"));
         var light = new MaterialPropertyBlock();
         door.GetPropertyBlock(light);
@@ -102,6 +105,8 @@ public class TrainTests : LevelTest
         Assert.True(Train.speed < speed, speed + " -> " + Train.speed);  // slowed down, full throttle on
         Assert.Equal(1f, InUi("Slider_Speed_Shock_Time").GetComponent<Slider>().value, 1);
         Assert.Equal(Train.engine_force * 0.8f, Train.engine_force_cur, 1);
+        Press("Headlights");
+        Assert.False(body.Find("Light").gameObject.activeSelf);
         AssertNoErrors();
     }
 

@@ -43,6 +43,7 @@ public static class LevelParts
             Child(wagon.transform, "parent", typeof(MeshRenderer));   // GetChild(0): the body
         }
         Child(tcs[0].transform.GetChild(0), "pantograf", typeof(BoxCollider));
+        Lights(tcs[0]);
         Child(tcs[0].transform, "measuring").AddComponent<TrackRoughnessFinder>().enabled = false;   // its Awake marks the wagon a measuring one; the key switches it on
         // TrackRoughnessGrinder.LateStart: under each wagon's body, a bogie "rshp48_telejka_shlifovalka" (children 1, 2: its sparks)
         // and the dust; over rough track it grinds between the transf of the first and the last of its wagons (wagon_tc) there

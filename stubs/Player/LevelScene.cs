@@ -187,7 +187,31 @@ public static class LevelScene
     }
 
     public static readonly Action<TrainCollisionMain> Flat = tc => { };
-    static void Diesel(TrainCollisionMain tc) { tc.trainType = 2; tc.wagonType = 3; }   // configurations.txt, type 2
+    static void Diesel(TrainCollisionMain tc) { tc.trainType = 2; tc.wagonType = 3; Lights(tc); }   // configurations.txt, type 2
+
+    /// <summary>A locomotive's lamps under its body (TrainCollisionMain.Awake -> SetLights, which tells the ends apart by distance):
+    /// the headlights "Light" at the front and "Light_2" at the back (child 0 the spot lighting the track, 1 its beam, 2 and 3 the
+    /// left and right lamp, which LightShift moves), the red lights "Light_Red" and "Light_Red_2" (children 0 and 1 the lamps).</summary>
+    public static void Lights(TrainCollisionMain tc)
+    {
+        var body = tc.transform.GetChild(0);
+        foreach (var (name, z) in new[] { ("Light", -tc.first_axis), ("Light_2", tc.second_axis + tc.third_axis) })
+        {
+            var light = Child(body, name).transform;
+            light.localPosition = new Vector3(0f, 2f, z);
+            Child(light, "spot", typeof(Light));
+            Child(light, "beam", typeof(MeshRenderer));
+            Child(light, "lamp_left", typeof(MeshRenderer)).transform.localPosition = new Vector3(-0.8f, 0f, 0f);
+            Child(light, "lamp_right", typeof(MeshRenderer)).transform.localPosition = new Vector3(0.8f, 0f, 0f);
+        }
+        foreach (var (name, z) in new[] { ("Light_Red", -tc.first_axis), ("Light_Red_2", tc.second_axis + tc.third_axis) })
+        {
+            var light = Child(body, name).transform;
+            light.localPosition = new Vector3(0f, 1f, z);
+            Child(light, "lamp_left", typeof(MeshRenderer)).transform.localPosition = new Vector3(-0.8f, 0f, 0f);
+            Child(light, "lamp_right", typeof(MeshRenderer)).transform.localPosition = new Vector3(0.8f, 0f, 0f);
+        }
+    }
 
     // the crane wagon kmp65m, its arm animated
     static void Crane(TrainCollisionMain tc)
@@ -280,6 +304,7 @@ public static class LevelScene
             var doors = Child(body.transform, "doors").transform;      // meshes: SetEmissionTex lights them at night
             foreach (var door in "dver001 dver002 dver003 dver004".Split(' ')) Child(doors, door, typeof(MeshRenderer));
             if (i == 0) Child(body.transform, "pantograf", typeof(BoxCollider));   // ElectricShock.OnTriggerEnter: what meets a spark
+            if (i == 0) Lights(tc);
             if (types[i] < 0) wagon.transform.GetChild(0).localPosition = new Vector3(0, 0, 15f);   // turned round (MainTrain.Start)
         }
     }
