@@ -84,8 +84,9 @@ public class LevelPartsTests : MissionTest
         AssertNoErrors();
     }
 
-    // G9: in free play, after 20 missions, stopped at a cargo station (the depot, type 3): the AddTrain key opens the panel,
-    // Add asks the price, and the train appears ahead of the player's, paid with points
+    // G9: in free play, after 20 missions, stopped at a cargo station (the depot, type 3): the AddTrain key opens the panel; Add
+    // asks the price; for the freight train (FreePlay.json's type 3) the panel offers the wagon count, the price is 10 points a
+    // car, and the train with that many cars appears ahead of the player's, paid with points
     [Fact]
     public void AddTrainAtTheDepotSpawnsItAheadForPoints()
     {
@@ -95,15 +96,26 @@ public class LevelPartsTests : MissionTest
         DriveToStation(4);
         Press("AddTrain");
         Assert.True(GameObject.Find("Panel_Add_Train").activeSelf);
+        Assert.Null(GameObject.Find("Button_Add_Wagon"));       // the electric: its own four cars, 100 points (turned down here)
+        Assert.Equal("4", TextOf("Text_WAGON_COUNT"));
         Click("Button_Add_Train");
         Assert.Equal(Word("add_train_points_needed").Replace("3000", "100"), TextOf("Text_Message"));
+        Click("Button_2");
+        for (int i = 0; i < 3; i++) Click("Button_Next_Train");
+        Click("Button_Add_Wagon");
+        Click("Button_Add_Wagon");
+        Click("Button_Add_Wagon");
+        Click("Button_Remove_Wagon");
+        Assert.Equal("3", TextOf("Text_WAGON_COUNT"));
+        Click("Button_Add_Train");
+        Assert.Equal(Word("add_train_points_needed").Replace("3000", "30"), TextOf("Text_Message"));
         Click("Button_1");
 
-        var added = GameObject.Find("train_electric_custom_000").GetComponent<FreeTrain>();
+        var added = GameObject.Find("FreeTrain_freight_custom_000").GetComponent<FreeTrain>();
         Assert.Equal(12000, added.train_id);
-        Assert.Equal(4, added.Real_wagon_count);
+        Assert.Equal(4, added.Real_wagon_count);               // the diesel and three cisterns
         Assert.InRange(Vector3.Distance(added.pos_for_reverse, Train.pos), 0f, 1f);   // its last wagon begins at the player's front
-        Assert.Equal(4900, PlayerPrefs.GetInt("Available_Points"));
+        Assert.Equal(4970, PlayerPrefs.GetInt("Available_Points"));
         Assert.Null(GameObject.Find("Panel_Add_Train"));
         Assert.Equal(1f, Time.timeScale);
         AssertNoErrors();

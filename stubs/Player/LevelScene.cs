@@ -151,6 +151,9 @@ public static class LevelScene
         // the trains of the free-play maps (FreeTrainGenerator, DummyTrainGenerator; a save reloads them by these names)
         Action<TrainCollisionMain> cistern = tc => tc.name = "vagon_cisterna";   // TrainCollisionMain gives the type by name
         TrainPrefab<FreeTrain>("cisterns", cistern, cistern);
+        // FreePlay.json's freight train (type 3), which only the add-train panel offers: a diesel and a cistern, which
+        // FreeTrain.Add_Wagons copies to the panel's wagon count (a name with "FreeTrain" is loaded from prefab/: controls.Add_Train)
+        TrainPrefab<FreeTrain>("FreeTrain_freight", Diesel, cistern);
         // the repair train: a diesel (configurations.txt, line 2) pushing the snowplough sdpm2 and the track-repair wagon, a
         // train of its own (MainTrain) that the player takes over with a tap (MainTrain.switch_train)
         var repair = TrainPrefab<MainTrain>("repair_train", Plough, RepairTrack, Diesel).GetComponent<MainTrain>();
