@@ -88,6 +88,8 @@ public static class LevelScene
         new GameObject("Terrain");                                     // controls.Awake sets its layer
         new GameObject("Directional Light").AddComponent<Light>();     // controls.Awake
         new GameObject("tupiki");                                      // controls.Awake: the Blockers under it
+        // controls.Awake; the mission-complete dialog's "Next mission" names the scene on it and keeps it for Main_menu.Awake
+        new GameObject("return_in_menu_link").AddComponent<return_in_menu>();
         new GameObject("tupik").transform.position = new Vector3(-180, 0, 0);   // mission_1_help: the dead end by switch 0 (point 20)
         var fx = new GameObject("Crash_FX");                           // Crash_FX.FX: a crash's smoke (TrainCollisionMain), controls.quick_restart
         for (int i = 0; i < 4; i++) Child(fx.transform, "smoke_" + i, typeof(ParticleSystem), typeof(Smoke_Crash));   // its pool
@@ -157,6 +159,9 @@ public static class LevelScene
         // the trains of the free-play maps (FreeTrainGenerator, DummyTrainGenerator; a save reloads them by these names)
         Action<TrainCollisionMain> cistern = tc => tc.name = "vagon_cisterna";   // TrainCollisionMain gives the type by name
         TrainPrefab<FreeTrain>("cisterns", cistern, cistern);
+        // FreePlay.json's freight train (type 3), which only the add-train panel offers: a diesel and a cistern, which
+        // FreeTrain.Add_Wagons copies to the panel's wagon count (a name with "FreeTrain" is loaded from prefab/: controls.Add_Train)
+        TrainPrefab<FreeTrain>("FreeTrain_freight", Diesel, cistern);
         // the repair train: a diesel (configurations.txt, line 2) pushing the snowplough sdpm2 and the track-repair wagon, a
         // train of its own (MainTrain) that the player takes over with a tap (MainTrain.switch_train)
         var repair = TrainPrefab<MainTrain>("repair_train", Plough, RepairTrack, Diesel).GetComponent<MainTrain>();
@@ -193,7 +198,31 @@ public static class LevelScene
     }
 
     public static readonly Action<TrainCollisionMain> Flat = tc => { };
-    static void Diesel(TrainCollisionMain tc) { tc.trainType = 2; tc.wagonType = 3; }   // configurations.txt, type 2
+    static void Diesel(TrainCollisionMain tc) { tc.trainType = 2; tc.wagonType = 3; Lights(tc); }   // configurations.txt, type 2
+
+    /// <summary>A locomotive's lamps under its body (TrainCollisionMain.Awake -> SetLights, which tells the ends apart by distance):
+    /// the headlights "Light" at the front and "Light_2" at the back (child 0 the spot lighting the track, 1 its beam, 2 and 3 the
+    /// left and right lamp, which LightShift moves), the red lights "Light_Red" and "Light_Red_2" (children 0 and 1 the lamps).</summary>
+    public static void Lights(TrainCollisionMain tc)
+    {
+        var body = tc.transform.GetChild(0);
+        foreach (var (name, z) in new[] { ("Light", -tc.first_axis), ("Light_2", tc.second_axis + tc.third_axis) })
+        {
+            var light = Child(body, name).transform;
+            light.localPosition = new Vector3(0f, 2f, z);
+            Child(light, "spot", typeof(Light));
+            Child(light, "beam", typeof(MeshRenderer));
+            Child(light, "lamp_left", typeof(MeshRenderer)).transform.localPosition = new Vector3(-0.8f, 0f, 0f);
+            Child(light, "lamp_right", typeof(MeshRenderer)).transform.localPosition = new Vector3(0.8f, 0f, 0f);
+        }
+        foreach (var (name, z) in new[] { ("Light_Red", -tc.first_axis), ("Light_Red_2", tc.second_axis + tc.third_axis) })
+        {
+            var light = Child(body, name).transform;
+            light.localPosition = new Vector3(0f, 1f, z);
+            Child(light, "lamp_left", typeof(MeshRenderer)).transform.localPosition = new Vector3(-0.8f, 0f, 0f);
+            Child(light, "lamp_right", typeof(MeshRenderer)).transform.localPosition = new Vector3(0.8f, 0f, 0f);
+        }
+    }
 
     // the crane wagon kmp65m, its arm animated
     static void Crane(TrainCollisionMain tc)
@@ -286,6 +315,7 @@ public static class LevelScene
             var doors = Child(body.transform, "doors").transform;      // meshes: SetEmissionTex lights them at night
             foreach (var door in "dver001 dver002 dver003 dver004".Split(' ')) Child(doors, door, typeof(MeshRenderer));
             if (i == 0) Child(body.transform, "pantograf", typeof(BoxCollider));   // ElectricShock.OnTriggerEnter: what meets a spark
+            if (i == 0) Lights(tc);
             if (types[i] < 0) wagon.transform.GetChild(0).localPosition = new Vector3(0, 0, 15f);   // turned round (MainTrain.Start)
         }
     }
