@@ -339,7 +339,6 @@ namespace UnityEngine
                 copy = CopyTree(source, map);
                 copy.name = source.name + "(Clone)";
                 foreach (var pair in map.ToArray()) if (pair.Key is Component c) CopyFields(c, (Component)pair.Value, map);
-                copy.transform.parentOwn = null;                       // not the source's parent: the copy has only the one given here
                 if (parent != null) copy.transform.SetParent(parent, worldStays);
                 if (place.HasValue) { copy.transform.position = place.Value.Item1; copy.transform.rotation = place.Value.Item2; }
                 else if (parent == null) { copy.transform.position = source.transform.position; copy.transform.rotation = source.transform.rotation; }
