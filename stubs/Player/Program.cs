@@ -34,12 +34,12 @@ static class Program
         return 0;
     }
 
-    static void RunFrames(int n)
+    static void RunFrames(int n, Action physicsStep = null)
     {
         for (int i = 0; i < n && !Host.QuitRequested; i++)
         {
             Debug.unityLogger.logEnabled = true;   // the game switches its log off at start (jobs.md 1b)
-            Host.RunFrame();
+            Host.RunFrame(physicsStep);
         }
     }
 
@@ -73,7 +73,12 @@ static class Program
                 var pair = rest.Split(' ');
                 Host.Touch(Find(name), Find(pair[0]), pair.Length > 1 ? Number(pair[1]) : 50f);
                 break;
-            case "enter": case "stay": case "exit":
+            case "stay":                                                // in each physics step of FRAMES frames, as the physics engine sends it
+                var met = rest.Split(' ');
+                var (a, b) = (Find(name), Find(met[0]));
+                RunFrames(met.Length > 1 ? int.Parse(met[1]) : 1, () => Host.Stay(a, b));
+                return true;
+            case "enter": case "exit":
                 Host.Trigger("OnTrigger" + char.ToUpper(parts[0][0]) + parts[0].Substring(1), Find(name), Find(rest));
                 break;
             case "frames": RunFrames(int.Parse(name)); return true;
@@ -88,7 +93,7 @@ static class Program
             case "quit": return false;
             default:
                 Console.WriteLine("commands: click NAME, toggle NAME, slider NAME VALUE, type NAME TEXT, key NAME, axis NAME VALUE, tap NAME [BEHIND] [FRAMES], " +
-                    "touch A B [IMPULSE], enter A B, stay A B, exit A B, frames N, show NAME, quit");
+                    "touch A B [IMPULSE], enter A B, stay A B [FRAMES], exit A B, frames N, show NAME, quit");
                 return true;
         }
         RunFrames(5);

@@ -40,7 +40,9 @@ namespace UnityEngine
         /// <summary>Builds objects as one piece: Awake and OnEnable run when all of them exist, as in a scene.</summary>
         public static void Build(Action build) => Engine.RunDeferred(build);
 
-        public static void RunFrame()
+        /// <summary>One frame; <paramref name="physicsStep"/>, if given, runs in each of its physics steps after FixedUpdate, where the
+        /// physics engine sends its messages (e.g. <see cref="Stay"/> for colliders that overlap).</summary>
+        public static void RunFrame(Action physicsStep = null)
         {
             SceneManager.RunPending();
             Time.Advance(FrameTime);
@@ -51,6 +53,7 @@ namespace UnityEngine
                 while (Time.NextFixedStep())
                 {
                     Engine.Broadcast("FixedUpdate");
+                    physicsStep?.Invoke();
                     Engine.RunCoroutines(Engine.Phase.Fixed);
                 }
             }
@@ -98,6 +101,15 @@ namespace UnityEngine
             Send(a, message, b.GetComponent<Collider>());
             Send(b, message, a.GetComponent<Collider>());
         }
+
+        /// <summary>The physics step's "OnTriggerStay" to each of a and b, whose colliders overlap: sent while both objects are
+        /// active and their colliders on, as the physics engine reports no other.</summary>
+        public static void Stay(GameObject a, GameObject b)
+        {
+            if (Meets(a) && Meets(b)) Trigger("OnTriggerStay", a, b);
+        }
+
+        static bool Meets(GameObject g) => g.activeInHierarchy && g.GetComponent<Collider>() is Collider c && c.enabled;
 
         static void Send(GameObject to, string message, object argument)
         {
