@@ -60,10 +60,11 @@ public static class LevelParts
             Child(b, "sparks_right", typeof(ParticleSystem));
             Child(tc.transform.GetChild(0), "Sparkles Dust Particle System", typeof(ParticleSystem));
         }
-        // RailDirtCleaner.Awake: its sprays, and the washing box (tag "raildirt"), which RailDirt.OnTriggerStay meets
+        // RailDirtCleaner.Awake: its sprays, and the washing box (tag "raildirt"), which RailDirt.OnTriggerStay meets: a collider of
+        // the wagon's body, whose velocity (set by MainTrain) is its attachedRigidbody's
         var cleaner = Child(tcs[3].transform, "cleaner").transform;
         foreach (var ps in new[] { "Spray Particle System 1", "Spray Particle System 2", "Foggy Particle System" }) Child(cleaner, ps, typeof(ParticleSystem));
-        Child(cleaner, "clean_cube", typeof(BoxCollider), typeof(Rigidbody)).tag = "raildirt";
+        Child(cleaner, "clean_cube", typeof(BoxCollider)).tag = "raildirt";
         var rdc = cleaner.gameObject.AddComponent<RailDirtCleaner>();
         rdc.mt = mt;
         rdc.tc = tcs[3];
