@@ -30,9 +30,10 @@ public abstract class GameTest : IDisposable
         try { Directory.Delete(DataPath, true); } catch (IOException) { }
     }
 
-    protected static void Frames(int n)
+    /// <summary>Frames; <paramref name="physicsStep"/> runs in each physics step (what the physics engine sends, see Host.RunFrame).</summary>
+    protected static void Frames(int n, Action physicsStep = null)
     {
-        for (int i = 0; i < n; i++) { Debug.unityLogger.logEnabled = true; Host.RunFrame(); }
+        for (int i = 0; i < n; i++) { Debug.unityLogger.logEnabled = true; Host.RunFrame(physicsStep); }
     }
 
     // the folder of this file's project, as it was built

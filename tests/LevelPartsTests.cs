@@ -166,31 +166,58 @@ public class LevelPartsTests : MissionTest
         AssertNoErrors();
     }
 
-    // G13: rail dirt on station track 1 (ten spots from point 22 on, laid by the game's own generator as free hunt lays it);
-    // the RepairTrack key starts the washing car, fed from the cistern behind it, and crawling over the dirt washes it off
-    // (the physics engine's OnTriggerStay of each spot with the washing box, sent here)
+    // G13: rail dirt from station track 1 east (the pool's 100 spots from point 22 on, 4-7 m apart: laid by the game's own
+    // generator, with the task that free hunt gives for it); the RepairTrack key starts the washing car, fed from the cistern
+    // behind it. Crawling over the dirt washes all of it off on one tank and the task gives its points; above 5 m/s (the
+    // washing car's body's velocity) the box washes nothing. In each physics step the physics engine sends OnTriggerStay to
+    // each spot that the washing box meets (within 3 m of it)
     [Fact]
-    public void TheServiceTrainWashesRailDirtOff()
+    public void TheServiceTrainWashesRailDirtOffOnOneTankBelow5MetresASecond()
     {
-        LoadServiceTrain(28);
-        Frames(200);                                           // the random generator has cleared the pool
-        Ctrl.StartCoroutine(RailDirtGenerator.RDG.GenerateRaildirt(22, 1, 0f, 10, 0f));
-        Frames(30);
+        LoadServiceTrain(27);                                  // + 1 for the forced no-ads build: 28, where free hunt's rail dirt begins
+        RailDirtGenerator.RDG.StopAllCoroutines();             // the random draw (180-480 s on, far off) made here: the spots
+        Ctrl.StartCoroutine(RailDirtGenerator.RDG.GenerateRaildirt(22, 1, 0f, 100, 0f));   // laid by its GenerateRaildirt,
+        Frames(120);
+        Ctrl.generate_raildirt_clean_task();                   // then its task
         var dirt = UnityEngine.Object.FindObjectsOfType<RailDirt>();
-        Assert.Equal(10, dirt.Length);
-        Assert.Equal(0, RailDirtGenerator.RDG.GetFirstRailDirtNotClear());
+        Assert.Equal(100, dirt.Length);
+        var car = Train.wagon[3].transform;
+        var tank = Train.wagon_tc[4];
+        Assert.Equal(1f, tank.cargoLoaded);
+        DriveTo(() => car.position.x > -250f);                 // short of the first spot (x -146 to -142)
 
         Press("RepairTrack");
         Assert.True(Train.GetRailCleanStatus());
         var box = GameObject.Find("clean_cube");
-        for (int f = 0; f < 20000 && !dirt.All(d => d.IsClear()) && Train.pos.x < 200; f++)
+        void Wash(RailDirt[] spots)
         {
-            Input.SetAxis("Vertical", Train.speed > 1.5f ? 0f : Train.speed < 0.5f ? 0.2f : Input.GetAxis("Vertical"));
-            Frames(1);
-            foreach (var d in dirt.Where(d => d.gameObject.activeSelf && Vector3.Distance(d.transform.position, box.transform.position) < 3f))
-                Host.Trigger("OnTriggerStay", d.gameObject, box);
+            foreach (var d in spots.Where(d => Vector3.Distance(d.transform.position, box.transform.position) < 3f)) Host.Stay(d.gameObject, box);
         }
+        int score = int.Parse(TextOf("Text_SCORES"));
+        for (int f = 0; f < 40000 && !dirt.All(d => d.IsClear()); f++)   // a crawl, 2-4 m/s
+        {
+            Input.SetAxis("Vertical", Train.speed > 4 ? 0f : Train.speed < 2 ? 0.2f : Input.GetAxis("Vertical"));
+            Frames(1, () => Wash(dirt));
+        }
+        Stop();
         Assert.All(dirt, d => Assert.True(d.IsClear()));
+        Assert.InRange(tank.cargoLoaded, 0.01f, 1f);          // still water in the first tank
+        Frames(800);                                           // the check finds all clean (1 s on); the points are counted in, one a frame
+        Assert.True(int.Parse(TextOf("Text_SCORES")) >= score + 500, TextOf("Text_SCORES"));
+
+        // ten new spots ahead (the pool's first ten again, once the next draw has put the old away), passed at full speed
+        Ctrl.StartCoroutine(RailDirtGenerator.RDG.GenerateRaildirt(35, 1, 0f, 10, 0f));
+        Frames(30);
+        var ahead = dirt.Where(d => d.gameObject.activeSelf).ToArray();
+        Assert.Equal(10, ahead.Length);
+        Assert.True(ahead.All(d => d.transform.position.x > car.position.x + 80f));
+        Input.SetAxis("Vertical", 1f);
+        Until(() => ahead.Any(d => Vector3.Distance(d.transform.position, box.transform.position) < 3f));
+        Assert.True(Train.wagon[3].velocity.magnitude > 5f);  // the washing car's body, which RailDirt reads
+        Assert.True(Train.GetRailCleanStatus());
+        for (int f = 0; f < 1000 && car.position.x < ahead.Max(d => d.transform.position.x) + 5f; f++) Frames(1, () => Wash(ahead));
+        Stop();
+        Assert.DoesNotContain(ahead, d => d.IsClear() || d.GetOpacity() < 0.75f);
         AssertNoErrors();
     }
 
