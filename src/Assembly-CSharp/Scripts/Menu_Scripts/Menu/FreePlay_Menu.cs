@@ -879,7 +879,7 @@ public class FreePlay_Menu : MonoBehaviour
                         {
                             str += " ";
                         }
-                        str += trains.train[i].name + ":" + trains.train[i].color_order[j].ToString();
+                        str += trains.train[i].name + ":" + (paid_for_money ? "p" + (j + 1 - trains.train[i].paid_for_money_from).ToString() : trains.train[i].color_order[j].ToString());
                     }
                 }
             }
