@@ -57,7 +57,7 @@ public class DataPersistenceManager : MonoBehaviour
 
     private void OnDestroy()
     {
-        if(DPM != null)
+        if(DPM == this)
         DPM = null;
     }
 
