@@ -740,6 +740,8 @@ public class ObjectsGenerator : MonoBehaviour
         panel = GameObject.Find("Panel_Progress");
         slider = GameObject.Find("Slider_Progress").GetComponent<Slider>();
         slider.value = 0f;
+        if (!Application.isPlaying)
+            return;
         Time.timeScale = 0f;
         if (!controls.CTRL.realistic_mode_value)
             Yellow_speed_limit = -1f;
