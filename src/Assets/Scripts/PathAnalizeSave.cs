@@ -312,6 +312,7 @@ public class PathAnalizeSave : MonoBehaviour
     int[] block_points = new int[1000];
     for (int b = 0; b < max_block + 1; ++b)
     {
+      Array.Clear(path_exits, 0, path_exits.Length);
       int count = 0;
       for (int p = 0; p < points.Length; ++p)
       {
@@ -676,12 +677,12 @@ public class PathAnalizeSave : MonoBehaviour
         if (parts.Length > 16)
         {
           next_point[i] = int.Parse(parts[15]);
-          underground[i] = float.Parse(parts[16]);
+          underground[i] = float.Parse(parts[16], CultureInfo.InvariantCulture);
         }
         else
         {
           next_point[i] = -10;
-          underground[i] = float.Parse(parts[15]);
+          underground[i] = float.Parse(parts[15], CultureInfo.InvariantCulture);
         }
       }
       else if (parts.Length > 15)
@@ -900,7 +901,7 @@ public class PathAnalizeSave : MonoBehaviour
               increment = -increment;
             for (int step = 0; step < 100; ++step)
             {
-              if (curr_pp == brakers[i])
+              if (curr_pp == brakers[i] && switch_pp != -1)
               {
                 braker_switches[i] = is_switch[switch_pp];
                 found = true;
