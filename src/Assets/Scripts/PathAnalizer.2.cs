@@ -420,6 +420,10 @@ public partial class PathAnalizer : MonoBehaviour
                                 }
                                 else
                                 {
+                                    if (switch_station_points[semaphore_switches_next[semaphore[cur]][0]].Length == 1)
+                                    {
+                                        block_to_check += switch_station_points_start_index[semaphore_switches_next[semaphore[cur]][0]][0];
+                                    }
                                     //Checking one semaphore exceptions
                                     if (block_to_check >= switch_station_points_start_index[semaphore_switches_next[semaphore[cur]][0]][0])
                                     {
