@@ -172,7 +172,13 @@ public class Target_wagons_indicator_full : MonoBehaviour
                 {
                     //ставим только один индикатор с вагона-источника ЗП
                     if (controls.CTRL.targets[target_num].wagons_tc[i].ftcur == controls.CTRL.targets[target_num].wagons_tc[controls.CTRL.targets[target_num].wagonForFreetrainReference].ftcur)
+                    {
+                        indicators[i].parent = controls.CTRL.targets[target_num].wagons_tc[i].transform;
+                        indicators[i].localScale = new Vector3(4.4f, 1, controls.CTRL.targets[target_num].wagons_tc[i].first_axis + controls.CTRL.targets[target_num].wagons_tc[i].second_axis + controls.CTRL.targets[target_num].wagons_tc[i].third_axis + 0.4f);
+                        indicators[i].localPosition = new Vector3(0, 3.8f, controls.CTRL.targets[target_num].wagons_tc[i].second_axis * 0.5f);
+                        indicators[i].localRotation = Quaternion.identity;
                         indicators[i].gameObject.SetActive(true);
+                    }
                     else
                         indicators[i].gameObject.SetActive(false);
                 }
@@ -257,6 +263,15 @@ public class Target_wagons_indicator_full : MonoBehaviour
                         indicators[i].localRotation = Quaternion.identity;
                         indicators[i].gameObject.SetActive(true);
                     }
+                }
+                //для вагонов, через которые зп идёт
+                else if (controls.CTRL.targets[last_target].wagons_tc[i].collision_type == (byte) CollisionTypes.CollisionUnion)
+                {
+                    indicators[i].parent = controls.CTRL.targets[last_target].wagons_tc[i].transform;
+                    indicators[i].localScale = new Vector3(4.4f, 1, controls.CTRL.targets[last_target].wagons_tc[i].first_axis + controls.CTRL.targets[last_target].wagons_tc[i].second_axis + controls.CTRL.targets[last_target].wagons_tc[i].third_axis + 0.4f);
+                    indicators[i].localPosition = new Vector3(0, 3.8f, controls.CTRL.targets[last_target].wagons_tc[i].second_axis * 0.5f);
+                    indicators[i].localRotation = Quaternion.identity;
+                    indicators[i].gameObject.SetActive(true);
                 }
                 else //кроме этого (стоящие не так, как на таргете), скрываем
                     indicators[i].gameObject.SetActive(false);
