@@ -15,6 +15,7 @@ public class TrackDamage : MonoBehaviour, IDataPersistence
         if (TD != null)
         {
             Destroy(TD);
+            TD = this;
         }
         else
         {
@@ -75,7 +76,7 @@ public class TrackDamage : MonoBehaviour, IDataPersistence
 
     private void OnDestroy()
     {
-        if (!ReferenceEquals(TD, null))
+        if (ReferenceEquals(TD, this))
         {
             TD = null;
         }
