@@ -47,6 +47,7 @@ public class TrackRoughness : MonoBehaviour, IDataPersistence
         if (TR != null)
         {
             Destroy(TR);
+            TR = this;
         }
         else
         {
@@ -119,7 +120,7 @@ public class TrackRoughness : MonoBehaviour, IDataPersistence
 
     void OnDestroy()
     {
-        if (TR != null) TR = null;
+        if (TR == this) TR = null;
     }
 
     public void LoadData(ref GameData data)
