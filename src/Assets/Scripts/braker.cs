@@ -40,7 +40,7 @@ public class braker : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (!ReferenceEquals(BR, null))
+        if (ReferenceEquals(BR, this))
             BR = null;
     }
     void Awake()
