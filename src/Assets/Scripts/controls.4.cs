@@ -123,6 +123,10 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 while (station_not_found)
                 {
                     count_try++;
+                    if (count_try > 300)
+                    {
+                        break;
+                    }
                     IterateStationAndPath(3, stationnum, pathnum, out stationnum, out pathnum);
 
                     int point1 = pathanalizer.stations[stationnum][pathnum * 2];
