@@ -11,7 +11,7 @@ public class SortTypeControl : MonoBehaviour
 
     private void OnDestroy()
     {
-        if (STC != null)
+        if (STC == this)
         {
             STC = null;
         }
@@ -21,6 +21,7 @@ public class SortTypeControl : MonoBehaviour
         if (STC != null)
         {
             Destroy(STC);
+            STC = this;
         }
         else
         {
