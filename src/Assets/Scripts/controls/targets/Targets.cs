@@ -85,8 +85,10 @@ public class Targets
         this.train_id = another.train_id;
         this.wagonForFreetrainReference = another.wagonForFreetrainReference;
         this.check_free_part = another.check_free_part;
-        this.wagons_tc = (TrainCollisionMain[])another.wagons_tc.Clone();
-        this.wagons_tc_full = (TrainCollisionMain[])another.wagons_tc_full.Clone();
+        this.direction = another.direction;
+        this.extIntArray = (int[])another.extIntArray?.Clone();
+        this.wagons_tc = (TrainCollisionMain[])another.wagons_tc?.Clone();
+        this.wagons_tc_full = (TrainCollisionMain[])another.wagons_tc_full?.Clone();
     }
 
     public Targets Clone()
