@@ -559,7 +559,7 @@ public class PathAnalizer_reference : MonoBehaviour
                         station_old_new[i].y = -station_number_of_real_path[j][0];
                     }
                 }
-                if (Vector3.Magnitude(points_of_real_path[j] - points[stations[i][rel_point_in_station]]) < 0.02f)
+                if (Vector3.Magnitude(points_of_real_path[j] - points[stations[i][rel_point_in_station]]) < 0.02f && station_number_of_real_path[j].Length != 0)
                 {
                     station_old_new[i].x = i + 1;
                     station_old_new[i].y = station_number_of_real_path[j][0];
