@@ -184,13 +184,13 @@ public class CarCollision : MonoBehaviour
     public void TurnOffAllLights()
     {
 
-        lights[0].gameObject.SetActive(false); 
-        lights[1].gameObject.SetActive(false);
+        if (lights[0] != null) lights[0].gameObject.SetActive(false); 
+        if (lights[1] != null) lights[1].gameObject.SetActive(false);
     }
     public void TurnOnLights()
     {
 
-        lights[0].gameObject.SetActive(true);
-        lights[1].gameObject.SetActive(true);       
+        if (lights[0] != null) lights[0].gameObject.SetActive(true);
+        if (lights[1] != null) lights[1].gameObject.SetActive(true);       
     }
 }
