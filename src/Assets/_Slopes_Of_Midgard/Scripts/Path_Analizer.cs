@@ -725,6 +725,9 @@ public partial class PathAnalizer : MonoBehaviour {
 			if(ctrl.targets[target].type == 1) {
 				i = ctrl.targets [target].station - 1;
 				j = ctrl.targets [target].path - 1;
+				if (stations [i].Length == 2) {
+					j = 0;
+				}
 			}
 
 			if(i == -1) {
