@@ -626,13 +626,14 @@ public class AudioManager : MonoBehaviour
 	private void Awake () {
 		if (AM != null) {
 			Destroy (AM);
+			AM = this;
 		} else {
 			AM = this;
 		}
 	}
 	void OnDestroy()
     {
-        if (AM != null)
+        if (AM == this)
         {
             AM = null;
         }
