@@ -72,7 +72,7 @@ public class RailDirtGenerator : MonoBehaviour, IDataPersistence
     {
         data.generationIncrement = generationIncrement;
         data.raildirts = new RailDirtData[raildirtPool.Length];
-        data.randomSnowdriftsGeneratorState = randomRaildirtGeneratorState;
+        data.randomRaildirtGeneratorState = randomRaildirtGeneratorState;
         for (int i = 0; i < raildirtPool.Length; i++)
         {
             data.raildirts[i] = new RailDirtData();
@@ -94,13 +94,14 @@ public class RailDirtGenerator : MonoBehaviour, IDataPersistence
         if (RDG != null)
         {
             Destroy(RDG);
+            RDG = this;
         }
         else RDG = this;
     }
 
     void OnDestroy()
     {
-        if(RDG != null) RDG = null;
+        if(RDG == this) RDG = null;
     }
 
     public void Restart()
