@@ -42,6 +42,10 @@ public class DummyTrainGenerator : MonoBehaviour
 
     void Awake()
     {
+        if (!Application.isPlaying)
+        {
+            return;
+        }
         quantity = 0;
         for (var i = 0; i < quantitys.Length; i++)
         {
