@@ -122,6 +122,8 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
     void Awake()
     {
         pathanalizer = GameObject.Find("path").GetComponent<PathAnalizer>();
+        if (!Application.isPlaying)
+            return;
         quantity = 0;
         for (var i = 0; i < trains.Length; i++)
         {
@@ -384,6 +386,7 @@ public class DummyTrainGenerator_v2 : MonoBehaviour
             {
                 quantity += trainsMetro[i].quantity;
             }
+            blocksUsed = new int[quantity * 2];
 
             if (bornRangeMetroString != "")
             {
