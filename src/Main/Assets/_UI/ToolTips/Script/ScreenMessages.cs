@@ -30,7 +30,7 @@ public class ScreenMessages : MonoBehaviour, IDataPersistence
 	// ---------------------------------------
 	private void OnDestroy()
 	{
-		if (SM != null)
+		if (SM == this)
 		{
 			SM = null;
 		}
@@ -63,8 +63,7 @@ public class ScreenMessages : MonoBehaviour, IDataPersistence
 		//singleton
 		if (SM != null)
 			Destroy(SM);
-		else
-			SM = this;
+		SM = this;
 
 		// Начало
 		messages = new Message[message_num];
