@@ -39,7 +39,7 @@ public class TrainChecker : MonoBehaviour, IDataPersistence
 	bool clean_required = false;
 	void OnDestroy()
     {
-		if (TC != null)
+		if (TC == this)
 		{
 			TC = null;
 		}
@@ -80,6 +80,7 @@ public class TrainChecker : MonoBehaviour, IDataPersistence
 		if (TC != null)
 		{
 			Destroy(TC);
+			TC = this;
 		}
 		else
 		{
