@@ -13,22 +13,25 @@ public class train : MonoBehaviour
     float calc_speed;
     Vector3 axis_P;
     Quaternion quat;
+	private int wrap(int i) {
+		return ((i % vertices.Length) + vertices.Length) % vertices.Length;
+	}
 	Vector3 axis_pos(float use_dist, Vector3 pos) {
 		int last = -1;
 		int nexts = 1;
-		while (Vector3.Magnitude(pos - vertices[cur-nexts]) < use_dist) {
+		while (Vector3.Magnitude(pos - vertices[wrap(cur-nexts)]) < use_dist) {
 			nexts+=1;
 		}
-		last=cur-nexts;
-		if (last == cur - 1) {
+		last=wrap(cur-nexts);
+		if (nexts == 1) {
 			return pos - use_dist * Vector3.Normalize(pos - vertices[last]);
 		} 
 		else {
 			float mag1 = Vector3.Magnitude(vertices[last]-pos);
-			float mag2 = Vector3.Magnitude(vertices[last+1]-pos);
-			float mag3 = Vector3.Magnitude(vertices[last+1]-vertices[last]);
+			float mag2 = Vector3.Magnitude(vertices[wrap(last+1)]-pos);
+			float mag3 = Vector3.Magnitude(vertices[wrap(last+1)]-vertices[last]);
 			float delta = (mag1-mag2)/mag3*(use_dist-mag2);
-			Vector3 new_pos = vertices[last+1] + delta * Vector3.Normalize(vertices[last] - vertices[last+1]);
+			Vector3 new_pos = vertices[wrap(last+1)] + delta * Vector3.Normalize(vertices[last] - vertices[wrap(last+1)]);
 			if (parent != null) {
 				cur = last;
 			}
