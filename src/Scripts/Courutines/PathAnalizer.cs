@@ -622,6 +622,23 @@ public partial class PathAnalizer : MonoBehaviour
             foundLayer = 1;
             pathfind_point_to_reserve[semaphore[nextSemaphorePointEnd], 1] = get_next_point(nextSemaphorePointEnd, -1);
         }
+        if (foundPoint == -1 && indirectTrainMovementMultiplier > 1f)
+        {
+            for (int l = 2; l < 4; l++)
+                if (pathfind_point_visited[semaphore[prevSemaphorePointEnd], l])
+                {
+                    foundPoint = prevSemaphorePointEnd;
+                    foundLayer = l;
+                    pathfind_point_to_reserve[semaphore[prevSemaphorePointEnd], l] = get_next_point(prevSemaphorePointEnd, 1);
+                }
+            for (int l = 2; l < 4; l++)
+                if (pathfind_point_visited[semaphore[nextSemaphorePointEnd], l])
+                {
+                    foundPoint = nextSemaphorePointEnd;
+                    foundLayer = l;
+                    pathfind_point_to_reserve[semaphore[nextSemaphorePointEnd], l] = get_next_point(nextSemaphorePointEnd, -1);
+                }
+        }
         if (foundPoint == -1)
         {
             if (dt != null)
