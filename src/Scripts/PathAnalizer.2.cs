@@ -335,8 +335,9 @@ public partial class PathAnalizer : MonoBehaviour {
                 {
                     var prev = get_prev_point(stationBlockers[i].points[j], 1);
                     if (semaphore[prev] != -1 && 
-                        !switch_in_same_direction[semaphore_switches_next[semaphore[prev]][0]] && 
                         semaphore_switches_next[semaphore[prev]].Length == 1 && 
+                        !switch_in_same_direction[semaphore_switches_next[semaphore[prev]][0]] && 
+                        switch_to_station_type[semaphore_switches_next[semaphore[prev]][0]].Length > 0 &&
                         switch_to_station_type[semaphore_switches_next[semaphore[prev]][0]][0] == 2)
                     {
                         stationBlockers[i].needEarlyReserve = switch_to_station_type[semaphore_switches_next[semaphore[prev]][0]][0];
