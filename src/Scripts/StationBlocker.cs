@@ -115,12 +115,12 @@ public class StationBlocker
 		//Проверяем стыковые точки
 		for (int i = 0; i < stationPoints.Length; i++)
 		{
-			if (blocks[points_block[stationPoints[i]]] == -1)
+			if (blocks[points_block[stationPoints[i]]] != -1)
 			{
 				point = stationPoints[i];
 				return blocks[points_block[stationPoints[i]]];
 			}
-			else if (blocks_reserve[points_block[stationPoints[i]]] == -1)
+			else if (blocks_reserve[points_block[stationPoints[i]]] != -1)
 			{
 				point = stationPoints[i];
 				return blocks_reserve[points_block[stationPoints[i]]];
