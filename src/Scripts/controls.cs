@@ -22,6 +22,20 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		}
 		generate_random_task_running = true;
 
+		if (tryCount > 15)
+		{
+			freetrain_temp = null;
+			if (minimap_enabled)
+			{
+				minimap(false);
+			}
+			ScreenMessages.SM.AddScreenMessage(LocalDictionary.dictionary["task_is_not_generated"], 1, 5);
+
+			pathanalizer.displaytarget_by_num_queue(-1);
+			generate_random_task_running = false;
+			yield break;
+		}
+
 		if (tryCount == 0)
 		{
 			signal_arrow_on_screen.Set_Train_to_Display(train.gameObject);
@@ -471,12 +485,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
 								}
 								else
 								{
+									if (iterpath % 2 == 1)
+									{
+										dir = -dir;
+									}
 									for (int t7 = 0; t7 < pathanalizer.stations[stationnum].Length / 2; t7++)
 									{
-										if (iterpath % 2 == 1)
-										{
-											dir = -dir;
-										}
 										if (pathanalizer.check_path_is_free_between_two_points_and_return_and_free_length(dir, stationnum, t7, route.point[route.point.Length - 1], route.point[route.point.Length - 2], out int start, out int end, out float freelength, out float ignoredlength, out bool suds, out int signal_count))
 										{
 											free_station_path.Add(new Free_Station_Path(stationnum, t7, start, end, freelength, ignoredlength, suds, false, true, signal_count));
@@ -797,6 +811,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			yield break;
 		}
 
+		var reserved_target = currentTarget >= 0 ? targets[currentTarget] : null;
 		string target_string = "";
 		wagonCount = 0;
 		trainsCount = freevrera.Count;
@@ -936,9 +951,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			}
 		}
 		yield return null;
-		if (target_path_reserved)
+		if (target_path_reserved && reserved_target != null)
 		{
-			pathanalizer.dereserve_station_path(targets[currentTarget].station, targets[currentTarget].path, last_train_id);
+			pathanalizer.dereserve_station_path(reserved_target.station, reserved_target.path, last_train_id);
 			target_path_reserved = false;
 		}
 
