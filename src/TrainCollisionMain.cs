@@ -690,11 +690,15 @@ public class TrainCollisionMain : MonoBehaviour
             if (insideLightStatusParent)
                 for (int i = 0; i < rendMain.Length; i++)
                 {
+                    if (mainPropBlockArray[i] == null)
+                        continue;
                     mainPropBlockArray[i].SetColor(_Emission, emissionColor);
                     rendMain[i].SetPropertyBlock(mainPropBlockArray[i]);
                 }
             else for (int i = 0; i < rendMain.Length; i++)
                 {
+                    if (mainPropBlockArray[i] == null)
+                        continue;
                     mainPropBlockArray[i].SetColor(_Emission, Color.black);
                     rendMain[i].SetPropertyBlock(mainPropBlockArray[i]);
                 }
