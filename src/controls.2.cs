@@ -233,11 +233,14 @@ public partial class controls : MonoBehaviour,IDataPersistence {
 						} else {
 							if (targets [i].gameobject.name == train.wagon_tc [train.index_for_target].ft.name && targets [i].type == 2 && targets [i].station == 1) {//если пункт выгрузки, то сортгора
 								i++;
-								while (targets [i].type != 1) {//туда прибыл, оттуда уже никуда не отправлялся
+								while (i < targets.Length && targets [i].type != 1) {//туда прибыл, оттуда уже никуда не отправлялся
 									i++;
 									if (i >= targets.Length) {
 										break;
 									}
+								}
+								if (i >= targets.Length) {
+									break;
 								}
 								if (targets [i].completeTime < -99) {
 									currentTarget = i - 1; //пункт назначения (станция, куда нужно привести, тип 1)
@@ -305,11 +308,14 @@ public partial class controls : MonoBehaviour,IDataPersistence {
 							} else {
 								if (targets [i].gameobject.name == train.wagon_tc [train.index_for_target].ft.name && targets [i].type == 2 && targets [i].station == 1) {//если пункт выгрузки, то сортгора
 									i++;
-									while (targets [i].type != 1) {//туда прибыл, оттуда уже никуда не отправлялся
+									while (i < targets.Length && targets [i].type != 1) {//туда прибыл, оттуда уже никуда не отправлялся
 										i++;
 										if (i >= targets.Length) {
 											break;
 										}
+									}
+									if (i >= targets.Length) {
+										break;
 									}
 									targets[i].completeTime = -100;
 									if(found){ 
