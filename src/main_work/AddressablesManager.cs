@@ -35,14 +35,15 @@ public class AddressablesManager : MonoBehaviour
 
     IEnumerator LoadAddressablesCoroutine()
     {
-        AsyncOperationHandle<IResourceLocator> initHandle = Addressables.InitializeAsync();
+        AsyncOperationHandle<IResourceLocator> initHandle = Addressables.InitializeAsync(false);
         if (!initHandle.IsDone) { yield return initHandle; }
-        if (initHandle.Status != AsyncOperationStatus.Succeeded) { yield break; }
+        if (initHandle.Status != AsyncOperationStatus.Succeeded) { Addressables.Release(initHandle); yield break; }
 
         foreach (object key in initHandle.Result.Keys)
         {
             if (key is string) { textureKeys.Add((string)key); }
         }
+        Addressables.Release(initHandle);
 
         AsyncOperationHandle<TextAsset> catalogueHandle = Addressables.LoadAssetAsync<TextAsset>(paidTrainsKey);
         if (!catalogueHandle.IsDone) { yield return catalogueHandle; }

@@ -89,8 +89,10 @@ namespace UnityEngine.AddressableAssets
     public static class Addressables
     {
         // there is no catalogue to read
-        public static AsyncOperationHandle<IResourceLocator> InitializeAsync() =>
+        public static AsyncOperationHandle<IResourceLocator> InitializeAsync(bool autoReleaseHandle) =>
             ResourceManager.Done<IResourceLocator>(null, new Exception("Addressables: there is no content catalogue in this player"));
+        // nothing is held, so there is nothing to release
+        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) { }
         public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key) => ResourceManager.Done<TObject>(default, new InvalidKeyException(key, typeof(TObject)));
         // nothing is cached, so there is nothing to clear
         public static AsyncOperationHandle<bool> ClearDependencyCacheAsync(object key, bool autoReleaseHandle) => ResourceManager.Done(true, null);
