@@ -150,7 +150,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 						{
 							arrive = false;
 
-							if (targets[currentTarget + 1].timeLimit > 0f)
+							if (targets[targetForCheck + 1].timeLimit > 0f)
 							{
 								txt_timelimit_name.text = LocalDictionary.dictionary["departure"];
 								txt_timelimit.text = Mathf.Floor(timeDeparture / 60f).ToString("00") + ":" + Mathf.Floor(timeDeparture % 60f).ToString("00");
