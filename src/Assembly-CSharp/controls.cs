@@ -534,7 +534,7 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 
 	// Token: 0x06000071 RID: 113 RVA: 0x00003AA8 File Offset: 0x00001CA8
 	private void OnDestroy() {
-		if (CTRL != null) {
+		if (CTRL == this) {
 			CTRL = null;
 		}
 	}

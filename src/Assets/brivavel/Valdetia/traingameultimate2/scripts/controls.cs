@@ -16,6 +16,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		if (CTRL != null)
 		{
 			Destroy(CTRL);
+			CTRL = this;
 		}
 		else
 		{
