@@ -12,6 +12,7 @@ public partial class PathAnalizer : MonoBehaviour {
         if (PA != null) 
         { 
             UnityEngine.Object.Destroy(PA); 
+            PA = this;
         } 
         else 
         { 

@@ -195,7 +195,7 @@ public partial class PathAnalizer : MonoBehaviour
     private void OnDestroy()
     {
 
-        if (PA != null)
+        if (PA == this)
         {
             PA = null;
         }
