@@ -48,7 +48,7 @@ public class rotation_switch : MonoBehaviour {
     float tresh = 0.015f;
 
     void OnDestroy() {
-        if (RS != null) {
+        if (RS == this) {
             RS = null;
         }
     }
@@ -231,6 +231,7 @@ public class rotation_switch : MonoBehaviour {
     void Start() {
         if (RS != null) {
             Destroy(RS);
+            RS = this;
         } else {
             RS = this;
         }
