@@ -36,7 +36,7 @@ public class ObjectsGenerator : MonoBehaviour
 	private AudioListener audiolistener;
 	void OnDestroy()
     {
-        if (OG != null)
+        if (OG == this)
         {
             OG = null;
         }
@@ -729,6 +729,7 @@ public class ObjectsGenerator : MonoBehaviour
         if (OG != null)
         {
             Destroy(OG);
+            OG = this;
         }
         else
         {
