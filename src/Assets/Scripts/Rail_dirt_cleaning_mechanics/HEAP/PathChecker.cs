@@ -22,6 +22,7 @@ public class PathChecker : MonoBehaviour
         if (PC != null)
         {
             Destroy(PC);
+            PC = this;
         }
         else
         {
