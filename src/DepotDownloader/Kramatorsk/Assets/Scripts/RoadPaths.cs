@@ -48,7 +48,7 @@ public class RoadPaths : MonoBehaviour {
 
     void OnDestroy()
     {
-        if(RP != null) RP = null;
+        if(RP == this) RP = null;
     }
 
     void Awake()
@@ -56,6 +56,7 @@ public class RoadPaths : MonoBehaviour {
         if (RP != null)
         {
             Destroy(RP);
+            RP = this;
         }
         else RP = this;
 
