@@ -19,7 +19,7 @@ public class Messages : MonoBehaviour, IDataPersistence
 
     void OnDestroy()
     {
-        if (MES != null)
+        if (MES == this)
         {
             MES = null;
         }
@@ -427,6 +427,7 @@ public class Messages : MonoBehaviour, IDataPersistence
         if (MES != null)
         {
             Destroy(MES);
+            MES = this;
         }
         else
         {
