@@ -79,13 +79,14 @@ public class Snowdrifts : MonoBehaviour, IDataPersistence {
   void Awake() {
     if (SD != null) {
       GameObject.Destroy(SD);
+      SD = this;
     } else {
       SD = this;
     }
   }
 
   void OnDestroy() {
-    if (SD != null) {
+    if (SD == this) {
       SD = null;
     }
   }
