@@ -17,7 +17,7 @@ public class SavePanel : MonoBehaviour
     // ---------------------------------------
     private void OnDestroy()
     {
-        if (SP != null)
+        if (SP == this)
         {
             SP = null;
         }
@@ -28,8 +28,7 @@ public class SavePanel : MonoBehaviour
 		//singleton
 		if (SP != null)
 			Destroy(SP);
-		else
-			SP = this;
+		SP = this;
 
         //Закрытие панели.
         GameObject.Find("Canvas").transform.Find("Panel_Save").transform.Find("Button_Close_Save").GetComponentInChildren<Button>().onClick.AddListener(ClosePanel);
