@@ -682,8 +682,8 @@ public class MainTrain : MonoBehaviour, IDataPersistence {
 						AsyncOperationHandle<Texture2D> textureHandle = Addressables.LoadAssetAsync<Texture2D>(fullname);
 						if (!textureHandle.IsDone){ yield return textureHandle; }
 						if (textureHandle.Status == AsyncOperationStatus.Failed && textureHandle.OperationException.HResult == -2146233088){
-							var clearTask = Addressables.ClearDependencyCacheAsync(fullname, true);
-							if (!clearTask.IsDone){ yield return textureHandle; }
+							var clearTask = Addressables.ClearDependencyCacheAsync(fullname, false);
+							if (!clearTask.IsDone){ yield return clearTask; }
 							if (clearTask.Status == AsyncOperationStatus.Succeeded){
 								textureHandle = Addressables.LoadAssetAsync<Texture2D>(fullname);
 								if (!textureHandle.IsDone){ yield return textureHandle; }
@@ -714,8 +714,8 @@ public class MainTrain : MonoBehaviour, IDataPersistence {
 							AsyncOperationHandle<Texture2D> textureHandle = Addressables.LoadAssetAsync<Texture2D>(fullname);
 							if (!textureHandle.IsDone){ yield return textureHandle; }
 							if (textureHandle.Status == AsyncOperationStatus.Failed && textureHandle.OperationException.HResult == -2146233088){
-								var clearTask = Addressables.ClearDependencyCacheAsync(fullname, true);
-								if (!clearTask.IsDone){ yield return textureHandle; }
+								var clearTask = Addressables.ClearDependencyCacheAsync(fullname, false);
+								if (!clearTask.IsDone){ yield return clearTask; }
 								if (clearTask.Status == AsyncOperationStatus.Succeeded){
 									textureHandle = Addressables.LoadAssetAsync<Texture2D>(fullname);
 									if (!textureHandle.IsDone){ yield return textureHandle; }
@@ -743,8 +743,8 @@ public class MainTrain : MonoBehaviour, IDataPersistence {
 							AsyncOperationHandle<Texture2D> textureHandle = Addressables.LoadAssetAsync<Texture2D>(fullname);
 							if (!textureHandle.IsDone){ yield return textureHandle; }
 							if (textureHandle.Status == AsyncOperationStatus.Failed && textureHandle.OperationException.HResult == -2146233088){
-								var clearTask = Addressables.ClearDependencyCacheAsync(fullname, true);
-								if (!clearTask.IsDone){ yield return textureHandle; }
+								var clearTask = Addressables.ClearDependencyCacheAsync(fullname, false);
+								if (!clearTask.IsDone){ yield return clearTask; }
 								if (clearTask.Status == AsyncOperationStatus.Succeeded){
 									textureHandle = Addressables.LoadAssetAsync<Texture2D>(fullname);
 									if (!textureHandle.IsDone){ yield return textureHandle; }
