@@ -272,7 +272,7 @@ public class FreeTrainForMenu : MonoBehaviour
                             {
                                 if (textureHandle.OperationException.HResult == -2146233088)
                                 {
-                                    var clearhandle = Addressables.ClearDependencyCacheAsync(fullname, true);
+                                    var clearhandle = Addressables.ClearDependencyCacheAsync(fullname, false);
                                     if (!clearhandle.IsDone)
                                     {
                                         yield return clearhandle;
@@ -340,7 +340,7 @@ public class FreeTrainForMenu : MonoBehaviour
                                 {
                                     if (textureHandle.OperationException.HResult == -2146233088)
                                     {
-                                        var clearhandle = Addressables.ClearDependencyCacheAsync(fullname, true);
+                                        var clearhandle = Addressables.ClearDependencyCacheAsync(fullname, false);
                                         if (!clearhandle.IsDone)
                                         {
                                             yield return clearhandle;
@@ -402,7 +402,7 @@ public class FreeTrainForMenu : MonoBehaviour
                                 {
                                     if (textureHandle.OperationException.HResult == -2146233088)
                                     {
-                                        var clearhandle = Addressables.ClearDependencyCacheAsync(fullname, true);
+                                        var clearhandle = Addressables.ClearDependencyCacheAsync(fullname, false);
                                         if (!clearhandle.IsDone)
                                         {
                                             yield return clearhandle;
