@@ -427,6 +427,8 @@ public partial class PathAnalizer : MonoBehaviour {
         pathfind_increment_change = new bool[semaphore.Length, 4];
         pathfind_train_direction = new int[semaphore.Length, 4];
 
+        if (!Application.isPlaying)
+            return;
         Instantiate(Resources.Load("interface")); //create interface objects
         ctrl = GameObject.Find("Interface Camera").GetComponent<controls>(); // ссылка на класс контроля       
         display_target_station =  GameObject.Find("display_target_station");
