@@ -701,6 +701,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         }
         generate_random_passenger_task_running = true;
         yield return null;
+        var reserved_target = currentTarget >= 0 ? targets[currentTarget] : null;
         for (int i = 0; i < number_of_tasks; i++)
         {
             bool task_not_generated = true;
@@ -787,9 +788,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
         }
         if (number_of_tasks == 2)
         {
-            if (target_path_reserved == true)
+            if (target_path_reserved == true && reserved_target != null)
             {
-                pathanalizer.dereserve_station_path(targets[currentTarget].station, targets[currentTarget].path, last_train_id);
+                pathanalizer.dereserve_station_path(reserved_target.station, reserved_target.path, last_train_id);
                 target_path_reserved = false;
             }
             StopCoroutine("Check_Target_Pereodicaly");
@@ -932,6 +933,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             }
         }
         yield return null;
+        var reserved_target = currentTarget >= 0 ? targets[currentTarget] : null;
         if (check_if_wagons_from_the_same_freetrain == true)
         {
             targets[1] = new Targets(2, -1, -1, 0f, 100f, freetrain_temp.gameObject, freetrain_temp.gameObject.name, -100f, -100f, -100f, 0f, false);
@@ -951,9 +953,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
         targets[2].wagons_tc_full = targets[2].wagons_tc;
         yield return null;
 
-        if (target_path_reserved == true)
+        if (target_path_reserved == true && reserved_target != null)
         {
-            pathanalizer.dereserve_station_path(targets[currentTarget].station, targets[currentTarget].path, last_train_id);
+            pathanalizer.dereserve_station_path(reserved_target.station, reserved_target.path, last_train_id);
             target_path_reserved = false;
         }
         StopCoroutine("Check_Target_Pereodicaly");
