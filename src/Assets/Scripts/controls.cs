@@ -181,6 +181,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 }
             }
         yield return null;
+        var reserved_target = currentTarget >= 0 ? targets[currentTarget] : null;
         
         if (check_if_wagons_from_the_same_freetrain)
             targets[1] = new Targets(2, -1, -1, 0f, 100f, freetrain_temp.gameObject, freetrain_temp.gameObject.name);
@@ -200,9 +201,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             targets[i] = new Targets(-100, -1, -1, 0f, 100f, null, "none");
         }
-        if (target_path_reserved)
+        if (target_path_reserved && reserved_target != null)
         {
-            pathanalizer.dereserve_station_path(targets[currentTarget].station, targets[currentTarget].path, last_train_id);
+            pathanalizer.dereserve_station_path(reserved_target.station, reserved_target.path, last_train_id);
             target_path_reserved = false;
         }
         StopCoroutine("Check_Target_Pereodicaly");
