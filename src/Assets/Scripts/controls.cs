@@ -50,8 +50,21 @@ public partial class controls : MonoBehaviour, IDataPersistence
         int start = 0, end = 100;
         bool station_not_found;
         bool task_not_generated = true;
+        int count_try = 0;
         while (task_not_generated)
         {
+            if (++count_try > 500)
+            {
+                freetrain_temp = null;
+                if (minimap_enabled)
+                    minimap(false, false);
+                if (messagesPanel.activeSelf)
+                    messages();
+                ScreenMessages.SM.AddScreenMessage(LocalDictionary.dictionary["task_is_not_generated"], 1);
+                pathanalizer.displaytarget_by_num_queue(-1, 0, 1f);
+                generate_random_task_running = false;
+                yield break;
+            }
             index_temp = Random.Range(0, trains.Length - 1);
             if (trains[index_temp].name.Contains("FreeTrain") | preselected_freetrain)
             {
