@@ -99,12 +99,14 @@ public partial class controls : MonoBehaviour, IDataPersistence
                     if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == 2 && targets[i].station == 1)
                     {
                         i++;
-                        while (targets[i].type != 1)
+                        while (i < targets.Length && targets[i].type != 1)
                         {   
                             i++;
                             if(i >= targets.Length)
                             break;
                         }
+                        if (i >= targets.Length)
+                            break;
                         if (targets[i].completeTime < -99)
                         {
                             currentTarget = i - 1;
@@ -257,12 +259,14 @@ public partial class controls : MonoBehaviour, IDataPersistence
                         else if (targets[i].gameobject.name == train.wagon_tc[train.index_for_target].ft.name && targets[i].type == 2 && targets[i].station == 1)
                         {
                             i++;
-                            while (targets[i].type != 1)
+                            while (i < targets.Length && targets[i].type != 1)
                             {
                                 i++;
                                 if (i >= targets.Length)
                                     break;
                             }
+                            if (i >= targets.Length)
+                                break;
                             targets[i].completeTime = -100;
                             if (firstcomplete)
                             {
