@@ -104,6 +104,38 @@ public class MissionTests : MissionTest
         AssertNoErrors();
     }
 
+    // the log's random tasks once a freight task's cut is coupled: a passenger task releases the depot track that the freight
+    // target held, and a freight task that finds no free cargo track says so
+    [Fact]
+    public void RandomTasksAfterACoupledFreightTask()
+    {
+        LoadLevel("fp_level_1", freeplay: link => link.task = "task_free_hunt");
+        Tap(Free(1).wagon_tc[0], held: true);
+        InUi("Button_Minimap").GetComponent<Button>().onClick.Invoke();
+        Click("Button_2_v2");                                          // freight: the cisterns to the depot, station 4
+        Frames(300);
+        Press("SwitchTrack");
+        DriveTo(() => Train.pos.x > -100f);
+        CreepTo(Free(1));
+        Press("Couple");
+        Frames(300);
+        Assert.True(PathAnalizer.PA.check_reserve_station_path(4, 1, Train.train_id));
+
+        Press("Messages");
+        Click("Button_Action_1");
+        Click("Button_1_v2");
+        Frames(300);
+        AssertNoErrors();
+        Assert.Equal(1, Ctrl.currentTarget);
+        Assert.False(PathAnalizer.PA.check_reserve_station_path(4, 1, Train.train_id));
+
+        Press("Messages");
+        Click("Button_Action_1");
+        Click("Button_2_v2");
+        Until(() => Logged("task_is_not_generated"), 1000);
+        Assert.True(Logged("task_is_not_generated"));
+    }
+
     // G8: a cut pushed towards the hump and uncoupled rolls over the braker, which sets the switch beyond it to the track of
     // the cut's wagon type and, as a retarder, slows the cut to its limit
     [Fact]
