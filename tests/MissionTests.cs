@@ -104,6 +104,18 @@ public class MissionTests : MissionTest
         AssertNoErrors();
     }
 
+    // free hunt whose targets the level makes from its trains (first target -1234), the trains placed at random: level_1's
+    // one cargo track (the depot, station 4) is in use, so the placement stops looking instead of drawing for ever
+    [Fact]
+    public void GeneratedFreeHuntWithRandomPlacement()
+    {
+        PlayerPrefs.SetInt(Menu.random_placement, 1);
+        LevelData("Freeplay/fp_level_1_task_free_hunt_all", "17:1\n-1234:-1:-1:none");
+        LoadLevel("fp_level_1", freeplay: link => link.task = "task_free_hunt_all");
+        Assert.Equal(32, Ctrl.targets.Length);
+        AssertNoErrors();
+    }
+
     // the log's random tasks once a freight task's cut is coupled: a passenger task releases the depot track that the freight
     // target held, and a freight task that finds no free cargo track says so
     [Fact]
