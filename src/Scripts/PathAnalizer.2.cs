@@ -12,6 +12,7 @@ public partial class PathAnalizer : MonoBehaviour {
         if (PA != null) 
         { 
             UnityEngine.Object.Destroy(PA); 
+            PA = this;
         } 
         else 
         { 
@@ -335,8 +336,9 @@ public partial class PathAnalizer : MonoBehaviour {
                 {
                     var prev = get_prev_point(stationBlockers[i].points[j], 1);
                     if (semaphore[prev] != -1 && 
-                        !switch_in_same_direction[semaphore_switches_next[semaphore[prev]][0]] && 
                         semaphore_switches_next[semaphore[prev]].Length == 1 && 
+                        !switch_in_same_direction[semaphore_switches_next[semaphore[prev]][0]] && 
+                        switch_to_station_type[semaphore_switches_next[semaphore[prev]][0]].Length > 0 &&
                         switch_to_station_type[semaphore_switches_next[semaphore[prev]][0]][0] == 2)
                     {
                         stationBlockers[i].needEarlyReserve = switch_to_station_type[semaphore_switches_next[semaphore[prev]][0]][0];
@@ -425,6 +427,8 @@ public partial class PathAnalizer : MonoBehaviour {
         pathfind_increment_change = new bool[semaphore.Length, 4];
         pathfind_train_direction = new int[semaphore.Length, 4];
 
+        if (!Application.isPlaying)
+            return;
         Instantiate(Resources.Load("interface")); //create interface objects
         ctrl = GameObject.Find("Interface Camera").GetComponent<controls>(); // ссылка на класс контроля       
         display_target_station =  GameObject.Find("display_target_station");

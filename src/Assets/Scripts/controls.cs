@@ -50,8 +50,21 @@ public partial class controls : MonoBehaviour, IDataPersistence
         int start = 0, end = 100;
         bool station_not_found;
         bool task_not_generated = true;
+        int count_try = 0;
         while (task_not_generated)
         {
+            if (++count_try > 500)
+            {
+                freetrain_temp = null;
+                if (minimap_enabled)
+                    minimap(false, false);
+                if (messagesPanel.activeSelf)
+                    messages();
+                ScreenMessages.SM.AddScreenMessage(LocalDictionary.dictionary["task_is_not_generated"], 1);
+                pathanalizer.displaytarget_by_num_queue(-1, 0, 1f);
+                generate_random_task_running = false;
+                yield break;
+            }
             index_temp = Random.Range(0, trains.Length - 1);
             if (trains[index_temp].name.Contains("FreeTrain") | preselected_freetrain)
             {
@@ -181,6 +194,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 }
             }
         yield return null;
+        var reserved_target = currentTarget >= 0 ? targets[currentTarget] : null;
         
         if (check_if_wagons_from_the_same_freetrain)
             targets[1] = new Targets(2, -1, -1, 0f, 100f, freetrain_temp.gameObject, freetrain_temp.gameObject.name);
@@ -200,9 +214,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
         {
             targets[i] = new Targets(-100, -1, -1, 0f, 100f, null, "none");
         }
-        if (target_path_reserved)
+        if (target_path_reserved && reserved_target != null)
         {
-            pathanalizer.dereserve_station_path(targets[currentTarget].station, targets[currentTarget].path, last_train_id);
+            pathanalizer.dereserve_station_path(reserved_target.station, reserved_target.path, last_train_id);
             target_path_reserved = false;
         }
         StopCoroutine("Check_Target_Pereodicaly");

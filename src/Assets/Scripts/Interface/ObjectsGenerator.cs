@@ -36,7 +36,7 @@ public class ObjectsGenerator : MonoBehaviour
 	private AudioListener audiolistener;
 	void OnDestroy()
     {
-        if (OG != null)
+        if (OG == this)
         {
             OG = null;
         }
@@ -729,6 +729,7 @@ public class ObjectsGenerator : MonoBehaviour
         if (OG != null)
         {
             Destroy(OG);
+            OG = this;
         }
         else
         {
@@ -740,6 +741,8 @@ public class ObjectsGenerator : MonoBehaviour
         panel = GameObject.Find("Panel_Progress");
         slider = GameObject.Find("Slider_Progress").GetComponent<Slider>();
         slider.value = 0f;
+        if (!Application.isPlaying)
+            return;
         Time.timeScale = 0f;
         if (!controls.CTRL.realistic_mode_value)
             Yellow_speed_limit = -1f;
