@@ -59,8 +59,8 @@ public static class LevelScene
     /// <summary>The scene's FreeTrainGenerator: trains "FreeTrain_1".. (ids 11001..) of the prefabs "prefab/NAME", each with its head
     /// at point <c>cur</c> (direction +1) moved by <c>shift</c> metres.</summary>
     public static void FreeTrains(params (string prefab, int cur, float shift)[] trains) =>
-        new GameObject("FreeTrainGenerator").AddComponent<FreeTrainGenerator>().freevrera = trains.Select((t, n) =>
-            new FreevreRaToGenerate("FreeTrain_" + (n + 1), Resources.Load<GameObject>("prefab/" + t.prefab), 11001 + n, t.cur, 1, t.shift, 0)).ToArray();
+        new GameObject("FreeTrainGenerator").AddComponent<FreeTrainGenerator>().freetrains = trains.Select((t, n) =>
+            new FreeTrainsToGenerate("FreeTrain_" + (n + 1), Resources.Load<GameObject>("prefab/" + t.prefab), 11001 + n, t.cur, 1, t.shift, 0)).ToArray();
 
     // ---- the scene: DataSettings -> PathAnalizer -> (interface: controls) -> ObjectsGenerator
     static void BuildScene()

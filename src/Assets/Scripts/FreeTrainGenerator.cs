@@ -5,7 +5,7 @@ using UnityEngine;
 /// Атрибуты поездов, статических и фоновых
 /// Конструктор, для однотипного определения нужынх типов
 /// </summary>
-public class FreevreRaToGenerate
+public class FreeTrainsToGenerate
 {
     public string name;
     public GameObject gameobject;
@@ -27,7 +27,7 @@ public class FreevreRaToGenerate
     /// <param name="_start_increment">Стартовый инкремент</param>
     /// <param name="_start_speed">Стартовая скорость</param>
     /// <param name="_texture_version">версия текстуры</param>
-    public FreevreRaToGenerate(string _name, GameObject _gameobject, int _train_id, int _start_cur, int _start_increment, float _start_speed, int _texture_version)
+    public FreeTrainsToGenerate(string _name, GameObject _gameobject, int _train_id, int _start_cur, int _start_increment, float _start_speed, int _texture_version)
     {
         name = _name;
         gameobject = _gameobject;
@@ -41,21 +41,21 @@ public class FreevreRaToGenerate
 
 public class FreeTrainGenerator : MonoBehaviour
 {
-    public FreevreRaToGenerate[] freevrera;
+    public FreeTrainsToGenerate[] freetrains;
 
     private void Awake()
     {
         //Пробегаемся по всем необходимым поездам, чтобы определить кол-во и окружение
-        for (int i = 0; i < freevrera.Length; i++)
+        for (int i = 0; i < freetrains.Length; i++)
         {
             //Создаем объект с экземляром класса
-            FreeTrain instance = Instantiate(freevrera[i].gameobject).GetComponent<FreeTrain>();
-            instance.name = freevrera[i].name;
-            instance.train_id = freevrera[i].train_id;
-            instance.start_cur = freevrera[i].start_cur;
-            instance.start_increment = freevrera[i].start_increment;
-            instance.start_speed = freevrera[i].start_speed;
-            instance.texture_version = freevrera[i].texture_version;
+            FreeTrain instance = Instantiate(freetrains[i].gameobject).GetComponent<FreeTrain>();
+            instance.name = freetrains[i].name;
+            instance.train_id = freetrains[i].train_id;
+            instance.start_cur = freetrains[i].start_cur;
+            instance.start_increment = freetrains[i].start_increment;
+            instance.start_speed = freetrains[i].start_speed;
+            instance.texture_version = freetrains[i].texture_version;
         }
     }
 }

@@ -76,7 +76,7 @@ public class Messages : MonoBehaviour, IDataPersistence
     private void random_task_generate()
     {
         AudioManager.AM.Play_UI_Sound_Unpaused(AudioManager.AM.menu_click);
-        controls.CTRL.ResetFreevreRaelection();
+        controls.CTRL.ResetFreeTrainSelection();
         controls.CTRL.random_task_selection_window();
     }
 

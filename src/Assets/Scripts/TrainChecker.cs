@@ -123,11 +123,11 @@ public class TrainChecker : MonoBehaviour, IDataPersistence
 			next_block_point_last[i] = -1;
 			checktimelast[i] = -1;
 		}
-		Invoke("InitFreevreRaArrays", 0.01f);
+		Invoke("InitFreeTrainsArrays", 0.01f);
 
 	}
 
-	void InitFreevreRaArrays() {
+	void InitFreeTrainsArrays() {
 		ft = FindObjectsOfType<FreeTrain>();
 		for (int i = 0; i < ft.Length; i++) {
 			ids_dict_ft.Add(ft[i].train_id, i);

@@ -227,7 +227,7 @@ public class DataPersistenceManager : MonoBehaviour
         return -1;
     }
 
-    public int GetFreevreRaeedAndTextureByName(string name, out int texture_version)
+    public int GetFreeTrainSeedAndTextureByName(string name, out int texture_version)
     {
         texture_version = -1000;
 

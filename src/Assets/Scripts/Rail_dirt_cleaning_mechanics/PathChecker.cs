@@ -38,14 +38,14 @@ public class PathChecker : MonoBehaviour
     void delete_trains()
     {
         DummyTrain[] dummytrains = GameObject.FindObjectsOfType<DummyTrain>();
-        FreeTrain[] freevrera = GameObject.FindObjectsOfType<FreeTrain>();
+        FreeTrain[] freetrains = GameObject.FindObjectsOfType<FreeTrain>();
         for (int i = 0; i < dummytrains.Length; i++)
         {
             dummytrains[i].gameObject.SetActive(false);
         }
-        for (int i = 0; i < freevrera.Length; i++)
+        for (int i = 0; i < freetrains.Length; i++)
         {
-            if (freevrera[i].gameObject != controls.CTRL.train.gameObject) freevrera[i].gameObject.SetActive(false);
+            if (freetrains[i].gameObject != controls.CTRL.train.gameObject) freetrains[i].gameObject.SetActive(false);
         }
     }
 

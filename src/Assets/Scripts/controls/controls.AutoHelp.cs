@@ -83,7 +83,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         if (minimap_follow_train_status == true) minimap_follow_train();
         yield return delay;
         StartCoroutine("mission_auto_help");
-        PreparevreRawitchTarget();
+        PrepareTrainSwitchTarget();
         // идем добывать
         while (currentTarget < 2)
 

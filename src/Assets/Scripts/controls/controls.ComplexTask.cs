@@ -74,7 +74,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		int curstation = 0;
 		int curpath = 0;
 		int available_direction = 0;
-		int number_of_frevrera_to_move = 0;
+		int number_of_freetrains_to_move = 0;
 		int number_of_paths_selected = 0;
 		int wagonCount = 0;
 		int iterstation = 0;
@@ -85,7 +85,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		Vector3 pos;
 		Vector3 station_direction;
 		List<Free_Station_Path> free_station_path = null;
-		System.Collections.Generic.List<FreeTrain> freevrera = new System.Collections.Generic.List<FreeTrain>();
+		System.Collections.Generic.List<FreeTrain> freetrains = new System.Collections.Generic.List<FreeTrain>();
 		TrainCollisionMain[] wagons_tc = null;
 		List<int> path_selected_indexes = new List<int>();
 		bool[] path_is_selected = new bool[0];
@@ -201,28 +201,28 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		pos = Vector3.Dot(Vector3.Normalize(freetrain_temp.wagon_pos[0] - freetrain_temp.wagon_pos_2[0]), station_direction) > 0.95f ? freetrain_temp.wagon_pos[0] : freetrain_temp.wagon_pos_2[freetrain_temp.Real_wagon_count - 1];
 		FreeTrain freetrainahead;
 		while (pathanalizer.is_freetrain_ahead_on_station(pos, station_direction, curstation, curpath, out freetrainahead)
-			&& freevrera.Count < 9)
+			&& freetrains.Count < 9)
 		{
-			freevrera.Add(freetrainahead);
+			freetrains.Add(freetrainahead);
 			length += freetrainahead.calculate_train_length();
 			pos = Vector3.SqrMagnitude(pos - freetrainahead.wagon_pos[0]) > Vector3.SqrMagnitude(pos - freetrainahead.wagon_pos_2[freetrainahead.Real_wagon_count - 1]) ? freetrainahead.wagon_pos[0] : freetrainahead.wagon_pos_2[freetrainahead.Real_wagon_count - 1];
 			wagonCount += freetrainahead.Real_wagon_count;
 			yield return null;
 		}
-		if (freevrera.Count > 0)
+		if (freetrains.Count > 0)
 		{
-			freevrera.Reverse();
-			freevrera.Add(freetrain_temp);
+			freetrains.Reverse();
+			freetrains.Add(freetrain_temp);
 			length += freetrain_temp.calculate_train_length();
 
-			if (freevrera.Count > 0 && wagonCount > DataSettings.DS.Max_wagon_count - train.Real_wagon_count)
+			if (freetrains.Count > 0 && wagonCount > DataSettings.DS.Max_wagon_count - train.Real_wagon_count)
 			{
 				while (wagonCount > DataSettings.DS.Max_wagon_count - train.Real_wagon_count)
 				{
-					wagonCount -= freevrera[number_of_frevrera_to_move].Real_wagon_count;
-					length -= freevrera[number_of_frevrera_to_move].calculate_train_length();
-					number_of_frevrera_to_move++;
-					if (number_of_frevrera_to_move > 200)
+					wagonCount -= freetrains[number_of_freetrains_to_move].Real_wagon_count;
+					length -= freetrains[number_of_freetrains_to_move].calculate_train_length();
+					number_of_freetrains_to_move++;
+					if (number_of_freetrains_to_move > 200)
 					{
 						if (minimap_enabled)
 						{
@@ -238,17 +238,17 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		}
 		else
 		{
-			freevrera.Add(freetrain_temp);
+			freetrains.Add(freetrain_temp);
 
 			length += freetrain_temp.calculate_train_length();
 			pos = Vector3.Dot(Vector3.Normalize(freetrain_temp.wagon_pos[0] - freetrain_temp.wagon_pos_2[0]), station_direction) < -0.95f ? freetrain_temp.wagon_pos[0] : freetrain_temp.wagon_pos_2[freetrain_temp.Real_wagon_count - 1];
 			while (pathanalizer.is_freetrain_ahead_on_station(pos, -station_direction, curstation, curpath, out freetrainahead)
-				&& freevrera.Count < 10
+				&& freetrains.Count < 10
 				&& UnityEngine.Random.value > 0.3f)
 			{
 				if (wagonCount + freetrainahead.Real_wagon_count >= DataSettings.DS.Max_wagon_count - train.Real_wagon_count || !freetrainahead.name.Contains("FreeTrain"))
 					break;
-				freevrera.Add(freetrainahead);
+				freetrains.Add(freetrainahead);
 				length += freetrainahead.calculate_train_length();
 				pos = Vector3.SqrMagnitude(pos - freetrainahead.wagon_pos[0]) > Vector3.SqrMagnitude(pos - freetrainahead.wagon_pos_2[freetrainahead.Real_wagon_count - 1]) ? freetrainahead.wagon_pos[0] : freetrainahead.wagon_pos_2[freetrainahead.Real_wagon_count - 1];
 				wagonCount += freetrainahead.Real_wagon_count;
@@ -258,7 +258,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 		yield return null;
 
-		if (number_of_frevrera_to_move > 0)
+		if (number_of_freetrains_to_move > 0)
 		{
 			if (!preselected_freetrain)
 			{
@@ -308,7 +308,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 						{
 							if (wagonCount + freetrainahead2.Real_wagon_count >= DataSettings.DS.Max_wagon_count - train.Real_wagon_count || !freetrainahead2.name.Contains("FreeTrain"))
 								break;
-							freevrera.Add(freetrainahead2);
+							freetrains.Add(freetrainahead2);
 							length += freetrainahead2.calculate_train_length();
 							pos = Vector3.Dot(Vector3.Normalize(freetrainahead2.wagon_pos[0] - freetrainahead2.wagon_pos_2[0]), station_direction) > 0.95f ? freetrainahead2.wagon_pos[0] : freetrainahead2.wagon_pos_2[freetrainahead2.Real_wagon_count - 1];
 							wagonCount += freetrainahead2.Real_wagon_count;
@@ -350,7 +350,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 			yield break;
 		}
-		pathanalizer.get_point_station_and_path(freevrera[freevrera.Count - 1].cur, 3, out curstation, out curpath, out available_direction);
+		pathanalizer.get_point_station_and_path(freetrains[freetrains.Count - 1].cur, 3, out curstation, out curpath, out available_direction);
 		movement_direction_int = Vector3.Dot(station_direction, Vector3.Normalize(pathanalizer.points[pathanalizer.stations[curstation][curpath * 2 + 1]] - pathanalizer.points[pathanalizer.stations[curstation][curpath * 2]])) > 0.95 ? 1 : -1;
 		yield return null;
 
@@ -414,7 +414,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 				{
 					if (pathanalizer.station_type[t][0] == 3 && pathanalizer.station_usage[stationnum] == 0)
 					{
-						if (Vector3.Distance(freevrera[0].pos, pathanalizer.points[t]) < 6000) // исключаем ближние к фризу точки
+						if (Vector3.Distance(freetrains[0].pos, pathanalizer.points[t]) < 6000) // исключаем ближние к фризу точки
 						{
 							yield return null;
 							continue;
@@ -429,7 +429,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 							routeGenerationState = 0;
 							do
 							{
-								StartCoroutine(pathanalizer.FindPath(freevrera[freevrera.Count - 1].cur, point, -1, 0, Vector3.zero, length, movement_direction_int, 0, null, 7, 3, 2000, 1500, -movement_direction_int, train.electricity_type));
+								StartCoroutine(pathanalizer.FindPath(freetrains[freetrains.Count - 1].cur, point, -1, 0, Vector3.zero, length, movement_direction_int, 0, null, 7, 3, 2000, 1500, -movement_direction_int, train.electricity_type));
 								yield return delay_1sec_realtime;
 							} while (routeGenerationState == 1);
 							while (routeGenerationState < 2)
@@ -450,7 +450,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 									if (route.forward_direction[f])
 									{
 										int station = pathanalizer.find_station_by_route_point(route.point[f], out int point1, out int point2);
-										if (station != -1 && station != stationnum && Vector3.Distance(pathanalizer.points[point1], freevrera[0].pos) > 2000 && Vector3.Distance(pathanalizer.points[point2], freevrera[0].pos) > 2000)
+										if (station != -1 && station != stationnum && Vector3.Distance(pathanalizer.points[point1], freetrains[0].pos) > 2000 && Vector3.Distance(pathanalizer.points[point2], freetrains[0].pos) > 2000)
 										{
 											stations_on_path.Add(new Station_On_Path(station, point1, point2));
 										}
@@ -538,21 +538,21 @@ public partial class controls : MonoBehaviour, IDataPersistence
 								{
 									wagons_tc = new TrainCollisionMain[wagonCount];
 									c = 0;
-									for (int f11 = 0; f11 < freevrera.Count; f11++)
+									for (int f11 = 0; f11 < freetrains.Count; f11++)
 									{
-										if (Vector3.Dot(Vector3.Normalize(freevrera[f11].pos - freevrera[f11].pos_for_reverse), station_direction) > 0.95f)
+										if (Vector3.Dot(Vector3.Normalize(freetrains[f11].pos - freetrains[f11].pos_for_reverse), station_direction) > 0.95f)
 										{
-											for (int f22 = 0; f22 < freevrera[f11].Real_wagon_count; f22++)
+											for (int f22 = 0; f22 < freetrains[f11].Real_wagon_count; f22++)
 											{
-												wagons_tc[c] = freevrera[f11].wagon_tc[f22];
+												wagons_tc[c] = freetrains[f11].wagon_tc[f22];
 												c++;
 											}
 										}
 										else
 										{
-											for (int f22 = 0; f22 < freevrera[f11].Real_wagon_count; f22++)
+											for (int f22 = 0; f22 < freetrains[f11].Real_wagon_count; f22++)
 											{
-												wagons_tc[c] = freevrera[f11].wagon_tc[freevrera[f11].Real_wagon_count - f22 - 1];
+												wagons_tc[c] = freetrains[f11].wagon_tc[freetrains[f11].Real_wagon_count - f22 - 1];
 												c++;
 											}
 										}
@@ -801,7 +801,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		}
 		yield return null;
 
-		if (freevrera.Count + number_of_paths_selected < 3)
+		if (freetrains.Count + number_of_paths_selected < 3)
 		{
 			if (!preselected_freetrain)
 			{
@@ -814,11 +814,11 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		var reserved_target = currentTarget >= 0 ? targets[currentTarget] : null;
 		string target_string = "";
 		wagonCount = 0;
-		trainsCount = freevrera.Count;
+		trainsCount = freetrains.Count;
 
 		for (int t5 = 0; t5 < trainsCount; t5++)
 		{
-			if (!freevrera[t5].enabled)
+			if (!freetrains[t5].enabled)
 			{
 				freetrain_temp = null;
 
@@ -837,18 +837,18 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		iterstation = 0;
 		while (iterstation < trainsCount)
 		{
-			wagonCount += freevrera[iterstation].Real_wagon_count;
-			for (int k = 0; k < freevrera[iterstation].Real_wagon_count; k++)
+			wagonCount += freetrains[iterstation].Real_wagon_count;
+			for (int k = 0; k < freetrains[iterstation].Real_wagon_count; k++)
 			{
-				if (!target_string.Contains(freevrera[iterstation].wagon_tc[k].ft.name))
+				if (!target_string.Contains(freetrains[iterstation].wagon_tc[k].ft.name))
 				{
-					target_string += freevrera[iterstation].wagon_tc[k].ft.name + " ";
+					target_string += freetrains[iterstation].wagon_tc[k].ft.name + " ";
 				}
 			}
 
 			yield return null;
 
-			pathanalizer.get_point_station_and_path(freevrera[iterstation].cur, 3, out curstation, out curpath, out available_direction);
+			pathanalizer.get_point_station_and_path(freetrains[iterstation].cur, 3, out curstation, out curpath, out available_direction);
 			if (curstation != -1)
 			{
 				movement_direction_int = Vector3.Dot(station_direction, Vector3.Normalize(pathanalizer.points[pathanalizer.stations[curstation][curpath * 2 + 1]] - pathanalizer.points[pathanalizer.stations[curstation][curpath * 2]])) > 0.95 ? 1 : -1;
@@ -929,7 +929,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 		for (int ga = 0; ga < trainsCount; ga++)
 		{
-			if (!freevrera[ga].enabled)
+			if (!freetrains[ga].enabled)
 			{
 				pathanalizer.displaytarget_by_num_queue(-1);
 

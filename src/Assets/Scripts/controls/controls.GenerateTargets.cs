@@ -85,7 +85,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         }
         return false;
     }
-    private void SetRandomPositionsOfFreevrera()
+    private void SetRandomPositionsOfFreetrains()
     {
         for (int j = 0; j < trains.Length; j++) { 
         if (trains[j].name.Contains("FreeTrain") && !trains[j].name.Contains("vosstavitelnii")
@@ -240,7 +240,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         yield return null;
         if (random_placement_value != 0)
         {
-            SetRandomPositionsOfFreevrera();
+            SetRandomPositionsOfFreetrains();
         }
 
         yield return null;

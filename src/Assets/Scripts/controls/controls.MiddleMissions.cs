@@ -561,6 +561,6 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
 		StartCoroutine("mission_auto_help");
 		yield return delay;
-		PreparevreRawitchTarget();
+		PrepareTrainSwitchTarget();
 	}
 }

@@ -440,7 +440,7 @@ public partial class controls : MonoBehaviour, IDataPersistence {
     private void RemoveFreetrainFromMap()
     {
         freetrain_temp.Hide_Train();
-        ResetFreevreRaelection();
+        ResetFreeTrainSelection();
         minimap(false, false);
     }
 

@@ -656,7 +656,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			if (targets[currentTarget].type == 6)
 			{
 				yield return delay;
-				PreparevreRawitchTarget();
+				PrepareTrainSwitchTarget();
 			}
 
 			if (targets[currentTarget].type == 2 || targets[currentTarget].type == 16)
@@ -724,7 +724,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		}
 	}
 
-	private void PreparevreRawitchTarget()
+	private void PrepareTrainSwitchTarget()
 	{
 		if (targets[currentTarget].wagons_tc[0].collision_type == 1)
 		{

@@ -391,7 +391,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         dialog_panel_v2.SetActive(true);
     }
 
-    public void ResetFreevreRaelection()
+    public void ResetFreeTrainSelection()
     {
         freetrain_temp = null;
     }
@@ -532,7 +532,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             ftmaintrainpool[maintrainNum].wagon[i] = freetrain_temp.wagon[i];
             freetrain_temp.wagon_tc[i].train_id_current = ftmaintrainpool[maintrainNum].train_id;
         }
-        ResetFreevreRaelection();
+        ResetFreeTrainSelection();
         minimap(false, false);
     }
 

@@ -375,7 +375,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
                 if (targets[currentTarget].type == 6)
                 {
-                    PreparevreRawitchTarget();
+                    PrepareTrainSwitchTarget();
                 }
 
                 if (targets[currentTarget].type == 13)
@@ -1137,7 +1137,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
             
             if (targets[currentTarget].type == 6)
             {
-                PreparevreRawitchTarget();
+                PrepareTrainSwitchTarget();
             }
 
             if (targets[currentTarget].type == 2)

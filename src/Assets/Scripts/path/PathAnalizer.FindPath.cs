@@ -4,7 +4,7 @@ using UnityEngine;
 
 public partial class PathAnalizer : MonoBehaviour
 {
-    public System.Collections.IEnumerator FindPath(int startPoint,int endPoint, int findStationType,int stationNumberToSkip, Vector3 endPos, float train_length, int train_direction, int train_direction_end, DummyTrain dt, float indirectWayWeightMultiplier, float pathChangeWeightMultiplier, float fromDirectToIncdirectChangeWeightMultiplier, float indirectTrainMovementMultiplier, int startPointNotUse = 0, byte electricityTypeForCheck = 0, bool checkOccupationByFreevrera = false)
+    public System.Collections.IEnumerator FindPath(int startPoint,int endPoint, int findStationType,int stationNumberToSkip, Vector3 endPos, float train_length, int train_direction, int train_direction_end, DummyTrain dt, float indirectWayWeightMultiplier, float pathChangeWeightMultiplier, float fromDirectToIncdirectChangeWeightMultiplier, float indirectTrainMovementMultiplier, int startPointNotUse = 0, byte electricityTypeForCheck = 0, bool checkOccupationByFreetrains = false)
     {
         if (pathfind_running & dt == null)
         {
@@ -344,7 +344,7 @@ public partial class PathAnalizer : MonoBehaviour
                 {
                     total_dist *= notGoHereMult;
                 }
-				if (checkOccupationByFreevrera && checkoccupator(semaphore_next_block_point[semaphore[point]][i])>=10000)
+				if (checkOccupationByFreetrains && checkoccupator(semaphore_next_block_point[semaphore[point]][i])>=10000)
 				{
 					total_dist *= notGoHereMult;
 				}
@@ -456,7 +456,7 @@ public partial class PathAnalizer : MonoBehaviour
                 {
                     total_dist *= notGoHereMult;
                 }
-				if (checkOccupationByFreevrera && checkoccupator(semaphore_prev_block_point[semaphore[point]][i])>=10000)
+				if (checkOccupationByFreetrains && checkoccupator(semaphore_prev_block_point[semaphore[point]][i])>=10000)
 				{
 					total_dist *= notGoHereMult;
 				}

@@ -29,8 +29,8 @@ using Random = System.Random;
 [ExecuteInEditMode]
 public class PathAnalizer_reference : MonoBehaviour
 {
-    public bool find_and_set_freevrera_pos_by_ref= false;
-    public bool update_freevrera_pos = false;
+    public bool find_and_set_freetrains_pos_by_ref= false;
+    public bool update_freetrains_pos = false;
     public bool find_new_statiom_num = false;
     public bool convert_points_string = false;
 
@@ -573,7 +573,7 @@ public class PathAnalizer_reference : MonoBehaviour
     /// <summary>
     /// Подбор ближайших точек для свободных поездов после смены положения поездов
     /// </summary>
-    private void find_and_set_freevrera_position_by_reference()
+    private void find_and_set_freetrains_position_by_reference()
     {
         points_of_real_path = GameObject.Find("path").GetComponent<PathAnalizer>().points;
 
@@ -660,16 +660,16 @@ public class PathAnalizer_reference : MonoBehaviour
                 }
             }
         }
-        find_and_set_freevrera_pos_by_ref = false;
+        find_and_set_freetrains_pos_by_ref = false;
     }
-    private void update_freevrera_position()
+    private void update_freetrains_position()
     {
         FreeTrain[] free_trains = FindObjectsOfType<FreeTrain>();
         for (int i = 0; i < free_trains.Length; i++)
         {
             free_trains[i].set_pos_for_editor();
         }
-        update_freevrera_pos = false;
+        update_freetrains_pos = false;
     }
 
     private void convert_string()
