@@ -491,9 +491,9 @@ public partial class controls : MonoBehaviour, IDataPersistence
 									}
 									for (int t7 = 0; t7 < pathanalizer.stations[stationnum].Length / 2; t7++)
 									{
-										if (pathanalizer.check_path_is_free_between_two_points_and_return_and_free_length(dir, stationnum, t7, route.point[route.point.Length - 1], route.point[route.point.Length - 2], out int start, out int end, out float freelength, out float ignoredlength, out bool suds, out int signal_count))
+										if (pathanalizer.check_path_is_free_between_two_points_and_return_and_free_length(dir, stationnum, t7, route.point[route.point.Length - 1], route.point[route.point.Length - 2], out int start, out int end, out float freelength, out float ignoredlength, out bool fully_free, out int signal_count))
 										{
-											free_station_path.Add(new Free_Station_Path(stationnum, t7, start, end, freelength, ignoredlength, suds, false, true, signal_count));
+											free_station_path.Add(new Free_Station_Path(stationnum, t7, start, end, freelength, ignoredlength, fully_free, false, true, signal_count));
 											free_length_full += freelength;
 											number_of_free_lines_at_last_station++;
 										}

@@ -663,22 +663,22 @@ public partial class controls : MonoBehaviour, IDataPersistence
 
     public bool checked_random_task_exist()
     {
-        bool existadrop = false;
+        bool task_exists = false;
         if (targets[2].type >= 0)
         {
             if (targets[2].completeTime < -99f)
             {
-                existadrop = true;
+                task_exists = true;
             }
         }
         if (targets[1].type == 0)
         {
             if (targets[1].completeTime < -99f)
             {
-                existadrop = true;
+                task_exists = true;
             }
         }
-        return existadrop;
+        return task_exists;
     }
 
     void generate_random_passenger_task_run()

@@ -52,8 +52,8 @@ public partial class PathAnalizer : MonoBehaviour
 					int iterator = -1;
 					for (int i = 0; i < switch_station_points[semaphore_switches_next[semaphore[cur]][0]].Length; i++)
 					{
-						int szaint = switch_station_points[semaphore_switches_next[semaphore[cur]][0]][i];
-						if (!checkoccupation_and_reservation(szaint, train_id))
+						int station_point = switch_station_points[semaphore_switches_next[semaphore[cur]][0]][i];
+						if (!checkoccupation_and_reservation(station_point, train_id))
 						{
 							iterator = i;
 							break;
@@ -543,18 +543,18 @@ public partial class PathAnalizer : MonoBehaviour
 					//One point
 					int sema_test = switch_next[semaphore_switches_prev[semaphore[cur]][0], 1];
 					int next_switch_test = is_switch[sema_test];
-					bool ares = checkoccupation_and_reservation(sema_test, train_id);
+					bool occupied = checkoccupation_and_reservation(sema_test, train_id);
 					bool use_other_point = false;
 					for (int i = 0; i < 3; i++)
 					{
-						if (ares)
+						if (occupied)
 							break;
 
 						if (switch_in_same_direction[next_switch_test])
 						{
 							sema_test = switch_next[next_switch_test, 0];
 							next_switch_test = is_switch[sema_test];
-							ares = checkoccupation_and_reservation(sema_test, train_id);
+							occupied = checkoccupation_and_reservation(sema_test, train_id);
 
 						}
 						else

@@ -706,8 +706,8 @@ public partial class PathAnalizer : MonoBehaviour {
         {
             startPos = p == p2 ? points[p1] : points[p2];
         }
-        int nonp = p == p2 ? p1 : p2;
-        if (station_border[nonp] == -10)
+        int other_point = p == p2 ? p1 : p2;
+        if (station_border[other_point] == -10)
         {
             return false;
         }
