@@ -298,7 +298,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		}
 		focus_image.enabled = false;
 		int templevel = 0;
-		if ((bool)GameObject.Find("Freeplay_link"))
+		if (GameObject.Find("Freeplay_link"))
 		{
 			SceneManager.MoveGameObjectToScene(GameObject.Find("Freeplay_link"), SceneManager.GetActiveScene());
 			SceneManager.MoveGameObjectToScene(GameObject.Find("DataPersistenceManager"), SceneManager.GetActiveScene());
@@ -310,11 +310,11 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			decouple_speed_limit = 14f;
 			GameObject.Find("Image_MISSION_PROGRESS").SetActive(value: false);
 			Full_level_name = Full_level_name + "_" + GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().task + "_" + GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().difficulty;
-			if (GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().train_power_type == 1 && (bool)Resources.Load<TextAsset>("Freeplay/" + SceneManager.GetActiveScene().name + "_" + GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().task + "_diesel"))
+			if (GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().train_power_type == 1 && Resources.Load<TextAsset>("Freeplay/" + SceneManager.GetActiveScene().name + "_" + GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().task + "_diesel"))
 			{
 				targets_text = Resources.Load<TextAsset>("Freeplay/" + SceneManager.GetActiveScene().name + "_" + GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().task + "_diesel").text;
 			}
-			if (GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().train_power_type == 3 && (bool)Resources.Load<TextAsset>("Freeplay/" + SceneManager.GetActiveScene().name + "_" + GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().task + "_metro"))
+			if (GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().train_power_type == 3 && Resources.Load<TextAsset>("Freeplay/" + SceneManager.GetActiveScene().name + "_" + GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().task + "_metro"))
 			{
 				targets_text = Resources.Load<TextAsset>("Freeplay/" + SceneManager.GetActiveScene().name + "_" + GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().task + "_metro").text;
 			}
@@ -331,12 +331,12 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			if (free_hunt_mode)
 			{
 				targets_text += "\n12:-1:-1:none\n11:-1:-1:none\n8:-1:-1:none";
-				int num = 0;
+				int insert_position = 0;
 				for (int j = 0; j < 2; j++)
 				{
-					num = targets_text.IndexOf("\n", num) + 1;
+					insert_position = targets_text.IndexOf("\n", insert_position) + 1;
 				}
-				targets_text = targets_text.Insert(num, "-100:-1:-1:none\n-100:-1:-1:none\n");
+				targets_text = targets_text.Insert(insert_position, "-100:-1:-1:none\n-100:-1:-1:none\n");
 			}
 			night_mode_value = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().time_of_day;
 			sediment_mode_value = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().sediment;
@@ -345,27 +345,27 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		{
 			targets_text = Resources.Load<TextAsset>("targets/" + SceneManager.GetActiveScene().name + "_targets").text;
 		}
-		string[] array = targets_text.Split('\n');
+		string[] lines = targets_text.Split('\n');
 		if (templevel == 1)
 		{
-			targets = new Targets[array.Length - 1];
-			string[] array2 = array[0].Split(':');
-			int[] array3 = new int[array2.Length - 1];
-			for (int i = 0; i < array3.Length; i++)
+			targets = new Targets[lines.Length - 1];
+			string[] start_fields = lines[0].Split(':');
+			int[] start_points = new int[start_fields.Length - 1];
+			for (int i = 0; i < start_points.Length; i++)
 			{
-				array3[i] = int.Parse(array2[i]);
+				start_points[i] = int.Parse(start_fields[i]);
 			}
 			objgen.Main_train_name = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().train;
 			objgen.Main_train_color_version = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().train_color_version;
-			objgen.Main_train_start_point = int.Parse(array2[0]);
-			objgen.Main_train_start_points = array3;
-			objgen.Main_train_start_increment = int.Parse(array2[array2.Length - 1]);
+			objgen.Main_train_start_point = int.Parse(start_fields[0]);
+			objgen.Main_train_start_points = start_points;
+			objgen.Main_train_start_increment = int.Parse(start_fields[start_fields.Length - 1]);
 		}
 		else
 		{
-			targets = new Targets[array.Length];
+			targets = new Targets[lines.Length];
 		}
-		if ((bool)GameObject.Find("Freeplay_link"))
+		if (GameObject.Find("Freeplay_link"))
 		{
 			season = GameObject.Find("Freeplay_link").GetComponent<Freeplay_link>().season;
 			switch (season)
@@ -409,83 +409,83 @@ public partial class controls : MonoBehaviour, IDataPersistence
 		}
 		RenderSettings.ambientLight = color;
 		LoadUserPrefs();
-		bool flag = false;
+		bool has_sort_positions = false;
 		int[] sort_positions = new int[0];
-		for (int i = templevel; i < array.Length; i++)
+		for (int i = templevel; i < lines.Length; i++)
 		{
-			flag = false;
+			has_sort_positions = false;
 			float order_max_angle = 0f;
 			float order_min_angle = 100f;
 			float order_first_target_time = -100f;
 			float order_appear_time = -100f;
 			float order_disappear_time = 0f;
-			string[] array4 = array[i].Split(':');
-			array4[array4.Length - 1] = array4[array4.Length - 1].Replace("\r", "");
-			if (array4.Length >= 6)
+			string[] fields = lines[i].Split(':');
+			fields[fields.Length - 1] = fields[fields.Length - 1].Replace("\r", "");
+			if (fields.Length >= 6)
 			{
-				order_max_angle = float.Parse(array4[4], CultureInfo.InvariantCulture);
-				order_min_angle = float.Parse(array4[5], CultureInfo.InvariantCulture);
+				order_max_angle = float.Parse(fields[4], CultureInfo.InvariantCulture);
+				order_min_angle = float.Parse(fields[5], CultureInfo.InvariantCulture);
 			}
-			if (array4.Length == 5 || array4.Length == 7)
+			if (fields.Length == 5 || fields.Length == 7)
 			{
-				int num2 = 4;
-				if (array4.Length == 7)
+				int order_field = 4;
+				if (fields.Length == 7)
 				{
-					num2 = 6;
+					order_field = 6;
 				}
-				string[] array5 = array4[num2].Split('|');
-				if (array4[num2].Contains("time"))
+				string[] order_parts = fields[order_field].Split('|');
+				if (fields[order_field].Contains("time"))
 				{
-					order_first_target_time = float.Parse(array5[1], CultureInfo.InvariantCulture);
+					order_first_target_time = float.Parse(order_parts[1], CultureInfo.InvariantCulture);
 					if (!freeplay && difficulty != 2)
 					{
-						float num3 = 40f;
+						float time_step = 40f;
 						if (difficulty == 1)
 						{
-							num3 = 20f;
+							time_step = 20f;
 						}
-						order_first_target_time += (float)i * num3;
+						order_first_target_time += i * time_step;
 					}
-					order_appear_time = order_first_target_time - float.Parse(array5[2], CultureInfo.InvariantCulture);
-					order_disappear_time = float.Parse(array5[3], CultureInfo.InvariantCulture);
+					order_appear_time = order_first_target_time - float.Parse(order_parts[2], CultureInfo.InvariantCulture);
+					order_disappear_time = float.Parse(order_parts[3], CultureInfo.InvariantCulture);
 				}
-				else if (array4[num2].Contains("sort"))
+				else if (fields[order_field].Contains("sort"))
 				{
-					flag = true;
-					sort_positions = new int[array5.Length - 1];
-					for (int k = 1; k < array5.Length; k++)
+					has_sort_positions = true;
+					sort_positions = new int[order_parts.Length - 1];
+					for (int k = 1; k < order_parts.Length; k++)
 					{
-						sort_positions[k - 1] = int.Parse(array5[k]);
+						sort_positions[k - 1] = int.Parse(order_parts[k]);
 					}
 				}
 			}
-			int num4 = int.Parse(array4[0]);
+			int target_type = int.Parse(fields[0]);
 			bool is_closed = false;
-			if (num4 == 101)
+			if (target_type == 101)
 			{
-				num4 = 1;
+				target_type = 1;
 				is_closed = true;
 			}
-			if (flag)
+			if (has_sort_positions)
 			{
-				targets[i - templevel] = new Targets(num4, int.Parse(array4[1]), int.Parse(array4[2]), order_max_angle, order_min_angle, GameObject.Find(array4[3]), array4[3], -100f, order_first_target_time, order_appear_time, order_disappear_time, is_closed, sort_positions);
+				targets[i - templevel] = new Targets(target_type, int.Parse(fields[1]), int.Parse(fields[2]), order_max_angle, order_min_angle, GameObject.Find(fields[3]), fields[3], -100f, order_first_target_time, order_appear_time, order_disappear_time, is_closed, sort_positions);
 			}
 			else
 			{
-				targets[i - templevel] = new Targets(num4, int.Parse(array4[1]), int.Parse(array4[2]), order_max_angle, order_min_angle, GameObject.Find(array4[3]), array4[3], -100f, order_first_target_time, order_appear_time, order_disappear_time, is_closed);
+				targets[i - templevel] = new Targets(target_type, int.Parse(fields[1]), int.Parse(fields[2]), order_max_angle, order_min_angle, GameObject.Find(fields[3]), fields[3], -100f, order_first_target_time, order_appear_time, order_disappear_time, is_closed);
 			}
 		}
-		float num5 = 1f;
+		float blocker_propability = 1f;
 		switch (difficulty)
 		{
 		case 0:
-			num5 = difficulty_blocker_prop_easy;
+			blocker_propability = difficulty_blocker_prop_easy;
 			break;
 		case 1:
-			num5 = difficulty_blocker_prop_medium;
+			blocker_propability = difficulty_blocker_prop_medium;
 			break;
 		case 2:
-			num5 = difficulty_blocker_prop_hard;
+			blocker_propability = difficulty_blocker_prop_hard;
 			break;
 		}
 		blockers = GameObject.Find("tupiki").GetComponentsInChildren<Blocker>();
@@ -498,7 +498,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			}
 			else
 			{
-				blockers[i].propability = num5;
+				blockers[i].propability = blocker_propability;
 			}
 		}
 		if (!freeplay)
@@ -522,10 +522,10 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			}
 			else
 			{
-				GameObject gameObject = Object.Instantiate(Resources.Load("DepthCamera") as GameObject);
-				gameObject.transform.parent = maincamera.transform;
-				gameObject.transform.localPosition = Vector3.zero;
-				gameObject.transform.localRotation = Quaternion.identity;
+				GameObject depth_camera = Object.Instantiate(Resources.Load("DepthCamera") as GameObject);
+				depth_camera.transform.parent = maincamera.transform;
+				depth_camera.transform.localPosition = Vector3.zero;
+				depth_camera.transform.localRotation = Quaternion.identity;
 				for (int i = 0; i < MaterialChangedByTimeofDay.Length; i++)
 				{
 					if (MaterialChangedByTimeofDay[i].usesDepth)
@@ -534,19 +534,19 @@ public partial class controls : MonoBehaviour, IDataPersistence
 					}
 				}
 			}
-			float num6 = 0.3f;
-			ColorUtility.TryParseHtmlString("#FFECC9", out Color color2);
-			ColorUtility.TryParseHtmlString("#CFD9E7", out Color color3);
-			timeOfDaySettingsArray[0] = new TimeOfDaySettings(2.1f, color2, new Color(0.9019608f, 0.94509804f, 1f), color3, 0.25f);
-			ColorUtility.TryParseHtmlString("#FF6500", out color2);
-			ColorUtility.TryParseHtmlString("#3F4348", out color3);
-			timeOfDaySettingsArray[1] = new TimeOfDaySettings(3.51f - num6, color2, new Color(0.53333336f, 0.69411767f, 0.90588236f), color3, 0.6f);
-			ColorUtility.TryParseHtmlString("#088BB4", out color2);
-			ColorUtility.TryParseHtmlString("#272727", out color3);
-			timeOfDaySettingsArray[2] = new TimeOfDaySettings(1.4f - num6, color2, new Color(0f, 0.5647059f, 0.93333334f), color3, 1f);
-			ColorUtility.TryParseHtmlString("#EE9218", out color2);
-			ColorUtility.TryParseHtmlString("#3F4348", out color3);
-			timeOfDaySettingsArray[3] = new TimeOfDaySettings(3.07f - num6, color2, new Color(0.75686276f, 0.8156863f, 0.8980392f), color3, 0.6f);
+			float light_intensity_shift = 0.3f;
+			ColorUtility.TryParseHtmlString("#FFECC9", out Color light_color);
+			ColorUtility.TryParseHtmlString("#CFD9E7", out Color fog_color);
+			timeOfDaySettingsArray[0] = new TimeOfDaySettings(2.1f, light_color, new Color(0.9019608f, 0.94509804f, 1f), fog_color, 0.25f);
+			ColorUtility.TryParseHtmlString("#FF6500", out light_color);
+			ColorUtility.TryParseHtmlString("#3F4348", out fog_color);
+			timeOfDaySettingsArray[1] = new TimeOfDaySettings(3.51f - light_intensity_shift, light_color, new Color(0.53333336f, 0.69411767f, 0.90588236f), fog_color, 0.6f);
+			ColorUtility.TryParseHtmlString("#088BB4", out light_color);
+			ColorUtility.TryParseHtmlString("#272727", out fog_color);
+			timeOfDaySettingsArray[2] = new TimeOfDaySettings(1.4f - light_intensity_shift, light_color, new Color(0f, 0.5647059f, 0.93333334f), fog_color, 1f);
+			ColorUtility.TryParseHtmlString("#EE9218", out light_color);
+			ColorUtility.TryParseHtmlString("#3F4348", out fog_color);
+			timeOfDaySettingsArray[3] = new TimeOfDaySettings(3.07f - light_intensity_shift, light_color, new Color(0.75686276f, 0.8156863f, 0.8980392f), fog_color, 0.6f);
 			_Opacity = Shader.PropertyToID("_Opacity");
 			_Emission = Shader.PropertyToID("_Emission");
 			if (night_mode_value == 3)
