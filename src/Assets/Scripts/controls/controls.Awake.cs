@@ -580,7 +580,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
 			allowAllPower = true;
 		}
 		brakersTextAsset = Resources.Load<TextAsset>("terrain/" + objgen.Level_name + "_brakers");
-		if ((bool)brakersTextAsset)
+		if (brakersTextAsset)
 		{
 			level_with_sorting_hill = true;
 		}

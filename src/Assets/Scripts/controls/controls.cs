@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.UI;
 
-// Token: 0x02000004 RID: 4
 public partial class controls : MonoBehaviour, IDataPersistence {
 
 	public static controls CTRL;
@@ -532,14 +531,12 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 
 	}
 
-	// Token: 0x06000071 RID: 113 RVA: 0x00003AA8 File Offset: 0x00001CA8
 	private void OnDestroy() {
 		if (CTRL == this) {
 			CTRL = null;
 		}
 	}
 
-	// Token: 0x06000012 RID: 18 RVA: 0x0000344C File Offset: 0x0000164C
 	public void LoadData(ref GameData data) {
 		this.loadedVersion = data.version;
 		this.freehunt_target_slots_last_index = data.freehunt_target_slots_last_index;
@@ -551,7 +548,7 @@ public partial class controls : MonoBehaviour, IDataPersistence {
         this.exeed_length_value = data.exeed_length_value;
         this.day_length_value = data.day_length_value;
         this.speeding_fines_value = data.speeding_fines_value;
-		this.timerDouble = (double)this.timer;
+		this.timerDouble = this.timer;
 		if (this.free_hunt_mode) {
 			Messages.MES.SetParamsAfterLoad(data.crane_mode, data.AI_trains_breakdown, data.train_breakdown, data.track_damage_mode);
 			if (data.version < 0.834f) { //для загружаемых сохранений с версией до версии, включающей новую систему износа, выключаем режим исходя из прошлой механики
@@ -662,7 +659,6 @@ public partial class controls : MonoBehaviour, IDataPersistence {
 		this.signal_arrow_on_screen.re_set_targets();
 	}
 
-	// Token: 0x06000013 RID: 19 RVA: 0x00003C40 File Offset: 0x00001E40
 	public void LoadDataLate(ref GameData data) {
 		for (int i = 0; i < this.ukazatel_pool.Length; i++) {
 			if (data.ukazatel_enabled.ContainsKey(this.ukazatel_pool[i].name)) {
