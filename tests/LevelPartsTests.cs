@@ -1,4 +1,4 @@
-// The parts of jobs that level_1's own files and the player's LevelParts give (issue 14), played as the player plays them:
+// The parts of jobs that level_1's own files and the player's LevelParts give, played as the player plays them:
 // stations 2 and 3 and a depot on a loop off the north line (points 173-190), a turntable at the end of a spur off the loop
 // (points 191-210), and free play's service train, which measures, grinds and washes the track.
 public class LevelPartsTests : MissionTest

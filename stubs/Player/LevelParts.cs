@@ -1,4 +1,4 @@
-// What level_1's scenes and prefabs hold for the parts of jobs of issue 14, beside LevelScene (which calls AddPrefabs and Build
+// What level_1's scenes and prefabs hold for the parts of jobs beside LevelScene (which calls AddPrefabs and Build
 // once each): the turntable (G3); the service train "train_service" of free play, whose wagons
 // measure and grind the track (G12) and wash rail dirt off (G13), and the rail dirt's prefabs. Each object is here because a line
 // of the game looks it up.

@@ -1,6 +1,6 @@
 // Stand-in for the account sign-in and save sync service (its server cannot be had here).
 // It answers: no connection, not signed in; nothing is sent or received, and it never signs in or makes the player Pro by itself.
-// SetToPro is reached only through the first commit's own check in Advertisment.Start (saved e-mail and a sync date under 8 days old).
+// SetToPro is reached only through the game's own check in Advertisment.Start (saved e-mail and a sync date under 8 days old).
 using UnityEngine;
 
 public class WebSyncManager : MonoBehaviour
