@@ -107,7 +107,7 @@ public class TrafficTests : TrafficTest
 
         // the free-hunt messages panel switches AI breakdowns on (Messages.toggle_ai_breakdown_mode); fp_level_2 has no free-hunt
         // task, so the switch is hidden and the test sets what it sets. Then 20 minutes of play pass (TrainChecker.Update :368),
-        // with draws that choose the breakdown over the crash (TrainChecker.cs:254)
+        // with draws that choose the breakdown over the crash (TrainChecker: Random.value > 0.5f)
         Ctrl.AI_trains_breakdown = true;
         Ctrl.timerDouble += 1200;
         UnityEngine.Random.InitState(2);
