@@ -53,7 +53,7 @@ public partial class controls : MonoBehaviour, IDataPersistence
         int count_try = 0;
         while (task_not_generated)
         {
-            if (++count_try > 500)
+            if (generation_is_failed || ++count_try > 500)
             {
                 freetrain_temp = null;
                 if (minimap_enabled)
@@ -162,18 +162,6 @@ public partial class controls : MonoBehaviour, IDataPersistence
                 continue;
             }
             yield return null;
-            if (generation_is_failed)
-            {
-                freetrain_temp = null;
-                if (minimap_enabled)
-                    minimap(false, false);
-                if (messagesPanel.activeSelf)
-                    messages();
-                ScreenMessages.SM.AddScreenMessage(LocalDictionary.dictionary["task_is_not_generated"], 1);
-                pathanalizer.displaytarget_by_num_queue(-1, 0, 1f);
-                generate_random_task_running = false;
-                yield break;
-            }
         }
         stationnum++;
         pathnum++;
